@@ -675,7 +675,7 @@ namespace RPGView {
 		/// Terms are numbers, aN/a[expr] (actor stat), pN/p[expr] (player stat), rN/r[expr] (1 with
 		/// chance about N%, else 0) and parenthesised sub-expressions. src is not used.
 		/// </summary>
-		public double ParseString(string str, int src) {
+		public double ParseString(string str, int src = 0) {
 			double retval = 0;
 			str = str.Replace(" ","");
 			int srcb1;

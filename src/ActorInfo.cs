@@ -185,10 +185,6 @@ namespace RPGView
 		GameInfo scn = new GameInfo();		//for reference to clone combat stats
 		
 		#region public members
-		/// <summary>
-		/// Valid only while asch is not -1; callers check this before using it.
-		/// </summary>
-		public ScheduleInfo Act_Sch {			get { return aai.sch[asch]; }		}
 		#endregion
 
 		#region initialize

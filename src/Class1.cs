@@ -138,9 +138,9 @@ namespace RPGView
 
             if (vtile != null)
                 vtile.Dispose();
-            device.VertexFormat = VertexFormats.PositionColoredTextured;
+            device.VertexFormat = CustomVertex.PositionColoredTextured.Format;
             vtile = new VertexBuffer(typeof(CustomVertex.PositionColoredTextured), 6* tile_cnt, device, Usage.Dynamic|Usage.WriteOnly,
-                          VertexFormats.PositionColoredTextured,Pool.Default);
+                          CustomVertex.PositionColoredTextured.Format,Pool.Default);
             verts = new CustomVertex.PositionColoredTextured[6* tile_cnt];
 
             it = 0;
@@ -611,10 +611,10 @@ namespace RPGView
                 // truncation drops any remainder.
                 xcnt = (int)(diameter * 2 / tile_size_x);
                 tile_cnt = xcnt * xcnt;
-                device.VertexFormat = VertexFormats.PositionColoredTextured;
+                device.VertexFormat = CustomVertex.PositionColoredTextured.Format;
 
                 ground = new VertexBuffer(typeof(CustomVertex.PositionColoredTextured), 6 * tile_cnt, device, Usage.Dynamic | Usage.WriteOnly,
-                               VertexFormats.PositionColoredTextured, Pool.Default);
+                               CustomVertex.PositionColoredTextured.Format, Pool.Default);
                 verts = new CustomVertex.PositionColoredTextured[6 * tile_cnt];
                 it = 0;
                 for (int i = 0; i <= xcnt; i++)
@@ -682,7 +682,7 @@ namespace RPGView
                 // 2π), so the seam closes while U runs all the way to 1.
                 verts = new CustomVertex.PositionColoredTextured[sky_cnt * 2 + 2];
                 surround = new VertexBuffer(typeof(CustomVertex.PositionColoredTextured), sky_cnt * 2 + 2, device, Usage.Dynamic | Usage.WriteOnly,
-                              VertexFormats.PositionColoredTextured, Pool.Default);
+                              CustomVertex.PositionColoredTextured.Format, Pool.Default);
 
                 for (i = 0; i < sky_cnt + 1; i++)
                 {

@@ -192,6 +192,7 @@ namespace RPGView
     }
     public class PomAC
     {
+        public enum ACType { AC_CUSTOMER, AC_TEAM, AC_BGEN }
         public int ac_ind, cit_ind, bc, job, type;
         public string ci_name, rel;
         public PomAC(int ac_ind, int cit_ind, int bc, int job, int type, string ciname, string rel)

@@ -863,7 +863,7 @@ namespace RPGView
                         p.sur[a][b].obst = so.be[ind_x][ind_y].obst;
                     else
                         p.sur[a][b].obst = 1;
-                    p.sur[a][b].pos = new Vector3(p.Trans.X + (float)(a - (p.sur_size / 2)) / so.bp_sampling, p.Trans.Y + (float)(b - (p.sur_size / 2)) / so.bp_sampling, p.Trans.Z);
+                    p.sur[a][b].pos = new Vector3(p.Trans.X + (float)((a - (p.sur_size / 2)) / so.bp_sampling), p.Trans.Y + (float)((b - (p.sur_size / 2)) / so.bp_sampling), p.Trans.Z);
                 }
             }
         }
