@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+
+namespace DataGen
+{
+    // Writes the sample game: a universe (univ\) with one scenario (univ\scen\), through the game's own
+    // record writers where it has them and field by field in the order of its loaders where it has none.
+    static partial class Program
+    {
+        static string root;
+
+        static void Main(string[] args)
+        {
+            root = Path.GetFullPath(args.Length > 0 ? args[0] : "data");
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
+            Directory.CreateDirectory(Path.Combine(root, "files"));
+            File.WriteAllText(Path.Combine(root, "files", "log.txt"), "");
+            Universe();
+            Scenario();
+            Console.WriteLine("Sample game written to " + root);
+        }
+
+        // A file under the game folder, given with backslashes as the game names it.
+        static BinaryWriter Bin(string path)
+        {
+            string full = Path.Combine(root, path.Replace('\\', '/'));
+            Directory.CreateDirectory(Path.GetDirectoryName(full));
+            return new BinaryWriter(File.Create(full));
+        }
+
+        static void Text(string path, string text)
+        {
+            string full = Path.Combine(root, path.Replace('\\', '/'));
+            Directory.CreateDirectory(Path.GetDirectoryName(full));
+            File.WriteAllText(full, text);
+        }
+
+        static void Ints(BinaryWriter w, params int[] v)
+        {
+            foreach (int i in v)
+                w.Write(i);
+        }
+
+        static void Strs(BinaryWriter w, params string[] v)
+        {
+            foreach (string s in v)
+                w.Write(s);
+        }
+    }
+}
