@@ -1,0 +1,196 @@
+using System.Collections.Generic;
+using System.IO;
+using RPGView;
+
+namespace DataGen
+{
+    // The universe (univ\): components, maps, models and spot files.
+    static partial class Program
+    {
+        public const string UNIV = @".\univ\";
+
+        // Component kinds of builds\cp_comp.dat, by index.
+        public const int CI_WALL = 0, CI_GATE = 1;
+
+        class Comp
+        {
+            public string name, model;
+            public int pass;
+            public float sx = 1, sy = 1, sz = 2;
+            public List<string> anims = new List<string>();
+        }
+
+        class Placed
+        {
+            public int ci, pdef1 = -1, pdef2, pdef3;
+            public float x, y, rz;
+        }
+
+        class Room
+        {
+            public string name;
+            public float x1, y1, x2, y2;
+            public List<int> doors = new List<int>();
+        }
+
+        class Door
+        {
+            public float x, y, r = 2;
+            public List<int> rooms = new List<int>();
+        }
+
+        class Map
+        {
+            public string file, name;
+            public int restriction, open_from = 0, open_to = 24, combat, def_entry = -1;
+            public List<Placed> bc = new List<Placed>();
+            public List<Room> room = new List<Room>();
+            public List<Door> door = new List<Door>();
+            public List<MapMusic> music = new List<MapMusic>();
+        }
+
+        static List<Comp> comps = new List<Comp>
+        {
+            new Comp { name = "wall", model = "wall.vel" },
+            new Comp { name = "gate", model = "gate.vel", pass = 1 },
+        };
+
+        static List<Map> maps = new List<Map>();
+
+        static void Universe()
+        {
+            // Placeholder art: models and spot files in the stand-ins' text formats.
+            Text(@"univ\models\player.vel", "mesh body 0 0 1 1\nmesh head 0 0 1.8 0.4\njoint 0 0 1\njoint 0 0 1.8\ntexture skin\n");
+            Text(@"univ\models\person.vel", "mesh body 0 0 1 1\nmesh head 0 0 1.8 0.4\njoint 0 0 1\njoint 0 0 1.8\ntexture skin\n");
+            Text(@"univ\models\furniture\wall.vel", "mesh wall 0 0 1 1\n");
+            Text(@"univ\models\furniture\gate.vel", "mesh gate 0 0 1 1\n");
+            Text(@"univ\anims\stand.spot", "actor 1 40\n");
+            Text(@"univ\anims\walk.spot", "actor 2 10\n");
+
+            Map town = new Map { file = "town.ma2", name = "Town" };
+            town.room.Add(new Room { name = "Square", x1 = 0, y1 = 0, x2 = 20, y2 = 20 });
+            town.room.Add(new Room { name = "Hall", x1 = 20, y1 = 0, x2 = 40, y2 = 20 });
+            Join(town, 20, 10, 0, 1);
+            // The wall between square and hall, open at the door.
+            for (int y = 0; y <= 20; y += 2)
+                if (y < 7 || y > 13)
+                    town.bc.Add(new Placed { ci = CI_WALL, x = 20, y = y });
+            town.bc.Add(new Placed { ci = CI_GATE, x = 2, y = 10, pdef1 = 1 });
+            maps.Add(town);
+
+            Map forest = new Map { file = "forest.ma2", name = "Forest" };
+            forest.room.Add(new Room { name = "Clearing", x1 = 0, y1 = 0, x2 = 30, y2 = 30 });
+            forest.bc.Add(new Placed { ci = CI_GATE, x = 15, y = 2, pdef1 = 1 });
+            maps.Add(forest);
+
+            using (BinaryWriter w = Bin(@"univ\builds\cp_comp.dat"))
+            {
+                w.Write(comps.Count);
+                foreach (Comp c in comps)
+                {
+                    Strs(w, c.name, c.model);
+                    Ints(w, 0, c.pass, 0, 1);   // ctype, pass, group, vis
+                    w.Write(0);                 // clutter sets
+                    w.Write(c.anims.Count);
+                    foreach (string a in c.anims)
+                    {
+                        w.Write(a);
+                        Ints(w, 0, 0, 0);       // phase, type, val1
+                    }
+                    w.Write(c.sx);
+                    w.Write(c.sy);
+                    w.Write(c.sz);
+                    w.Write(0);                 // accuracy points
+                    w.Write(0);                 // spot 2 target count
+                }
+            }
+
+            using (BinaryWriter w = Bin(@"univ\files\maps.dat"))
+            {
+                w.Write(maps.Count);
+                foreach (Map m in maps)
+                {
+                    MapInfo mi = new MapInfo(m.file);
+                    mi.mname = m.name;
+                    mi.Save(w);
+                }
+            }
+
+            foreach (Map m in maps)
+                WriteMap(m);
+        }
+
+        // A door at (x, y) between rooms a and b.
+        static void Join(Map m, float x, float y, int a, int b)
+        {
+            Door d = new Door { x = x, y = y };
+            d.rooms.Add(a);
+            d.rooms.Add(b);
+            m.door.Add(d);
+            m.room[a].doors.Add(m.door.Count - 1);
+            m.room[b].doors.Add(m.door.Count - 1);
+        }
+
+        // The editor's .ma2 layout, in the order of StaticObjects.LoadMap2.
+        static void WriteMap(Map m)
+        {
+            using (BinaryWriter w = Bin(@"univ\maps\" + m.file))
+            {
+                w.Write(m.name);
+                Ints(w, m.restriction, m.open_from, m.open_to);
+                Ints(w, 0, 200, 200, 200);          // lighting, light colour
+                Ints(w, 100, 100, 100);             // fog colour
+                Ints(w, 0, 0, m.combat, 0);         // fog start, end, combat, combat where
+                Ints(w, 0, 0, 0, 10, 100);          // skybox images, height, diameter
+                Ints(w, 90, 120, 70);               // clutter colour
+                Ints(w, 0, 0, 0, 0, 0, 0);          // time
+                w.Write(m.bc.Count);
+                foreach (Placed p in m.bc)
+                {
+                    w.Write("");
+                    w.Write(p.ci);
+                    foreach (float f in new[] { p.x, p.y, 0f, 0f, 0f, p.rz })
+                        w.Write(f);
+                    Ints(w, 0, p.pdef1, p.pdef2, p.pdef3, 0);   // storage, pdefs, variation
+                    w.Write(true);                  // visible at start
+                    w.Write(0);                     // improvement
+                    w.Write(false);                 // removes wall
+                    w.Write(0);                     // accuracy points
+                    w.Write(false);
+                    w.Write(false);
+                    w.Write(false);
+                    Ints(w, 0, 0, 0);
+                }
+                w.Write(m.def_entry);
+                Ints(w, 0, 0, 0);                   // ambient
+                w.Write(m.room.Count);
+                foreach (Room r in m.room)
+                {
+                    foreach (float f in new[] { r.x1, r.x2, r.y1, r.y2 })
+                        w.Write(f);
+                    w.Write(r.name);
+                    w.Write(r.doors.Count);
+                    foreach (int d in r.doors)
+                        w.Write(d);
+                    Ints(w, 0, 0, 0);
+                }
+                w.Write(m.door.Count);
+                foreach (Door d in m.door)
+                {
+                    w.Write(d.x);
+                    w.Write(d.y);
+                    w.Write(d.r);
+                    w.Write(d.rooms.Count);
+                    foreach (int r in d.rooms)
+                        w.Write(r);
+                    Ints(w, 0, 0, 0);
+                }
+                w.Write(0);                         // ground
+                w.Write(m.music.Count);
+                foreach (MapMusic mm in m.music)
+                    mm.Save(w);
+                Ints(w, 0, 0, 0, 0, 0);             // tweak, viz, labels, conv, dend
+            }
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Microsoft.DirectX.Direct3D;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RPGView.Tests
+{
+    // The sample game in data/, copied to a temporary folder that becomes the working folder, as Main does.
+    public static class SampleData
+    {
+        public static string Root()
+        {
+            string d = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(d, "RPGView.slnx")))
+                d = Path.GetDirectoryName(d);
+            return d;
+        }
+
+        public static string CopyToTemp()
+        {
+            string src = Path.Combine(Root(), "data");
+            string dst = Path.Combine(Path.GetTempPath(), "rpgview_" + Path.GetRandomFileName());
+            foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
+            {
+                string t = Path.Combine(dst, f.Substring(src.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(t));
+                File.Copy(f, t);
+            }
+            Directory.SetCurrentDirectory(dst);
+            return dst;
+        }
+
+        // GameInfo.Load on the copy, with the first universe, scenario and start point picked.
+        public static GameInfo Load(int start = 0)
+        {
+            CopyToTemp();
+            GameInfo gi = new GameInfo();
+            gi.Load(".");
+            gi.sel_univ = 0;
+            gi.sel_scen = 0;
+            gi.sel_start = start;
+            gi.auniv = gi.univ[0];
+            gi.ascen = gi.auniv.scen[0];
+            gi.astart = gi.ascen.start[start];
+            return gi;
+        }
+
+        public static Scene NewGame(int start = 0)
+        {
+            GameInfo gi = Load(start);
+            Device device = new Device(0, DeviceType.Hardware, new Control(), CreateFlags.SoftwareVertexProcessing, new PresentParameters());
+            Scene s = new Scene(device, gi, 1024, 768);
+            s.InitData();
+            return s;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Xunit;
+
+namespace RPGView.Tests
+{
+    public class SampleGameTests
+    {
+        [Fact]
+        public void SampleGameStartsOnTheStartPointsMapAndPosition()
+        {
+            Scene s = SampleData.NewGame();
+            for (int i = 0; i < 20; i++)
+                s.Tick(1);
+            Assert.Equal(s.scn.astart.map, s.act_map);
+            Assert.Equal("Town", s.so.map_name);
+            Assert.Equal(s.scn.astart.pos_x, s.p.amc.Trans.X, 1);
+            Assert.Equal(s.scn.astart.pos_y, s.p.amc.Trans.Y, 1);
+        }
+    }
+}
