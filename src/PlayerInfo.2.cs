@@ -102,7 +102,7 @@ namespace RPGView
 
         public int premium = 0; // Level of premium service of the player
 
-        public ActorInfo ac_dummy = new ActorInfo(); // So far this ActorInfo becomes powerless for any changes (it´s */tpm/ just an information body used only
+        public ActorInfo ac_dummy; // So far this ActorInfo becomes powerless for any changes (it´s */tpm/ just an information body used only
         // by some system routines to /* read and write information used in NPC Info - views, mainly for development aid...)
         // THIS actor is completely invisible, but it allows various scripts to be executed that is nice!
         ServiceCollection sc = new ServiceCollection();
