@@ -24,6 +24,7 @@ namespace DataGen
         {
             public int ci, pdef1 = -1, pdef2, pdef3;
             public float x, y, rz;
+            public List<float[]> acc = new List<float[]>();     // access points (x, y)
         }
 
         class Room
@@ -75,12 +76,12 @@ namespace DataGen
             for (int y = 0; y <= 20; y += 2)
                 if (y < 7 || y > 13)
                     town.bc.Add(new Placed { ci = CI_WALL, x = 20, y = y });
-            town.bc.Add(new Placed { ci = CI_GATE, x = 2, y = 10, pdef1 = 1 });
+            town.bc.Add(new Placed { ci = CI_GATE, x = 2, y = 10, pdef1 = 1, acc = { new float[] { 4, 10 } } });
             maps.Add(town);
 
             Map forest = new Map { file = "forest.ma2", name = "Forest" };
             forest.room.Add(new Room { name = "Clearing", x1 = 0, y1 = 0, x2 = 30, y2 = 30 });
-            forest.bc.Add(new Placed { ci = CI_GATE, x = 15, y = 2, pdef1 = 1 });
+            forest.bc.Add(new Placed { ci = CI_GATE, x = 15, y = 2, pdef1 = 1, acc = { new float[] { 15, 4 } } });
             maps.Add(forest);
 
             using (BinaryWriter w = Bin(@"univ\builds\cp_comp.dat"))
@@ -155,7 +156,13 @@ namespace DataGen
                     w.Write(true);                  // visible at start
                     w.Write(0);                     // improvement
                     w.Write(false);                 // removes wall
-                    w.Write(0);                     // accuracy points
+                    w.Write(p.acc.Count);           // access points
+                    foreach (float[] a in p.acc)
+                    {
+                        w.Write(a[0]);
+                        w.Write(a[1]);
+                        w.Write(0f);
+                    }
                     w.Write(false);
                     w.Write(false);
                     w.Write(false);

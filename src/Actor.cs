@@ -391,7 +391,7 @@ namespace RPGView
         {
             if (comp_act != -1)
             {
-                if (comp_act < so.bc.Count && so.bc[comp_act].acc_point.Count > 0)
+                if ((comp_act < so.bc.Count))
                 {
                     Trans = so.bc[comp_act].acc_point[0];
                     // move_further pushes the actor 3 units beyond the first access point, away
