@@ -20,7 +20,7 @@ namespace RPGView
     /// The full screen game window: the start menu (drawn with GameInfo.g on GameInfo.img), then
     /// the running scene, ticked by a 40 ms timer.
     /// </summary>
-    public class GameWindow : Form
+    public partial class GameWindow : Form
     {
         public GameInfo gi = new GameInfo();
         public Scene scene;
@@ -342,8 +342,35 @@ namespace RPGView
 
         public void MouseMoveAt(int x, int y)
         {
-            if (scene != null)
-                Pick(x, y);
+            if (scene == null)
+                return;
+            if (scene.com_disp.visible)
+                scene.FindIteSel(x, y, false);
+            if (scene.aspot.disp_visible)
+                scene.aspot.FindOptSel(x, y, false, InSpotPanel(x, y));
+            Pick(x, y);
+        }
+
+        // the spot menu's panel, as SpotControl.InitDisplay lays it out
+        bool InSpotPanel(int x, int y)
+        {
+            return x >= Bounds.Width - 250 && x <= Bounds.Width - 5 && y >= 5 && y <= 365;
+        }
+
+        // Panels that take a click first; true when one took it.
+        bool PanelClick(int x, int y)
+        {
+            if (scene.aspot.disp_visible && InSpotPanel(x, y))
+            {
+                scene.aspot.FindOptSel(x, y, true, true);
+                return true;
+            }
+            if (scene.com_disp.visible && scene.com_disp.FindIteLine(x, y) != -1)
+            {
+                scene.FindIteSel(x, y, true);
+                return true;
+            }
+            return false;
         }
 
         public void MouseDownAt(int x, int y)
@@ -351,9 +378,8 @@ namespace RPGView
             if (scene == null)
                 return;
             scene.p.l_mouse = true;
-            // Panels that take a click first (dialogue, tips, global map...) go here, and
-            // return when one took it.
-
+            if (PanelClick(x, y))
+                return;
             Pick(x, y);
             // the floor point: the near-far ray meets z = ground_Z
             float t = (scene.ground_Z - near.Z) / (far.Z - near.Z);
