@@ -9,6 +9,7 @@ namespace DataGen
     // with values that load and run safely and return the new entry's index, for cross-references.
     class ActorSpec
     {
+        public int index = -1;              // place in the scene's actor list, set by WriteActors
         public string name = "";
         public int type;                    // 0 character, 1 object; the loader takes the type from the file
         public int pdef = -1;               // objects: pdef1 of the map components they belong to (bc_pdef)
@@ -148,6 +149,50 @@ namespace DataGen
 
     static partial class Program
     {
+        // A spot slot played by the actor itself.
+        public const int SELF = -100;
+
+        // Actors of every part of the sample game, written together so that each knows its index.
+        static List<KeyValuePair<string, ActorSpec>> actors = new List<KeyValuePair<string, ActorSpec>>();
+        static List<KeyValuePair<ScriptInfo, ActorSpec>> refs = new List<KeyValuePair<ScriptInfo, ActorSpec>>();
+
+        static ActorSpec AddActor(string path, ActorSpec a)
+        {
+            actors.Add(new KeyValuePair<string, ActorSpec>(path, a));
+            return a;
+        }
+
+        // s.ind becomes the index of target.
+        static ScriptInfo Ref(ScriptInfo s, ActorSpec target)
+        {
+            refs.Add(new KeyValuePair<ScriptInfo, ActorSpec>(s, target));
+            return s;
+        }
+
+        static int Kind(string path)
+        {
+            return path.Contains("icomp") ? 1 : path.Contains("dgcomp") ? 2 : 0;
+        }
+
+        // In Scene.InitData's order: act files by number, then icomp, then dgcomp files (each actor has
+        // one variant and no copies, so each file is one actor).
+        static void WriteActors()
+        {
+            List<KeyValuePair<string, ActorSpec>> order = new List<KeyValuePair<string, ActorSpec>>(actors);
+            order.Sort((x, y) => Kind(x.Key) != Kind(y.Key) ? Kind(x.Key) - Kind(y.Key) : string.CompareOrdinal(x.Key, y.Key));
+            for (int i = 0; i < order.Count; i++)
+                order[i].Value.index = i;
+            foreach (KeyValuePair<ScriptInfo, ActorSpec> r in refs)
+                r.Key.ind = r.Value.index;
+            foreach (KeyValuePair<string, ActorSpec> a in order)
+            {
+                foreach (AnimationInfo sp in a.Value.spots)
+                    foreach (AnimInfoItem it in sp.actor)
+                        if (it.ac_ind == SELF) it.ac_ind = a.Value.index;
+                WriteActor(a.Key, a.Value);
+            }
+        }
+
         // Writes an actor file, given with backslashes relative to the game folder.
         static void WriteActor(string path, ActorSpec a)
         {
