@@ -15,7 +15,8 @@ namespace DataGen
             if (Directory.Exists(root))
                 Directory.Delete(root, true);
             Directory.CreateDirectory(Path.Combine(root, "files"));
-            File.WriteAllText(Path.Combine(root, "files", "log.txt"), "");
+            // The game writes files\log.txt into this folder, which must exist.
+            File.WriteAllText(Path.Combine(root, "files", ".keep"), "");
             Universe();
             Scenario();
             WriteActors();
