@@ -264,7 +264,7 @@ namespace RPGView
         // one 40 ms frame
         public void Frame()
         {
-            if (scene == null)
+            if (scene == null || ItemsOpen())
                 return;
             if (!scene.pause_game)
                 scene.Tick(1);
@@ -304,6 +304,12 @@ namespace RPGView
                             end = "The game has ended. " + im[i].msg;
                         else
                             end = "The map has ended.";
+                        break;
+                    case 0:
+                        OpenShop(im[i].ind);
+                        break;
+                    case 6:
+                        OpenTransfer(im[i].ind);
                         break;
                     case 7:
                         last_message = im[i].msg;
@@ -395,7 +401,7 @@ namespace RPGView
             scene.MouseUp();
         }
 
-        // F5 saves to slot 1, F9 loads slot 1, Esc goes back to the menu (quits on the menu)
+        // F5 saves to slot 1, F9 loads slot 1, I opens the inventory, Esc goes back to the menu (quits on the menu)
         public void KeyAt(Keys key)
         {
             if (scene == null)
@@ -420,6 +426,8 @@ namespace RPGView
                 else
                     last_message = "Nothing saved in slot 1.";
             }
+            if (key == Keys.I)
+                OpenInventory();
             if (key == Keys.Escape)
                 BackToMenu("");
         }

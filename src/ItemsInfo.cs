@@ -252,7 +252,7 @@ namespace RPGView {
 
                 if (it_sel != -1) {
                     ItemData it = ic[ic_sel].it[it_sel];
-                    timg = Image.FromFile(resp_dir + "images\\items\\" + it.img);
+                    timg = Image.FromFile((resp_dir + "images\\items\\" + it.img).Replace('\\', Path.DirectorySeparatorChar));
                     g.DrawImage(timg, new Rectangle(64, 71, 73, 73)); timg.Dispose();
                     g.DrawString(it.name, fCalibry13, sbLight, 10, 200);
 
@@ -327,7 +327,7 @@ namespace RPGView {
             }
             if (mode == 2) {            
                 if (aact.inv_img!="") {
-                    timg = Image.FromFile(resp_dir + "images\\" + aact.inv_img);
+                    timg = Image.FromFile((resp_dir + "images\\" + aact.inv_img).Replace('\\', Path.DirectorySeparatorChar));
                     g.DrawImage(timg, 2, 2); timg.Dispose();
                 }
                 
@@ -346,7 +346,7 @@ namespace RPGView {
                     if (it_sel != -1) {
                         g.DrawString("Take", fCalibry13, sbLight, 80, 151);
                         ItemData it = ic[ic_sel].it[it_sel];
-                        timg = Image.FromFile(resp_dir + "images\\items\\" + it.img);
+                        timg = Image.FromFile((resp_dir + "images\\items\\" + it.img).Replace('\\', Path.DirectorySeparatorChar));
                         g.DrawImage(timg, new Rectangle(64, 71, 73, 73)); timg.Dispose();
 
                         g.DrawString(it.name, fCalibry13, sbLight, 10, 200);
@@ -370,7 +370,7 @@ namespace RPGView {
 
                 if (it_sel != -1) {
                     ItemData it = ic[ic_sel].it[it_sel];
-                    timg = Image.FromFile(resp_dir + "images\\items\\" + it.img);
+                    timg = Image.FromFile((resp_dir + "images\\items\\" + it.img).Replace('\\', Path.DirectorySeparatorChar));
                     g.DrawImage(timg, new Rectangle(64, 71, 73, 73)); timg.Dispose();
 
                     g.DrawString(it.name, fCalibry13, sbLight, 10, 200);
@@ -457,7 +457,7 @@ namespace RPGView {
                         g.DrawRectangle(pBlack2, ic[icat_sel].sd[inv_sel].px, ic[icat_sel].sd[inv_sel].py, 75, 75);
 
                         if (slot[i].eq_it != -1) {
-                            timg = Image.FromFile(resp_dir + "images\\items\\" + ic[icat_sel].it[slot[i].eq_it].img);
+                            timg = Image.FromFile((resp_dir + "images\\items\\" + ic[icat_sel].it[slot[i].eq_it].img).Replace('\\', Path.DirectorySeparatorChar));
                             g.DrawImage(timg, new Rectangle(ic[icat_sel].sd[inv_sel].px + 1, ic[icat_sel].sd[inv_sel].py + 1, 73, 73)); timg.Dispose();
                         }
                     }
@@ -487,7 +487,7 @@ namespace RPGView {
                     int xp = pos % 6;
                     int yp = pos / 6;
                     if (ic[inv[i].ic_nmr].it[inv[i].it_nmr].img != "") {
-                        timg = Image.FromFile(resp_dir + "images\\items\\" + ic[inv[i].ic_nmr].it[inv[i].it_nmr].img);
+                        timg = Image.FromFile((resp_dir + "images\\items\\" + ic[inv[i].ic_nmr].it[inv[i].it_nmr].img).Replace('\\', Path.DirectorySeparatorChar));
                         g.DrawImage(timg, new Rectangle(351 + xp * 75, 76 + yp * 75, 73, 73)); timg.Dispose();
                     }
 

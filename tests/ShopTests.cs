@@ -1,0 +1,225 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Microsoft.DirectX;
+using DirXObjects;
+using Xunit;
+
+namespace RPGView.Tests
+{
+    // Tomas's stall, the player's inventory and the storage, through the game window and its items
+    // window (ItemsForm over ItemsInfo), clicked where ItemsInfo draws.
+    public class ShopTests : IDisposable
+    {
+        // the sample game's catalogue (datagen/Shop.cs)
+        const int CLOTHES = 0, GOODS = 1, HAT = 0, COAT = 1, ARMOUR = 2, BREAD = 0;
+        const int BODY = 1;
+
+        string old_dir = Directory.GetCurrentDirectory();
+        string dir;
+        GameWindow w;
+
+        public ShopTests()
+        {
+            dir = SampleData.CopyToTemp();
+            w = new GameWindow(dir);
+            Click(w.gi.univ[0].name);
+            Click(w.gi.univ[0].scen[0].name);
+            Click(w.gi.ascen.start[0].name);
+            Click("New game");
+            Assert.True(w.scene != null, w.menu_word);
+            Frames(20);
+        }
+
+        public void Dispose()
+        {
+            w.Dispose();
+            Directory.SetCurrentDirectory(old_dir);
+            Directory.Delete(dir, true);
+        }
+
+        void Click(string text)
+        {
+            MenuRow r = w.rows.Find(x => x.act != null && x.text.Trim().EndsWith(text));
+            w.MenuClick(r.rect.X + 5, r.rect.Y + 5);
+        }
+
+        void Frames(int n)
+        {
+            for (int i = 0; i < n; i++)
+                w.Frame();
+        }
+
+        ItemsInfo Item
+        {
+            get { return w.scene.p.item; }
+        }
+
+        ActorInfo Tomas
+        {
+            get { return w.scene.ac.Find(a => a.pers.name == "Tomas"); }
+        }
+
+        double Money
+        {
+            get { return w.scene.p.si.Find(s => s.cat == 5).Val; }
+        }
+
+        static int Held(System.Collections.Generic.List<InventoryItem> inv, int ic, int it)
+        {
+            InventoryItem i = inv.Find(x => x.ic_nmr == ic && x.it_nmr == it);
+            return i == null ? 0 : i.amount;
+        }
+
+        // Clicks Tomas on the screen, then his reply.
+        void Reply(string text)
+        {
+            ActorInfo t = Tomas;
+            Vector3 j = Vector3.TransformCoordinate(new Vector3(), t.mod.JointPos(0) * Matrix.Translation(t.Act_Anim.off_pos) * Matrix.RotationZ(t.amc.Rot.Z) * Matrix.Translation(t.amc.Trans));
+            Vector3 s = Vector3.TransformCoordinate(j, w.device.Transform.View * w.device.Transform.Projection);
+            int x = (int)((s.X + 1) / 2 * w.device.Viewport.Width);
+            int y = (int)((1 - s.Y) / 2 * w.device.Viewport.Height);
+            w.MouseMoveAt(x, y);
+            w.MouseDownAt(x, y);
+            w.MouseUpAt();
+            for (int i = 0; i < 100 && !w.scene.com_disp.visible; i++)
+                Frames(1);
+            DisplayLine r = w.scene.com_disp.ld.Find(l => l.kind == 2 && l.text == text);
+            Assert.True(r != null, "no reply " + text);
+            Frames(10);
+            w.MouseMoveAt(r.x + 5, r.y + 5);
+            w.MouseDownAt(r.x + 5, r.y + 5);
+            w.MouseUpAt();
+            Frames(1);
+            Assert.True(w.ItemsOpen(), "the items window is closed");
+        }
+
+        void OpenShop()
+        {
+            w.scene.p.im.Add(new InternalMessager(0, 0));
+            Frames(1);
+        }
+
+        // a click (1) or double click (2) in the items window
+        void ClickAt(int x, int y, int l_butt = 1)
+        {
+            w.items.MouseAt(x, y, 0);
+            w.items.MouseAt(x, y, l_butt);
+        }
+
+        // the grid cell where the shown list draws the item
+        void ClickItem(int ic, int it, int l_butt = 1)
+        {
+            InventoryItem i = Item.inv.Find(x => x.ic_nmr == ic && x.it_nmr == it && x.pos != -1);
+            Assert.True(i != null, "item not shown");
+            ClickAt(350 + i.pos % 6 * 75 + 37, 75 + i.pos / 6 * 75 + 37, l_butt);
+        }
+
+        void ClickButton()   // BUY, Sell, Move, Take
+        {
+            ClickAt(100, 160);
+        }
+
+        void ClickInventoryTab()
+        {
+            ClickAt(420, 40);
+        }
+
+        void ClickOtherTab()    // the shop or storage
+        {
+            ClickAt(600, 40);
+        }
+
+        void ClickCategory(int ic)
+        {
+            ClickAt(270, 20 + (ic + 1) * 30 + 15);
+        }
+
+        [Fact]
+        public void TomassReplyOpensHisShopAndTheGameWaitsUntilItCloses()
+        {
+            Reply("Show me your wares.");
+            Assert.Equal(1, Item.mode);
+            Assert.Equal(Item.shop[0].inv, Item.inv);
+            string clock = w.scene.time.m + ":" + w.scene.time.s;
+            Frames(10);
+            Assert.Equal(clock, w.scene.time.m + ":" + w.scene.time.s);
+
+            w.items.Close();
+            Assert.False(w.ItemsOpen());
+            Frames(10);
+            Assert.NotEqual(clock, w.scene.time.m + ":" + w.scene.time.s);
+        }
+
+        [Fact]
+        public void BuyingTakesThePriceFromTheMoneyAndPutsTheItemInTheInventory()
+        {
+            OpenShop();
+            ClickItem(CLOTHES, HAT);
+            ClickButton();
+            Assert.Equal(100 - 30, Money);
+            Assert.Equal(1, Held(w.scene.p.inv, CLOTHES, HAT));
+        }
+
+        [Fact]
+        public void SellingGivesMoneyBack()
+        {
+            OpenShop();
+            ClickInventoryTab();
+            ClickItem(GOODS, BREAD);
+            ClickButton();
+            // price 10 / batch 1 × sellm 50%
+            Assert.Equal(100 + 5, Money);
+            Assert.Equal(2, Held(w.scene.p.inv, GOODS, BREAD));
+        }
+
+        [Fact]
+        public void AnItemDearerThanTheMoneyIsNotSold()
+        {
+            OpenShop();
+            ClickItem(CLOTHES, ARMOUR);
+            ClickButton();
+            Assert.Equal(100, Money);
+            Assert.Equal(0, Held(w.scene.p.inv, CLOTHES, ARMOUR));
+        }
+
+        [Fact]
+        public void AnItemIsEquippedAndUnequippedFromTheInventory()
+        {
+            w.KeyAt(Keys.I);
+            Assert.True(w.ItemsOpen());
+            Assert.Equal(0, Item.mode);
+            SlotItem body = w.scene.p.slot.Find(s => s.ic_ind == CLOTHES && s.slot_ind == BODY);
+
+            ClickCategory(CLOTHES);
+            ClickItem(CLOTHES, COAT, 2);
+            Assert.Equal(COAT, body.eq_it);
+            Assert.Equal(0, Held(w.scene.p.inv, CLOTHES, COAT));
+
+            SlotData sd = Item.ic[CLOTHES].sd[BODY];
+            ClickAt(sd.px + 37, sd.py + 37, 2);
+            Assert.Equal(-1, body.eq_it);
+            Assert.Equal(1, Held(w.scene.p.inv, CLOTHES, COAT));
+        }
+
+        [Fact]
+        public void AnItemMovesToTomassStorageAndBack()
+        {
+            Reply("Keep something for me.");
+            Assert.Equal(2, Item.mode);
+            Assert.Same(Tomas, Item.aact);
+
+            ClickInventoryTab();
+            ClickItem(GOODS, BREAD);
+            ClickButton();
+            Assert.Equal(2, Held(w.scene.p.inv, GOODS, BREAD));
+            Assert.Equal(1, Held(Tomas.inv, GOODS, BREAD));
+
+            ClickOtherTab();
+            ClickItem(GOODS, BREAD);
+            ClickButton();
+            Assert.Equal(3, Held(w.scene.p.inv, GOODS, BREAD));
+            Assert.Empty(Tomas.inv);
+        }
+    }
+}
