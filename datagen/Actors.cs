@@ -155,6 +155,7 @@ namespace DataGen
         // Actors of every part of the sample game, written together so that each knows its index.
         static List<KeyValuePair<string, ActorSpec>> actors = new List<KeyValuePair<string, ActorSpec>>();
         static List<KeyValuePair<ScriptInfo, ActorSpec>> refs = new List<KeyValuePair<ScriptInfo, ActorSpec>>();
+        static List<KeyValuePair<ScriptInfo, ActorSpec>> val_refs = new List<KeyValuePair<ScriptInfo, ActorSpec>>();
 
         static ActorSpec AddActor(string path, ActorSpec a)
         {
@@ -166,6 +167,13 @@ namespace DataGen
         static ScriptInfo Ref(ScriptInfo s, ActorSpec target)
         {
             refs.Add(new KeyValuePair<ScriptInfo, ActorSpec>(s, target));
+            return s;
+        }
+
+        // s.val becomes the index of target (scripts that take an actor in val, e.g. "combat unlock_summon").
+        static ScriptInfo RefVal(ScriptInfo s, ActorSpec target)
+        {
+            val_refs.Add(new KeyValuePair<ScriptInfo, ActorSpec>(s, target));
             return s;
         }
 
@@ -184,6 +192,8 @@ namespace DataGen
                 order[i].Value.index = i;
             foreach (KeyValuePair<ScriptInfo, ActorSpec> r in refs)
                 r.Key.ind = r.Value.index;
+            foreach (KeyValuePair<ScriptInfo, ActorSpec> r in val_refs)
+                r.Key.val = r.Value.index;
             foreach (KeyValuePair<string, ActorSpec> a in order)
             {
                 foreach (AnimationInfo sp in a.Value.spots)

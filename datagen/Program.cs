@@ -18,6 +18,8 @@ namespace DataGen
             File.WriteAllText(Path.Combine(root, "files", "log.txt"), "");
             Universe();
             Scenario();
+            Combat();
+            WriteItems();
             WriteActors();
             Console.WriteLine("Sample game written to " + root);
         }

@@ -20,6 +20,7 @@ namespace DataGen
             {
                 new StartInfo { name = "Town square", descr = "Morning in the town square.", map = 1, pos_x = 6, pos_y = 10, available = true },
                 new StartInfo { name = "Forest clearing", descr = "A quiet clearing in the forest.", map = 2, pos_x = 15, pos_y = 15, rot_z = 1.5f, available = true },
+                new StartInfo { name = "Outskirts", descr = "Outside the town walls a bandit waits for travellers.", map = 3, pos_x = 15, pos_y = 8, rot_z = 1.57f, available = true },
             };
             OptionInfo option = new OptionInfo { name = "Well rested", descr = "Start with full strength.", active = false };
             SCheats cheat = new SCheats { key = 'G', descr = "Gold" };
@@ -50,9 +51,11 @@ namespace DataGen
 
             using (BinaryWriter w = Bin(@"univ\scen\files\player_anim.dat"))
             {
-                w.Write(2);
+                w.Write(4);
                 w.Write("stand.spot");                  // def_stand
                 w.Write("walk.spot");                   // def_walk
+                w.Write("stand.spot");                  // (unused)
+                w.Write("attack.spot");                 // PCombatInfo.combat_anim
             }
 
             using (BinaryWriter w = Bin(@"univ\scen\quests\quests.dat"))

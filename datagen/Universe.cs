@@ -54,6 +54,7 @@ namespace DataGen
         {
             new Comp { name = "wall", model = "wall.vel" },
             new Comp { name = "gate", model = "gate.vel", pass = 1 },
+            new Comp { name = "post", model = "post.vel", pass = 1 },
         };
 
         static List<Map> maps = new List<Map>();
@@ -65,6 +66,7 @@ namespace DataGen
             Text(@"univ\models\person.vel", "mesh body 0 0 1 1\nmesh head 0 0 1.8 0.4\njoint 0 0 1\njoint 0 0 1.8\ntexture skin\n");
             Text(@"univ\models\furniture\wall.vel", "mesh wall 0 0 1 1\n");
             Text(@"univ\models\furniture\gate.vel", "mesh gate 0 0 1 1\n");
+            Text(@"univ\models\furniture\post.vel", "mesh post 0 0 1 0.3\n");
             Text(@"univ\anims\stand.spot", "actor 1 40\n");
             Text(@"univ\anims\walk.spot", "actor 2 10\n");
 
@@ -83,6 +85,12 @@ namespace DataGen
             forest.room.Add(new Room { name = "Clearing", x1 = 0, y1 = 0, x2 = 30, y2 = 30 });
             forest.bc.Add(new Placed { ci = CI_GATE, x = 15, y = 2, pdef1 = 1, acc = { new float[] { 15, 4 } } });
             maps.Add(forest);
+
+            // A combat map: combat starts on entering it. Posts (pdef1 20..29) place the fighters of datagen/Combat.cs.
+            Map outskirts = new Map { file = "outskirts.ma2", name = "Outskirts", combat = 1 };
+            outskirts.room.Add(new Room { name = "Field", x1 = 0, y1 = 0, x2 = 30, y2 = 30 });
+            outskirts.bc.Add(new Placed { ci = comps.FindIndex(c => c.name == "post"), x = 15, y = 20, rz = -1.57f, pdef1 = 20, acc = { new float[] { 15, 19 } } });
+            maps.Add(outskirts);
 
             using (BinaryWriter w = Bin(@"univ\builds\cp_comp.dat"))
             {

@@ -404,6 +404,7 @@ namespace RPGView
                     Close();
                 return;
             }
+            CombatKey(key);
             if (key == Keys.F5)
             {
                 Directory.CreateDirectory(gi.ascen.dir + @"saves\");

@@ -669,8 +669,8 @@ namespace RPGView
 
             }
             // Any click ends casting mode, whether or not a spell was cast, and starts the 20-tick
-            // delay.
-            if (cai.casting != -1)
+            // delay; not the HUD click that started it.
+            if (cai.casting != -1 && allowed)
             {
                 cai.casting = -1;
                 click_delay = 20;

@@ -4,7 +4,7 @@
 // Placeholder model file (what from3DFile reads), one item a line, '#' starts a comment:
 //   mesh <name> [cx cy cz reach]   a mesh, with its centre and reach
 //   joint <x> <y> <z>              a joint at that offset from the model's origin
-//   texture <file>                 a texture slot
+//   texture <file>                 a texture slot, loaded (the file need not exist)
 //   meshset <name> <parts>         a mesh set with one change_type entry a part
 // A model with no meshset line gets one set with a part a mesh.
 using System;
@@ -316,6 +316,7 @@ namespace DirXObjects
                         break;
                     case "texture":
                         td.Add(new DirXTexture { file = f.Length > 1 ? f[1] : "" });
+                        td[td.Count - 1].tex = new Texture { file = td[td.Count - 1].file };
                         break;
                     case "meshset":
                         MeshSet s = new MeshSet(ms.Count, f[1]);

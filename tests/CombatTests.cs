@@ -1,0 +1,197 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Microsoft.DirectX;
+using Xunit;
+
+namespace RPGView.Tests
+{
+    // Combat on the Outskirts (a combat map) through the game window: clicks at screen points, HUD buttons
+    // at the fractions of the screen that PlayerInfo.ClickPerformed tests, keys through KeyAt.
+    public class CombatTests : IDisposable
+    {
+        string old_dir = Directory.GetCurrentDirectory();
+        string dir = Path.Combine(Path.GetTempPath(), "rpgview_cmb_" + Path.GetRandomFileName());
+        GameWindow w;
+        PlayerInfo p;
+        ActorInfo bandit, wisp;
+
+        public CombatTests()
+        {
+            string src = Path.Combine(SampleData.Root(), "data");
+            foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
+            {
+                string t = Path.Combine(dir, f.Substring(src.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(t));
+                File.Copy(f, t);
+            }
+            w = new GameWindow(dir);
+            Click(w.gi.univ[0].name);
+            Click(w.gi.univ[0].scen[0].name);
+            Click("Outskirts");
+            Click("New game");
+            Assert.True(w.scene != null, w.menu_word);
+            p = w.scene.p;
+            bandit = w.scene.ac.Find(a => a.pers.name == "Bandit");
+            wisp = w.scene.ac.Find(a => a.pers.name == "Wisp");
+            Frames(20);
+        }
+
+        public void Dispose()
+        {
+            w.Dispose();
+            Directory.SetCurrentDirectory(old_dir);
+            Directory.Delete(dir, true);
+        }
+
+        void Click(string text)
+        {
+            MenuRow r = w.rows.Find(x => x.act != null && x.text.Trim().EndsWith(text));
+            Assert.True(r != null, "no menu row " + text);
+            w.MenuClick(r.rect.X + 5, r.rect.Y + 5);
+        }
+
+        void Frames(int n)
+        {
+            for (int i = 0; i < n && w.scene != null; i++)
+                w.Frame();
+        }
+
+        // Frames until done (at most n); false when it never was.
+        bool FramesUntil(Func<bool> done, int n)
+        {
+            for (int i = 0; i < n && w.scene != null && !done(); i++)
+                w.Frame();
+            return w.scene == null || done();
+        }
+
+        void ClickScreen(int x, int y)
+        {
+            w.MouseMoveAt(x, y);
+            w.MouseDownAt(x, y);
+            w.MouseUpAt();
+        }
+
+        // a left click on the screen point of world point f
+        void ClickWorld(Vector3 f)
+        {
+            Vector3 s = Vector3.TransformCoordinate(f, w.device.Transform.View * w.device.Transform.Projection);
+            ClickScreen((int)((s.X + 1) / 2 * w.device.Viewport.Width), (int)((1 - s.Y) / 2 * w.device.Viewport.Height));
+        }
+
+        // a left click on a HUD button, given as fractions of the screen
+        void ClickHud(double x, double y)
+        {
+            ClickScreen((int)(x * p.resolution.Width), (int)(y * p.resolution.Height));
+        }
+
+        [Fact]
+        public void ClickedBanditIsAttackedUntilBeatenAndFightsBack()
+        {
+            Assert.True(p.in_combat && p.hud_on);
+            Assert.Equal(0, bandit.cai.cmode);
+            Assert.Equal(-1, bandit.occupied);
+
+            ClickWorld(bandit.amc.Trans);
+            Assert.Equal(2, p.cai.state);
+            Assert.Equal(bandit.index, p.cai.focus);
+
+            Assert.True(FramesUntil(() => bandit.cai.state >= 3, 3000), "bandit hp " + bandit.cai.hp);
+            Assert.Equal(3, bandit.cai.state);
+            Assert.True(p.cai.HP < p.cai.hp_max, "the bandit never hit back");
+            Assert.NotNull(w.scene);
+            // dead, it leaves the field and the player stops attacking
+            Frames(200);
+            Assert.False(bandit.active);
+            Assert.Equal(0, p.cai.state);
+        }
+
+        [Fact]
+        public void SparkFromItsHudSlotCostsManaAndHurtsTheTargetAndIsRefusedWithoutMana()
+        {
+            Assert.Equal(0, p.cai.spell_slot[0]);
+            float mp = p.cai.MP;
+            int hp = bandit.cai.hp;
+
+            ClickHud(0.455, 0.95);
+            Assert.Equal(0, p.cai.casting);
+            ClickWorld(bandit.amc.Trans);
+            Assert.Equal(-1, p.cai.casting);
+            Assert.Equal(mp - 80, p.cai.MP);
+            Assert.Equal(hp - 15, bandit.cai.hp);
+
+            Frames(30);
+            int msgs = p.fm.Count;
+            ClickHud(0.455, 0.95);
+            Assert.Equal(-1, p.cai.casting);
+            Assert.Equal("Not enough mana", p.fm[msgs].text);
+            ClickWorld(bandit.amc.Trans);
+            Assert.Equal(hp - 15, bandit.cai.hp);
+        }
+
+        [Fact]
+        public void SummonPlacedWithAClickAppearsAndFights()
+        {
+            Assert.False(wisp.active);
+            float mp = p.cai.MP;
+            Vector3 at = p.amc.Trans + new Vector3(3, 3, 0);
+
+            ClickHud(0.595, 0.975);
+            Assert.True(p.sum.summoning);
+            ClickWorld(at);
+            Assert.False(p.sum.summoning);
+            Assert.Equal(mp - 30, p.cai.MP);
+            Assert.True((wisp.amc.Trans - at).Length() < 0.5f, "wisp at " + wisp.amc.Trans);
+
+            Assert.True(FramesUntil(() => wisp.active && wisp.cai.cmode == 1, 100), "the wisp did not appear");
+            // it goes for the bandit and hits it (CombatAI hits each 150 ticks in state 2)
+            Assert.True(FramesUntil(() => wisp.cai.state == 2 && wisp.cai.focus == bandit.index && wisp.cai.timer > 150, 1000),
+                "wisp state " + wisp.cai.state + " focus " + wisp.cai.focus);
+            Assert.True(bandit.cai.is_attacked);
+            Assert.True(bandit.cai.hp < bandit.cai.hp_max);
+        }
+
+        [Fact]
+        public void MindBreakKeyBreaksTheBeatenBanditForTwentyMana()
+        {
+            ClickWorld(bandit.amc.Trans);
+            Assert.True(FramesUntil(() => bandit.cai.break_ready, 3000), "bandit hp " + bandit.cai.hp);
+            Assert.Equal(2, bandit.cai.state);
+            float mp = p.cai.MP;
+
+            w.KeyAt(Keys.A);
+            Frames(1);
+            Assert.Equal(4, bandit.cai.state);
+            Assert.Equal(1, p.cai.slave_cnt);
+            Assert.Equal(mp - 20, p.cai.MP, 0);
+            // broken, not beaten: nobody attacks it any more, and after 300 ticks it waits broken (state 5)
+            Frames(350);
+            Assert.Equal(5, bandit.cai.state);
+            Assert.True(bandit.cai.hp > 0);
+            Assert.Equal(0, p.cai.state);
+        }
+
+        [Fact]
+        public void MindBreakIsRefusedWithoutMana()
+        {
+            ClickWorld(bandit.amc.Trans);
+            Assert.True(FramesUntil(() => bandit.cai.break_ready, 3000), "bandit hp " + bandit.cai.hp);
+            p.cai.MP = 10;
+            int msgs = p.fm.Count;
+
+            ClickHud(0.405, 0.975);
+            Frames(1);
+            Assert.Equal(2, bandit.cai.state);
+            Assert.Equal("Not enough mana", p.fm[msgs].text);
+        }
+
+        [Fact]
+        public void GameEndsWhenThePlayersHealthReachesZero()
+        {
+            p.cai.HP = 5;
+            ClickWorld(bandit.amc.Trans);
+            Assert.True(FramesUntil(() => w.scene == null, 1000), "player HP " + p.cai.HP);
+            Assert.Equal("You died.", w.menu_word);
+        }
+    }
+}
