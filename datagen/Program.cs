@@ -20,6 +20,8 @@ namespace DataGen
             Universe();
             Scenario();
             Shop();
+            Combat();
+            WriteItems();
             WriteActors();
             Console.WriteLine("Sample game written to " + root);
         }

@@ -40,26 +40,17 @@ namespace DataGen
             stall.inv.Add(new InventoryItem(IC_CLOTHES, IT_ARMOUR, 1));
             stall.inv.Add(new InventoryItem(IC_GOODS, IT_BREAD, 1));
 
-            using (BinaryWriter w = Bin(@"univ\scen\files\itemsinfo.dat"))
-            {
-                w.Write(2);
-                WriteCategory(w, "Clothes", "Things to wear.", IC_CLOTHES, clothes_slots, clothes);
-                WriteCategory(w, "Goods", "Things to eat and use.", IC_GOODS, new List<SlotData>(), goods);
-                w.Write(1);
-                stall.Save(w);
-                Ints(w, 0, 0, 0);
-            }
+            // Shop() adds the first categories, so IC_CLOTHES and IC_GOODS are their indices.
+            item_cats.Add(Category("Clothes", "Things to wear.", clothes_slots, clothes));
+            item_cats.Add(Category("Goods", "Things to eat and use.", new List<SlotData>(), goods));
+            shops.Add(stall);
             foreach (ItemData it in clothes)
-                BlankImage(@"univ\scen\images\items\" + it.img);
+                Blank(@"univ\scen\images\items\" + it.img);
             foreach (ItemData it in goods)
-                BlankImage(@"univ\scen\images\items\" + it.img);
+                Blank(@"univ\scen\images\items\" + it.img);
 
             // money: the player stat of cat 5; "dollar" is shown as $
-            using (BinaryWriter w = Bin(@"univ\scen\files\playerstats.dat"))
-            {
-                w.Write(1);
-                WriteStat(w, new StatInfo("Money", 100, 0, 100000) { name = "dollar", cat = 5, start_val = 100 });
-            }
+            player_stats.Add(new StatInfo("Money", 100, 0, 100000) { name = "dollar", cat = 5, start_val = 100 });
 
             ActorSpec tomas = new ActorSpec { name = "Tomas", model = "person.vel", com_title = "Tomas", descr = "A trader." };
             int stand = tomas.Spot("stand.spot", 0, SELF);
@@ -75,48 +66,16 @@ namespace DataGen
             AddActor(@"univ\scen\actors\act010.dat", tomas);
         }
 
-        // ItemCathegory.Load, SlotData.Load and ItemData.Load.
-        static void WriteCategory(BinaryWriter w, string name, string descr, int icat, List<SlotData> sd, List<ItemData> it)
+        static ItemCathegory Category(string name, string descr, List<SlotData> sd, List<ItemData> it)
         {
-            Strs(w, name, descr);
-            w.Write(sd.Count);
-            foreach (SlotData s in sd)
-            {
-                w.Write(s.name);
-                Ints(w, s.type, s.px, s.py, s.cat, 0, 0, 0);
-            }
-            w.Write(it.Count);
+            ItemCathegory c = new ItemCathegory { name = name, descr = descr };
+            c.sd.AddRange(sd);
             foreach (ItemData i in it)
             {
-                Strs(w, i.name, i.desc, i.img);
-                w.Write(icat);
-                w.Write("");                                // used category
-                Ints(w, i.price, i.type, i.max_nmr, i.batch_size);
-                WriteScripts(w, i.escript);
-                w.Write(i.rank);
-                w.Write(i.slot.Count);
-                foreach (int s in i.slot)
-                    w.Write(s);
-                WriteScripts(w, i.uscript);
-                Ints(w, i.loot, i.sellm, i.duel_role, i.duel_cat, i.duel_diff);
-                Ints(w, 0, 0, 0, 0, 0, 0);
-                w.Write(false);
-                w.Write(false);
-                w.Write(false);
+                i.icat = item_cats.Count;
+                c.it.Add(i);
             }
-        }
-
-        // a small grey picture
-        static void BlankImage(string path)
-        {
-            string full = Path.Combine(root, path.Replace('\\', '/'));
-            Directory.CreateDirectory(Path.GetDirectoryName(full));
-            using (Bitmap b = new Bitmap(8, 8))
-            {
-                using (Graphics g = Graphics.FromImage(b))
-                    g.Clear(Color.Gray);
-                b.Save(full, ImageFormat.Png);
-            }
+            return c;
         }
     }
 }
