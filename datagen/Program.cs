@@ -19,6 +19,7 @@ namespace DataGen
             File.WriteAllText(Path.Combine(root, "files", ".keep"), "");
             Universe();
             Scenario();
+            Talk();
             WriteActors();
             Console.WriteLine("Sample game written to " + root);
         }

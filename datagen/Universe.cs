@@ -10,7 +10,10 @@ namespace DataGen
         public const string UNIV = @".\univ\";
 
         // Component kinds of builds\cp_comp.dat, by index.
-        public const int CI_WALL = 0, CI_GATE = 1;
+        public const int CI_WALL = 0, CI_GATE = 1, CI_STALL = 2, CI_BENCH = 3;
+
+        // pdef1 of the town's stalls and workbench (issue 5).
+        public const int PDEF_MIRA_STALL = 500, PDEF_BENCH = 501, PDEF_TOM_STALL = 503;
 
         class Comp
         {
@@ -54,6 +57,8 @@ namespace DataGen
         {
             new Comp { name = "wall", model = "wall.vel" },
             new Comp { name = "gate", model = "gate.vel", pass = 1 },
+            new Comp { name = "stall", model = "stall.vel", pass = 1 },
+            new Comp { name = "workbench", model = "workbench.vel", pass = 1 },
         };
 
         static List<Map> maps = new List<Map>();
@@ -65,6 +70,8 @@ namespace DataGen
             Text(@"univ\models\person.vel", "mesh body 0 0 1 1\nmesh head 0 0 1.8 0.4\njoint 0 0 1\njoint 0 0 1.8\ntexture skin\n");
             Text(@"univ\models\furniture\wall.vel", "mesh wall 0 0 1 1\n");
             Text(@"univ\models\furniture\gate.vel", "mesh gate 0 0 1 1\n");
+            Text(@"univ\models\furniture\stall.vel", "mesh stall 0 0 1 1\n");
+            Text(@"univ\models\furniture\workbench.vel", "mesh bench 0 0 0.5 1\n");
             Text(@"univ\anims\stand.spot", "actor 1 40\n");
             Text(@"univ\anims\walk.spot", "actor 2 10\n");
 
@@ -77,6 +84,11 @@ namespace DataGen
                 if (y < 7 || y > 13)
                     town.bc.Add(new Placed { ci = CI_WALL, x = 20, y = y });
             town.bc.Add(new Placed { ci = CI_GATE, x = 2, y = 10, pdef1 = 1, acc = { new float[] { 4, 10 } } });
+            // Mira's and Tom's stalls and the workbench (the object icomp0000), ahead and to the right of the
+            // start point, clear of the floor the window tests click.
+            town.bc.Add(new Placed { ci = CI_STALL, x = 12, y = 7, pdef1 = PDEF_MIRA_STALL, acc = { new float[] { 11, 7 } } });
+            town.bc.Add(new Placed { ci = CI_BENCH, x = 15, y = 4, pdef1 = PDEF_BENCH, acc = { new float[] { 14, 4 } } });
+            town.bc.Add(new Placed { ci = CI_STALL, x = 17, y = 6, pdef1 = PDEF_TOM_STALL, acc = { new float[] { 17, 7 } } });
             maps.Add(town);
 
             Map forest = new Map { file = "forest.ma2", name = "Forest" };

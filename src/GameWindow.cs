@@ -308,6 +308,15 @@ namespace RPGView
                     case 7:
                         last_message = im[i].msg;
                         break;
+                    case 4:
+                    case 8:
+                        TalkMessage(im[i]);
+                        break;
+                    case 5:
+                        // MP3 (-3) is the duel's view
+                        if (im[i].ind != (int)StandardActionType.MP3)
+                            TalkMessage(im[i]);
+                        break;
                     default:
                         // other kinds come with later issues
                         break;
