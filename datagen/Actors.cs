@@ -189,7 +189,12 @@ namespace DataGen
             List<KeyValuePair<string, ActorSpec>> order = new List<KeyValuePair<string, ActorSpec>>(actors);
             order.Sort((x, y) => Kind(x.Key) != Kind(y.Key) ? Kind(x.Key) - Kind(y.Key) : string.CompareOrdinal(x.Key, y.Key));
             for (int i = 0; i < order.Count; i++)
+            {
                 order[i].Value.index = i;
+                // CloneActor opens act<index>.dat, so characters are numbered by their index.
+                if (Kind(order[i].Key) == 0)
+                    order[i] = new KeyValuePair<string, ActorSpec>(string.Format(@"univ\scen\actors\act{0:000}.dat", i), order[i].Value);
+            }
             foreach (KeyValuePair<ScriptInfo, ActorSpec> r in refs)
                 r.Key.ind = r.Value.index;
             foreach (KeyValuePair<ScriptInfo, ActorSpec> r in val_refs)

@@ -21,6 +21,7 @@ namespace DataGen
             Scenario();
             Shop();
             Combat();
+            Talk();
             WriteItems();
             WriteActors();
             Console.WriteLine("Sample game written to " + root);
