@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using Microsoft.DirectX;
 using RPGView;
 
 namespace DataGen
@@ -10,7 +11,9 @@ namespace DataGen
         public const string UNIV = @".\univ\";
 
         // Component kinds of builds\cp_comp.dat, by index.
-        public const int CI_WALL = 0, CI_GATE = 1;
+        public const int CI_WALL = 0, CI_GATE = 1, CI_DOOR = 2, CI_SPOT = 3, CI_HATCH = 4;
+        // CompleteDG puts component 45 at a generated dungeon's entry as its stairway.
+        public const int CI_STAIRS = 45;
 
         class Comp
         {
@@ -18,11 +21,13 @@ namespace DataGen
             public int pass;
             public float sx = 1, sy = 1, sz = 2;
             public List<string> anims = new List<string>();
+            public List<Vector3> acc = new List<Vector3>();     // access points, from the component's origin
         }
 
         class Placed
         {
             public int ci, pdef1 = -1, pdef2, pdef3;
+            public List<Vector3> acc = new List<Vector3>();     // access points, on the map
             public float x, y, rz;
         }
 
@@ -51,8 +56,12 @@ namespace DataGen
 
         static List<Comp> comps = new List<Comp>
         {
-            new Comp { name = "wall", model = "wall.vel" },
+            // One access point each for the dungeon's pieces: an actor leaving a component stands on its first.
+            new Comp { name = "wall", model = "wall.vel", acc = { new Vector3(1, 0, 0) } },
             new Comp { name = "gate", model = "gate.vel", pass = 1 },
+            new Comp { name = "cellar door", model = "door.vel", pass = 1, acc = { new Vector3(1, 0, 0) } },
+            new Comp { name = "enemy spot", model = "spot.vel", pass = 1, acc = { new Vector3(1, 0, 0) } },
+            new Comp { name = "hatch", model = "hatch.vel", pass = 1 },
         };
 
         static List<Map> maps = new List<Map>();
@@ -76,12 +85,17 @@ namespace DataGen
                 if (y < 7 || y > 13)
                     town.bc.Add(new Placed { ci = CI_WALL, x = 20, y = y });
             town.bc.Add(new Placed { ci = CI_GATE, x = 2, y = 10, pdef1 = 1 });
+            town.bc.Add(new Placed { ci = CI_HATCH, x = 34, y = 10, pdef1 = PDEF_HATCH, acc = { new Vector3(32, 10, 0) } });
             maps.Add(town);
 
             Map forest = new Map { file = "forest.ma2", name = "Forest" };
             forest.room.Add(new Room { name = "Clearing", x1 = 0, y1 = 0, x2 = 30, y2 = 30 });
             forest.bc.Add(new Placed { ci = CI_GATE, x = 15, y = 2, pdef1 = 1 });
             maps.Add(forest);
+
+            while (comps.Count < CI_STAIRS)
+                comps.Add(new Comp { name = "spare", model = "wall.vel" });
+            comps.Add(new Comp { name = "stairs", model = "stairs.vel", pass = 1, acc = { new Vector3(2, 0, 0) } });
 
             using (BinaryWriter w = Bin(@"univ\builds\cp_comp.dat"))
             {
@@ -100,7 +114,7 @@ namespace DataGen
                     w.Write(c.sx);
                     w.Write(c.sy);
                     w.Write(c.sz);
-                    w.Write(0);                 // accuracy points
+                    WriteAcc(w, c.acc);
                     w.Write(0);                 // spot 2 target count
                 }
             }
@@ -118,6 +132,14 @@ namespace DataGen
 
             foreach (Map m in maps)
                 WriteMap(m);
+        }
+
+        static void WriteAcc(BinaryWriter w, List<Vector3> acc)
+        {
+            w.Write(acc.Count);
+            foreach (Vector3 v in acc)
+                foreach (float f in new[] { v.X, v.Y, v.Z })
+                    w.Write(f);
         }
 
         // A door at (x, y) between rooms a and b.
@@ -155,7 +177,7 @@ namespace DataGen
                     w.Write(true);                  // visible at start
                     w.Write(0);                     // improvement
                     w.Write(false);                 // removes wall
-                    w.Write(0);                     // accuracy points
+                    WriteAcc(w, p.acc);
                     w.Write(false);
                     w.Write(false);
                     w.Write(false);
