@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.DirectX;
 using RPGView;
 
@@ -44,22 +45,23 @@ namespace DataGen
             Piece("hall", "Hall", 0, 20, 20, "WEN", true);
             Piece("chamber", "Chamber", 0, 20, 20, "W", true);
 
-            // The enemy: a character file numbered by its place among the characters, as CloneActor
-            // opens act<index>.dat for the second one a cellar needs.
-            string actors = Path.Combine(root, "univ", "scen", "actors");
-            int guard = Directory.Exists(actors) ? Directory.GetFiles(actors, "act*.dat").Length : 0;
+            // The enemy. Its file is numbered by its place among the characters, as CloneActor opens
+            // act<index>.dat: the first free number with as many character files below it (the other
+            // parts have added theirs by now).
+            int guard = 0;
+            while (actors.Exists(a => a.Key == ActFile(guard))
+                || actors.Count(a => Kind(a.Key) == 0 && string.CompareOrdinal(a.Key, ActFile(guard)) < 0) != guard)
+                guard++;
             // A group of nine: generating a dungeon unlocks actor 10 for summoning (InitMap's
-            // p.sum.Unlock(10)), so the game needs eleven actors, and a skeleton is what the player
-            // summons then.
-            ActorSpec sk = new ActorSpec { name = "Skeleton", model = "skeleton.vel", com_title = "Skeleton", copies = 9 };
-            sk.Spot("stand.spot", 0, guard);
-            sk.Spot("walk.spot", 0, guard);
+            // p.sum.Unlock(10)), so the game needs eleven actors even with no others.
+            ActorSpec sk = AddActor(ActFile(guard), new ActorSpec { name = "Skeleton", model = "skeleton.vel", com_title = "Skeleton", copies = 9 });
+            sk.Spot("stand.spot", 0, SELF);
+            sk.Spot("walk.spot", 0, SELF);
             sk.combat.diff = 30;
             sk.combat.hp = 20;
             // Where it stands is set when a slot is filled (InitCustomers gives comp the slot's pdef1).
             sk.Schedule("Guard", 0, 0, -2, 0, 0, -1, ActorSpec.Script("combat", "enemy"));
             sk.Schedule("summon", 0, 0, -2, 0);
-            WriteActor(string.Format(@"univ\scen\actors\act{0:000}.dat", guard), sk);
 
             using (BinaryWriter w = Bin(@"univ\files\jobsinfo.dat"))
             {
@@ -75,17 +77,22 @@ namespace DataGen
                 t.Save(w);
             }
 
-            ActorSpec hatch = new ActorSpec { name = "Hatch", type = 1, pdef = PDEF_HATCH, com_title = "Hatch" };
+            ActorSpec hatch = AddActor(string.Format(@"univ\scen\components\icomp{0:0000}.dat", PDEF_HATCH),
+                new ActorSpec { name = "Hatch", type = 1, pdef = PDEF_HATCH, com_title = "Hatch" });
             int down = hatch.Reply("Climb down.", -1, CellarScript().ToArray());
             int leave = hatch.Reply("Leave it shut.");
             hatch.Schedule("Shut", 0, 0, -2, -1, 0, hatch.Conversation("Hatch", "A hatch in the floor, steps going down into the dark.", down, leave));
-            WriteActor(string.Format(@"univ\scen\components\icomp{0:0000}.dat", PDEF_HATCH), hatch);     // numbered by pdef
 
-            ActorSpec stairs = new ActorSpec { name = "Stairway", type = 2, pdef = SLOT_STAIRS, com_title = "Stairway" };
+            ActorSpec stairs = AddActor(string.Format(@"univ\scen\components\dgcomp{0:000}.dat", SLOT_STAIRS),
+                new ActorSpec { name = "Stairway", type = 2, pdef = SLOT_STAIRS, com_title = "Stairway" });
             int up = stairs.Reply("Climb up.", -1, Script("map", "change", 1, PDEF_HATCH));
             int stay = stairs.Reply("Stay down here.");
             stairs.Schedule("Steps", 0, 0, -2, -1, 0, stairs.Conversation("Stairway", "Stone steps lead up to the hall.", up, stay));
-            WriteActor(string.Format(@"univ\scen\components\dgcomp{0:000}.dat", SLOT_STAIRS), stairs);
+        }
+
+        static string ActFile(int n)
+        {
+            return string.Format(@"univ\scen\actors\act{0:000}.dat", n);
         }
 
         // One building of the set: a w×h box walled with posts every 2 units, a door in the middle of

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Microsoft.DirectX;
 using RPGView;
 
 namespace DataGen
@@ -11,7 +10,7 @@ namespace DataGen
         public const string UNIV = @".\univ\";
 
         // Component kinds of builds\cp_comp.dat, by index.
-        public const int CI_WALL = 0, CI_GATE = 1, CI_DOOR = 2, CI_SPOT = 3, CI_HATCH = 4;
+        public const int CI_WALL = 0, CI_GATE = 1, CI_STALL = 2, CI_DOOR = 3, CI_SPOT = 4, CI_HATCH = 5;
         // CompleteDG puts component 45 at a generated dungeon's entry as its stairway.
         public const int CI_STAIRS = 45;
 
@@ -21,14 +20,14 @@ namespace DataGen
             public int pass;
             public float sx = 1, sy = 1, sz = 2;
             public List<string> anims = new List<string>();
-            public List<Vector3> acc = new List<Vector3>();     // access points, from the component's origin
+            public List<float[]> acc = new List<float[]>();     // access points (x, y), from its origin
         }
 
         class Placed
         {
             public int ci, pdef1 = -1, pdef2, pdef3;
-            public List<Vector3> acc = new List<Vector3>();     // access points, on the map
             public float x, y, rz;
+            public List<float[]> acc = new List<float[]>();     // access points (x, y)
         }
 
         class Room
@@ -56,11 +55,12 @@ namespace DataGen
 
         static List<Comp> comps = new List<Comp>
         {
-            // One access point each for the dungeon's pieces: an actor leaving a component stands on its first.
-            new Comp { name = "wall", model = "wall.vel", acc = { new Vector3(1, 0, 0) } },
+            // The dungeon's pieces have an access point each: an actor leaving a component stands on its first.
+            new Comp { name = "wall", model = "wall.vel", acc = { new float[] { 1, 0 } } },
             new Comp { name = "gate", model = "gate.vel", pass = 1 },
-            new Comp { name = "cellar door", model = "door.vel", pass = 1, acc = { new Vector3(1, 0, 0) } },
-            new Comp { name = "enemy spot", model = "spot.vel", pass = 1, acc = { new Vector3(1, 0, 0) } },
+            new Comp { name = "stall", model = "stall.vel" },
+            new Comp { name = "cellar door", model = "door.vel", pass = 1, acc = { new float[] { 1, 0 } } },
+            new Comp { name = "enemy spot", model = "spot.vel", pass = 1, acc = { new float[] { 1, 0 } } },
             new Comp { name = "hatch", model = "hatch.vel", pass = 1 },
         };
 
@@ -73,6 +73,7 @@ namespace DataGen
             Text(@"univ\models\person.vel", "mesh body 0 0 1 1\nmesh head 0 0 1.8 0.4\njoint 0 0 1\njoint 0 0 1.8\ntexture skin\n");
             Text(@"univ\models\furniture\wall.vel", "mesh wall 0 0 1 1\n");
             Text(@"univ\models\furniture\gate.vel", "mesh gate 0 0 1 1\n");
+            Text(@"univ\models\furniture\stall.vel", "mesh stall 0 0 1 1\n");
             Text(@"univ\anims\stand.spot", "actor 1 40\n");
             Text(@"univ\anims\walk.spot", "actor 2 10\n");
 
@@ -84,18 +85,21 @@ namespace DataGen
             for (int y = 0; y <= 20; y += 2)
                 if (y < 7 || y > 13)
                     town.bc.Add(new Placed { ci = CI_WALL, x = 20, y = y });
-            town.bc.Add(new Placed { ci = CI_GATE, x = 2, y = 10, pdef1 = 1 });
-            town.bc.Add(new Placed { ci = CI_HATCH, x = 34, y = 10, pdef1 = PDEF_HATCH, acc = { new Vector3(32, 10, 0) } });
+            town.bc.Add(new Placed { ci = CI_GATE, x = 2, y = 10, pdef1 = 1, acc = { new float[] { 4, 10 } } });
+            // Tomas's market stall (issue 6): he stands at its access point.
+            town.bc.Add(new Placed { ci = CI_STALL, x = 10, y = 16, pdef1 = 10, acc = { new float[] { 10, 14 } } });
+            // The hatch down to the cellar (issue 13).
+            town.bc.Add(new Placed { ci = CI_HATCH, x = 34, y = 10, pdef1 = PDEF_HATCH, acc = { new float[] { 32, 10 } } });
             maps.Add(town);
 
             Map forest = new Map { file = "forest.ma2", name = "Forest" };
             forest.room.Add(new Room { name = "Clearing", x1 = 0, y1 = 0, x2 = 30, y2 = 30 });
-            forest.bc.Add(new Placed { ci = CI_GATE, x = 15, y = 2, pdef1 = 1 });
+            forest.bc.Add(new Placed { ci = CI_GATE, x = 15, y = 2, pdef1 = 1, acc = { new float[] { 15, 4 } } });
             maps.Add(forest);
 
             while (comps.Count < CI_STAIRS)
                 comps.Add(new Comp { name = "spare", model = "wall.vel" });
-            comps.Add(new Comp { name = "stairs", model = "stairs.vel", pass = 1, acc = { new Vector3(2, 0, 0) } });
+            comps.Add(new Comp { name = "stairs", model = "stairs.vel", pass = 1, acc = { new float[] { 2, 0 } } });
 
             using (BinaryWriter w = Bin(@"univ\builds\cp_comp.dat"))
             {
@@ -134,12 +138,16 @@ namespace DataGen
                 WriteMap(m);
         }
 
-        static void WriteAcc(BinaryWriter w, List<Vector3> acc)
+        // Access points (x, y), on the floor.
+        static void WriteAcc(BinaryWriter w, List<float[]> acc)
         {
             w.Write(acc.Count);
-            foreach (Vector3 v in acc)
-                foreach (float f in new[] { v.X, v.Y, v.Z })
-                    w.Write(f);
+            foreach (float[] a in acc)
+            {
+                w.Write(a[0]);
+                w.Write(a[1]);
+                w.Write(0f);
+            }
         }
 
         // A door at (x, y) between rooms a and b.
