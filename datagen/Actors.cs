@@ -183,7 +183,7 @@ namespace DataGen
         }
 
         // In Scene.InitData's order: act files by number, then icomp, then dgcomp files (each actor has
-        // one variant and no copies, so each file is one actor).
+        // one variant and no copies, so each file is one actor; copies of characters come after all files).
         static void WriteActors()
         {
             List<KeyValuePair<string, ActorSpec>> order = new List<KeyValuePair<string, ActorSpec>>(actors);

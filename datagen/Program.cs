@@ -23,7 +23,9 @@ namespace DataGen
             Combat();
             Talk();
             WriteItems();
+            Dungeon();
             WriteActors();
+            WriteJobs();
             Console.WriteLine("Sample game written to " + root);
         }
 

@@ -10,7 +10,9 @@ namespace DataGen
         public const string UNIV = @".\univ\";
 
         // Component kinds of builds\cp_comp.dat, by index.
-        public const int CI_WALL = 0, CI_GATE = 1, CI_STALL = 2, CI_BENCH = 4;
+        public const int CI_WALL = 0, CI_GATE = 1, CI_STALL = 2, CI_BENCH = 4, CI_DOOR = 5, CI_SPOT = 6, CI_HATCH = 7;
+        // CompleteDG puts component 45 at a generated dungeon's entry as its stairway.
+        public const int CI_STAIRS = 45;
 
         // pdef1 of the town's stalls and workbench (issue 5).
         public const int PDEF_MIRA_STALL = 500, PDEF_BENCH = 501, PDEF_TOM_STALL = 503;
@@ -21,6 +23,7 @@ namespace DataGen
             public int pass;
             public float sx = 1, sy = 1, sz = 2;
             public List<string> anims = new List<string>();
+            public List<float[]> acc = new List<float[]>();     // access points (x, y), from its origin
         }
 
         class Placed
@@ -55,11 +58,15 @@ namespace DataGen
 
         static List<Comp> comps = new List<Comp>
         {
-            new Comp { name = "wall", model = "wall.vel" },
+            // The dungeon's pieces have an access point each: an actor leaving a component stands on its first.
+            new Comp { name = "wall", model = "wall.vel", acc = { new float[] { 1, 0 } } },
             new Comp { name = "gate", model = "gate.vel", pass = 1 },
             new Comp { name = "stall", model = "stall.vel", pass = 1 },
             new Comp { name = "post", model = "post.vel", pass = 1 },
             new Comp { name = "workbench", model = "workbench.vel", pass = 1 },
+            new Comp { name = "cellar door", model = "door.vel", pass = 1, acc = { new float[] { 1, 0 } } },
+            new Comp { name = "enemy spot", model = "spot.vel", pass = 1, acc = { new float[] { 1, 0 } } },
+            new Comp { name = "hatch", model = "hatch.vel", pass = 1 },
         };
 
         static List<Map> maps = new List<Map>();
@@ -93,6 +100,8 @@ namespace DataGen
             town.bc.Add(new Placed { ci = CI_STALL, x = 12, y = 7, pdef1 = PDEF_MIRA_STALL, acc = { new float[] { 11, 7 } } });
             town.bc.Add(new Placed { ci = CI_BENCH, x = 15, y = 4, pdef1 = PDEF_BENCH, acc = { new float[] { 14, 4 } } });
             town.bc.Add(new Placed { ci = CI_STALL, x = 17, y = 6, pdef1 = PDEF_TOM_STALL, acc = { new float[] { 17, 7 } } });
+            // The hatch down to the cellar (issue 13).
+            town.bc.Add(new Placed { ci = CI_HATCH, x = 34, y = 10, pdef1 = PDEF_HATCH, acc = { new float[] { 32, 10 } } });
             maps.Add(town);
 
             Map forest = new Map { file = "forest.ma2", name = "Forest" };
@@ -105,6 +114,9 @@ namespace DataGen
             outskirts.room.Add(new Room { name = "Field", x1 = 0, y1 = 0, x2 = 30, y2 = 30 });
             outskirts.bc.Add(new Placed { ci = comps.FindIndex(c => c.name == "post"), x = 15, y = 20, rz = -1.57f, pdef1 = 20, acc = { new float[] { 15, 19 } } });
             maps.Add(outskirts);
+            while (comps.Count < CI_STAIRS)
+                comps.Add(new Comp { name = "spare", model = "wall.vel" });
+            comps.Add(new Comp { name = "stairs", model = "stairs.vel", pass = 1, acc = { new float[] { 2, 0 } } });
 
             using (BinaryWriter w = Bin(@"univ\builds\cp_comp.dat"))
             {
@@ -123,7 +135,7 @@ namespace DataGen
                     w.Write(c.sx);
                     w.Write(c.sy);
                     w.Write(c.sz);
-                    w.Write(0);                 // accuracy points
+                    WriteAcc(w, c.acc);
                     w.Write(0);                 // spot 2 target count
                 }
             }
@@ -141,6 +153,18 @@ namespace DataGen
 
             foreach (Map m in maps)
                 WriteMap(m);
+        }
+
+        // Access points (x, y), on the floor.
+        static void WriteAcc(BinaryWriter w, List<float[]> acc)
+        {
+            w.Write(acc.Count);
+            foreach (float[] a in acc)
+            {
+                w.Write(a[0]);
+                w.Write(a[1]);
+                w.Write(0f);
+            }
         }
 
         // A door at (x, y) between rooms a and b.
@@ -178,13 +202,7 @@ namespace DataGen
                     w.Write(true);                  // visible at start
                     w.Write(0);                     // improvement
                     w.Write(false);                 // removes wall
-                    w.Write(p.acc.Count);           // access points
-                    foreach (float[] a in p.acc)
-                    {
-                        w.Write(a[0]);
-                        w.Write(a[1]);
-                        w.Write(0f);
-                    }
+                    WriteAcc(w, p.acc);
                     w.Write(false);
                     w.Write(false);
                     w.Write(false);
