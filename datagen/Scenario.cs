@@ -4,7 +4,7 @@ using RPGView;
 
 namespace DataGen
 {
-    // The scenario (univ\scen\): its info with start points, option and cheat, the player's spots and quests.
+    // The scenario (univ\scen\): its info with start points, option and cheat, the player's spots (quests: Quests.cs).
     static partial class Program
     {
         public const string SCEN = @".\univ\scen\";
@@ -53,11 +53,6 @@ namespace DataGen
                 w.Write(2);
                 w.Write("stand.spot");                  // def_stand
                 w.Write("walk.spot");                   // def_walk
-            }
-
-            using (BinaryWriter w = Bin(@"univ\scen\quests\quests.dat"))
-            {
-                w.Write(0);
             }
         }
     }

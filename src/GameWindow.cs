@@ -57,6 +57,7 @@ namespace RPGView
             status.Visible = false;
             Controls.Add(gi.img);
             Controls.Add(status);
+            InitNotes();
 
             timer.Interval = 40;
             timer.Tick += new EventHandler(TimerTick);
@@ -246,6 +247,7 @@ namespace RPGView
         public void BackToMenu(string word)
         {
             timer.Stop();
+            HideNotes();
             scene = null;
             if (device != null)
                 device.Dispose();
@@ -266,7 +268,7 @@ namespace RPGView
         {
             if (scene == null)
                 return;
-            if (!scene.pause_game)
+            if (!scene.pause_game && !QuestOpen())
                 scene.Tick(1);
             if (scene.fade_timer > 0)
                 scene.fade_timer--;
@@ -274,6 +276,7 @@ namespace RPGView
                 scene.fade_timer++;
             if (ReadMessages())
                 return;
+            ShowNotes();
 
             SetCamera();
             device.Clear(ClearFlags.Target | ClearFlags.ZBuffer, Color.Black, 1f, 0);
@@ -378,7 +381,7 @@ namespace RPGView
             if (scene == null)
                 return;
             scene.p.l_mouse = true;
-            if (PanelClick(x, y))
+            if (TipClick(x, y) || PanelClick(x, y))
                 return;
             Pick(x, y);
             // the floor point: the near-far ray meets z = ground_Z

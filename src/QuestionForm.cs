@@ -110,7 +110,8 @@ namespace RPGView
                     ostr = ostr.Replace("<", "").Replace(">", "");
                     if (cline - cline2 < 4) cline = cline2 + 4;
                     if (File.Exists(sresp_dir + "quests\\img\\" + ostr)) {
-                        pimg = Image.FromFile(sresp_dir + "quests\\img\\" + ostr);
+                        // GDI+ takes the path as it is: under Mono backslashes must become slashes.
+                        pimg = Image.FromFile((sresp_dir + "quests\\img\\" + ostr).Replace('\\', Path.DirectorySeparatorChar));
                         g.DrawImage(pimg, 10, (cline + 1) * hstep);
                         // Disposed right after drawing so the image file is not held open.
                         pimg.Dispose();

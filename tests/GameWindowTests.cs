@@ -55,6 +55,9 @@ namespace RPGView.Tests
             Click(w.gi.ascen.start[0].name);
             Click("New game");
             Assert.True(w.scene != null, w.menu_word);
+            // the start tips pause the game until their Next/Close label is clicked
+            while (w.scene.tip_disp.visible)
+                w.MouseDownAt(w.scene.tip_disp.td[14].x + 5, w.scene.tip_disp.td[14].y + 5);
             Frames(10);
         }
 

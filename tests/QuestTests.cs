@@ -1,0 +1,212 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using DirXObjects;
+using Microsoft.DirectX;
+using Xunit;
+
+namespace RPGView.Tests
+{
+    // Tips, quests, ideas and floating messages of the sample game, through the game window: the
+    // start tips, the elder in the town square (quest 0 by his replies), the idea while the quest runs.
+    public class QuestTests : IDisposable
+    {
+        string old_dir = Directory.GetCurrentDirectory();
+        string dir;
+        GameWindow w;
+
+        public QuestTests()
+        {
+            dir = SampleData.CopyToTemp();
+            w = new GameWindow(dir);
+        }
+
+        public void Dispose()
+        {
+            w.Dispose();
+            Directory.SetCurrentDirectory(old_dir);
+            Directory.Delete(dir, true);
+        }
+
+        void Click(string text)
+        {
+            MenuRow r = w.rows.Find(x => x.act != null && x.text.Trim().EndsWith(text));
+            w.MenuClick(r.rect.X + 5, r.rect.Y + 5);
+        }
+
+        void NewGame()
+        {
+            Click(w.gi.univ[0].name);
+            Click(w.gi.univ[0].scen[0].name);
+            Click(w.gi.ascen.start[0].name);
+            Click("New game");
+            Assert.True(w.scene != null, w.menu_word);
+            Frames(10);
+        }
+
+        void Frames(int n)
+        {
+            for (int i = 0; i < n; i++)
+                w.Frame();
+        }
+
+        void ClickAt(int x, int y)
+        {
+            w.MouseMoveAt(x, y);
+            w.MouseDownAt(x, y);
+            w.MouseUpAt();
+        }
+
+        // the tip's Next/Close label
+        void ClickTip()
+        {
+            TextData b = w.scene.tip_disp.td[14];
+            ClickAt(b.x + 5, b.y + 5);
+        }
+
+        // game time in its steps (200 a minute)
+        int Clock()
+        {
+            return (w.scene.time.h * 60 + w.scene.time.m) * 200 + w.scene.time.s;
+        }
+
+        // clicks the elder, then his reply
+        void Talk(string reply)
+        {
+            ActorInfo e = w.scene.ac.Find(a => a.pers.name == "Elder");
+            Vector3 j = new Vector3(0, 0, 0);
+            j.TransformCoordinate(e.mod.JointPos(0) * Matrix.RotationZ(e.amc.Rot.Z) * Matrix.Translation(e.amc.Trans));
+            Vector3 s = Vector3.TransformCoordinate(j, w.device.Transform.View * w.device.Transform.Projection);
+            ClickAt((int)((s.X + 1) / 2 * w.device.Viewport.Width), (int)((1 - s.Y) / 2 * w.device.Viewport.Height));
+            for (int i = 0; i < 100 && !w.scene.com_disp.visible; i++)
+                w.Frame();
+            DisplayLine r = w.scene.com_disp.ld.Find(l => l.kind == 2 && l.text == reply);
+            Assert.True(r != null, "no reply " + reply);
+            ClickAt(r.x + 5, r.y + 5);
+        }
+
+        // frames until a quest text is open
+        QuestionForm QuestText()
+        {
+            for (int i = 0; i < 100 && !w.QuestOpen(); i++)
+                w.Frame();
+            Assert.True(w.QuestOpen(), "no quest text");
+            return w.quest_form;
+        }
+
+        void CloseQuestText()
+        {
+            w.quest_form.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            Frames(1);
+        }
+
+        // new game with the start tips clicked away
+        void Start()
+        {
+            NewGame();
+            ClickTip();
+            ClickTip();
+            Frames(20);
+        }
+
+        // the quest taken from the elder, its text closed
+        void TakeQuest()
+        {
+            Talk("I will look into it.");
+            QuestText();
+            CloseQuestText();
+        }
+
+        [Fact]
+        public void StartTipPausesTheGameUntilItsLabelIsClickedThenTheNextTipShows()
+        {
+            NewGame();
+            int t = Clock();
+            Assert.True(w.scene.tip_disp.visible);
+            Assert.Equal("Welcome to the sample game.", w.scene.tip_disp.td[0].text);
+            Assert.True(w.scene.pause_game);
+            Frames(100);
+            Assert.Equal(t, Clock());
+
+            ClickTip();
+            Assert.False(w.scene.pause_game);
+            Assert.Equal("Click a person to talk.", w.scene.tip_disp.td[0].text);
+            Assert.Equal("Close", w.scene.tip_disp.td[14].text);
+            Frames(100);
+            Assert.True(Clock() > t);
+
+            ClickTip();
+            Assert.False(w.scene.tip_disp.visible);
+            Assert.Equal(-1, w.scene.p.tip_showing);
+        }
+
+        [Fact]
+        public void ElderStartsAndFinishesTheQuestWithItsTextsAndEndScripts()
+        {
+            Start();
+            Talk("I will look into it.");
+            QuestionForm f = QuestText();
+            Assert.Equal("The howling\n" + w.scene.p.quest[0].text1, f.q_txt);
+            Assert.NotNull(f.pimg);                 // the <elder.png> of the text, from quests\img\
+            Assert.Equal(-1, w.scene.show_quest);
+            int t = Clock();
+            Frames(100);
+            Assert.Equal(t, Clock());             // the game waits while the text is open
+            CloseQuestText();
+            Assert.False(w.QuestOpen());
+
+            Frames(20);
+            Talk("The forest is quiet now.");
+            f = QuestText();
+            Assert.Equal("The howling\n" + w.scene.p.quest[0].text2, f.q_txt);
+            Assert.Equal(3, w.scene.p.quest[0].phase);
+            Frames(1);
+            Assert.Equal("The elder gives you his blessing.", w.last_message);
+        }
+
+        [Fact]
+        public void IdeaComesUpWhileTheQuestRuns()
+        {
+            Start();
+            Frames(80);
+            Assert.DoesNotContain("Idea:", w.notes.Text);
+            TakeQuest();
+            Frames(40);
+            Assert.Contains("Idea: The howling came from the forest.", w.notes.Text);
+            Assert.False(w.scene.p.idea.is_new);
+        }
+
+        [Fact]
+        public void FloatingMessageShowsOnceAndGoes()
+        {
+            Start();
+            TakeQuest();
+            Frames(20);
+            Talk("The forest is quiet now.");
+            Frames(1);
+            Assert.Contains("The elder nods.", w.notes.Text);
+            Assert.DoesNotContain(w.scene.fm, m => m.text == "The elder nods.");
+            Frames(100);
+            Assert.DoesNotContain("The elder nods.", w.notes.Text);
+        }
+
+        [Fact]
+        public void GameLoadedFromTheMenuIsNotLeftPausedByTheStartTip()
+        {
+            NewGame();
+            ClickTip();
+            ClickTip();
+            w.KeyAt(Keys.F5);
+            w.KeyAt(Keys.Escape);
+            Click("Slot 1");
+            Click("Load game");
+            Assert.True(w.scene != null, w.menu_word);
+            // the new scene showed the start tip again; the loaded states hide it
+            Assert.False(w.scene.tip_disp.visible);
+            int t = Clock();
+            Frames(100);
+            Assert.True(Clock() > t);
+        }
+    }
+}
