@@ -24,6 +24,7 @@ namespace DataGen
             Talk();
             WriteItems();
             Dungeon();
+            Quests();
             WriteActors();
             WriteJobs();
             Console.WriteLine("Sample game written to " + root);

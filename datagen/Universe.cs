@@ -10,7 +10,7 @@ namespace DataGen
         public const string UNIV = @".\univ\";
 
         // Component kinds of builds\cp_comp.dat, by index.
-        public const int CI_WALL = 0, CI_GATE = 1, CI_STALL = 2, CI_BENCH = 4, CI_DOOR = 5, CI_SPOT = 6, CI_HATCH = 7;
+        public const int CI_WALL = 0, CI_GATE = 1, CI_STALL = 2, CI_BENCH = 4, CI_DOOR = 5, CI_SPOT = 6, CI_HATCH = 7, CI_STOOL = 8;
         // CompleteDG puts component 45 at a generated dungeon's entry as its stairway.
         public const int CI_STAIRS = 45;
 
@@ -67,6 +67,7 @@ namespace DataGen
             new Comp { name = "cellar door", model = "door.vel", pass = 1, acc = { new float[] { 1, 0 } } },
             new Comp { name = "enemy spot", model = "spot.vel", pass = 1, acc = { new float[] { 1, 0 } } },
             new Comp { name = "hatch", model = "hatch.vel", pass = 1 },
+            new Comp { name = "stool", model = "stool.vel", pass = 1 },
         };
 
         static List<Map> maps = new List<Map>();
@@ -81,6 +82,7 @@ namespace DataGen
             Text(@"univ\models\furniture\stall.vel", "mesh stall 0 0 1 1\n");
             Text(@"univ\models\furniture\post.vel", "mesh post 0 0 1 0.3\n");
             Text(@"univ\models\furniture\workbench.vel", "mesh bench 0 0 0.5 1\n");
+            Text(@"univ\models\furniture\stool.vel", "mesh stool 0 0 0.5 0.5\n");
             Text(@"univ\anims\stand.spot", "actor 1 40\n");
             Text(@"univ\anims\walk.spot", "actor 2 10\n");
 
@@ -102,6 +104,8 @@ namespace DataGen
             town.bc.Add(new Placed { ci = CI_STALL, x = 17, y = 6, pdef1 = PDEF_TOM_STALL, acc = { new float[] { 17, 7 } } });
             // The hatch down to the cellar (issue 13).
             town.bc.Add(new Placed { ci = CI_HATCH, x = 34, y = 10, pdef1 = PDEF_HATCH, acc = { new float[] { 32, 10 } } });
+            // The elder's stool (issue 10: pdef1 40).
+            town.bc.Add(new Placed { ci = CI_STOOL, x = 4, y = 3, pdef1 = 40, acc = { new float[] { 4, 4 } } });
             maps.Add(town);
 
             Map forest = new Map { file = "forest.ma2", name = "Forest" };

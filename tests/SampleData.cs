@@ -48,6 +48,13 @@ namespace RPGView.Tests
             return gi;
         }
 
+        // The start tips pause the game until their Next/Close label is clicked.
+        public static void ClickTipsAway(GameWindow w)
+        {
+            while (w.scene != null && w.scene.tip_disp.visible)
+                w.MouseDownAt(w.scene.tip_disp.td[14].x + 5, w.scene.tip_disp.td[14].y + 5);
+        }
+
         public static Scene NewGame(int start = 0)
         {
             GameInfo gi = Load(start);

@@ -22,6 +22,7 @@ namespace RPGView.Tests
             w.MenuClick(Row(w.gi.univ[0].scen[0].name).X, Row(w.gi.univ[0].scen[0].name).Y);
             w.MenuClick(Row(w.gi.ascen.start[0].name).X, Row(w.gi.ascen.start[0].name).Y);
             w.MenuClick(Row("New game").X, Row("New game").Y);
+            SampleData.ClickTipsAway(w);
             Assert.True(w.scene != null, w.menu_word);
             Frames(20);
         }
