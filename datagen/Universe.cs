@@ -10,7 +10,7 @@ namespace DataGen
         public const string UNIV = @".\univ\";
 
         // Component kinds of builds\cp_comp.dat, by index.
-        public const int CI_WALL = 0, CI_GATE = 1;
+        public const int CI_WALL = 0, CI_GATE = 1, CI_RING = 2;
 
         class Comp
         {
@@ -54,6 +54,7 @@ namespace DataGen
         {
             new Comp { name = "wall", model = "wall.vel" },
             new Comp { name = "gate", model = "gate.vel", pass = 1 },
+            new Comp { name = "ring", model = "ring.vel", pass = 1 },
         };
 
         static List<Map> maps = new List<Map>();
@@ -65,6 +66,7 @@ namespace DataGen
             Text(@"univ\models\person.vel", "mesh body 0 0 1 1\nmesh head 0 0 1.8 0.4\njoint 0 0 1\njoint 0 0 1.8\ntexture skin\n");
             Text(@"univ\models\furniture\wall.vel", "mesh wall 0 0 1 1\n");
             Text(@"univ\models\furniture\gate.vel", "mesh gate 0 0 1 1\n");
+            Text(@"univ\models\furniture\ring.vel", "mesh ring 0 0 1 1\n");
             Text(@"univ\anims\stand.spot", "actor 1 40\n");
             Text(@"univ\anims\walk.spot", "actor 2 10\n");
 
@@ -77,6 +79,9 @@ namespace DataGen
                 if (y < 7 || y > 13)
                     town.bc.Add(new Placed { ci = CI_WALL, x = 20, y = y });
             town.bc.Add(new Placed { ci = CI_GATE, x = 2, y = 10, pdef1 = 1, acc = { new float[] { 4, 10 } } });
+            // The duel ring (issue 9): Dorn waits at its access point; duels are fought along the ring's
+            // rotated y axis, here west (Wren) to east (Dorn).
+            town.bc.Add(new Placed { ci = CI_RING, x = 12, y = 4, rz = -1.57f, pdef1 = RING, acc = { new float[] { 12, 6 } } });
             maps.Add(town);
 
             Map forest = new Map { file = "forest.ma2", name = "Forest" };

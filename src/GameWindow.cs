@@ -284,7 +284,7 @@ namespace RPGView
                 scene.gm.disp.Draw(device);
             device.EndScene();
             device.Present();
-            status.Text = last_message;
+            status.Text = DuelStatus() + last_message;
         }
 
         // Empties scene.p.im; true when the game ended (back on the menu).
@@ -308,6 +308,9 @@ namespace RPGView
                     case 7:
                         last_message = im[i].msg;
                         break;
+                    case 5:
+                        SceneMessage(im[i].ind);
+                        break;
                     default:
                         // other kinds come with later issues
                         break;
@@ -323,6 +326,8 @@ namespace RPGView
         // surface as the floor).
         void SetCamera()
         {
+            if (DuelCamera())
+                return;
             Vector3 at = scene.p.amc.Trans + new Vector3(0, 0, -1);
             float rot = scene.p.amc.Rot.Z;
             Vector3 eye = at + new Vector3(-8 * (float)Math.Cos(rot), -8 * (float)Math.Sin(rot), -6);
@@ -404,6 +409,8 @@ namespace RPGView
                     Close();
                 return;
             }
+            if (DuelKey(key))
+                return;
             if (key == Keys.F5)
             {
                 Directory.CreateDirectory(gi.ascen.dir + @"saves\");
