@@ -25,6 +25,7 @@ namespace DataGen
             WriteItems();
             Dungeon();
             Quests();
+            Duel();
             WriteActors();
             WriteJobs();
             Console.WriteLine("Sample game written to " + root);

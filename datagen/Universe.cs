@@ -10,7 +10,7 @@ namespace DataGen
         public const string UNIV = @".\univ\";
 
         // Component kinds of builds\cp_comp.dat, by index.
-        public const int CI_WALL = 0, CI_GATE = 1, CI_STALL = 2, CI_BENCH = 4, CI_DOOR = 5, CI_SPOT = 6, CI_HATCH = 7, CI_STOOL = 8;
+        public const int CI_WALL = 0, CI_GATE = 1, CI_STALL = 2, CI_BENCH = 4, CI_DOOR = 5, CI_SPOT = 6, CI_HATCH = 7, CI_STOOL = 8, CI_RING = 9;
         // CompleteDG puts component 45 at a generated dungeon's entry as its stairway.
         public const int CI_STAIRS = 45;
 
@@ -68,6 +68,7 @@ namespace DataGen
             new Comp { name = "enemy spot", model = "spot.vel", pass = 1, acc = { new float[] { 1, 0 } } },
             new Comp { name = "hatch", model = "hatch.vel", pass = 1 },
             new Comp { name = "stool", model = "stool.vel", pass = 1 },
+            new Comp { name = "ring", model = "ring.vel", pass = 1 },
         };
 
         static List<Map> maps = new List<Map>();
@@ -83,6 +84,7 @@ namespace DataGen
             Text(@"univ\models\furniture\post.vel", "mesh post 0 0 1 0.3\n");
             Text(@"univ\models\furniture\workbench.vel", "mesh bench 0 0 0.5 1\n");
             Text(@"univ\models\furniture\stool.vel", "mesh stool 0 0 0.5 0.5\n");
+            Text(@"univ\models\furniture\ring.vel", "mesh ring 0 0 1 1\n");
             Text(@"univ\anims\stand.spot", "actor 1 40\n");
             Text(@"univ\anims\walk.spot", "actor 2 10\n");
 
@@ -106,6 +108,9 @@ namespace DataGen
             town.bc.Add(new Placed { ci = CI_HATCH, x = 34, y = 10, pdef1 = PDEF_HATCH, acc = { new float[] { 32, 10 } } });
             // The elder's stool (issue 10: pdef1 40).
             town.bc.Add(new Placed { ci = CI_STOOL, x = 4, y = 3, pdef1 = 40, acc = { new float[] { 4, 4 } } });
+            // The duel ring (issue 9): Dorn waits at its access point; duels are fought along the ring's
+            // rotated y axis, here west (Wren) to east (Dorn). It stands in the hall.
+            town.bc.Add(new Placed { ci = CI_RING, x = 28, y = 15, rz = -1.57f, pdef1 = RING, acc = { new float[] { 28, 17 } } });
             maps.Add(town);
 
             Map forest = new Map { file = "forest.ma2", name = "Forest" };

@@ -287,7 +287,7 @@ namespace RPGView
                 scene.gm.disp.Draw(device);
             device.EndScene();
             device.Present();
-            status.Text = last_message;
+            status.Text = DuelStatus() + last_message;
         }
 
         // Empties scene.p.im; true when the game ended (back on the menu).
@@ -325,6 +325,7 @@ namespace RPGView
                         // MP3 (-3) is the duel's view
                         if (im[i].ind != (int)StandardActionType.MP3)
                             TalkMessage(im[i]);
+                        SceneMessage(im[i].ind);
                         break;
                     default:
                         // other kinds come with later issues
@@ -341,6 +342,8 @@ namespace RPGView
         // surface as the floor).
         void SetCamera()
         {
+            if (DuelCamera())
+                return;
             Vector3 at = scene.p.amc.Trans + new Vector3(0, 0, -1);
             float rot = scene.p.amc.Rot.Z;
             Vector3 eye = at + new Vector3(-8 * (float)Math.Cos(rot), -8 * (float)Math.Sin(rot), -6);
@@ -422,6 +425,8 @@ namespace RPGView
                     Close();
                 return;
             }
+            if (DuelKey(key))
+                return;
             CombatKey(key);
             if (key == Keys.F5)
             {
