@@ -10,7 +10,7 @@ namespace DataGen
         public const string UNIV = @".\univ\";
 
         // Component kinds of builds\cp_comp.dat, by index.
-        public const int CI_WALL = 0, CI_GATE = 1;
+        public const int CI_WALL = 0, CI_GATE = 1, CI_POST = 2;
 
         class Comp
         {
@@ -54,6 +54,7 @@ namespace DataGen
         {
             new Comp { name = "wall", model = "wall.vel" },
             new Comp { name = "gate", model = "gate.vel", pass = 1 },
+            new Comp { name = "post", model = "post.vel", pass = 1 },
         };
 
         static List<Map> maps = new List<Map>();
@@ -65,6 +66,7 @@ namespace DataGen
             Text(@"univ\models\person.vel", "mesh body 0 0 1 1\nmesh head 0 0 1.8 0.4\njoint 0 0 1\njoint 0 0 1.8\ntexture skin\n");
             Text(@"univ\models\furniture\wall.vel", "mesh wall 0 0 1 1\n");
             Text(@"univ\models\furniture\gate.vel", "mesh gate 0 0 1 1\n");
+            Text(@"univ\models\furniture\post.vel", "mesh post 0 0 1 0.3\n");
             Text(@"univ\anims\stand.spot", "actor 1 40\n");
             Text(@"univ\anims\walk.spot", "actor 2 10\n");
 
@@ -77,6 +79,9 @@ namespace DataGen
                 if (y < 7 || y > 13)
                     town.bc.Add(new Placed { ci = CI_WALL, x = 20, y = y });
             town.bc.Add(new Placed { ci = CI_GATE, x = 2, y = 10, pdef1 = 1, acc = { new float[] { 4, 10 } } });
+            // The carter's places (WorldMap.cs): by day in the square, from 8:00 in the hall.
+            town.bc.Add(new Placed { ci = CI_POST, x = 10, y = 14, pdef1 = PDEF_CARTER_SQUARE, acc = { new float[] { 10, 13 } } });
+            town.bc.Add(new Placed { ci = CI_POST, x = 32, y = 10, pdef1 = PDEF_CARTER_HALL, acc = { new float[] { 31, 10 } } });
             maps.Add(town);
 
             Map forest = new Map { file = "forest.ma2", name = "Forest" };

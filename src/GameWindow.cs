@@ -284,6 +284,7 @@ namespace RPGView
                 scene.gm.disp.Draw(device);
             device.EndScene();
             device.Present();
+            MapStatus();
             status.Text = last_message;
         }
 
@@ -342,7 +343,7 @@ namespace RPGView
 
         public void MouseMoveAt(int x, int y)
         {
-            if (scene == null)
+            if (scene == null || MapMouseMove(x, y))
                 return;
             if (scene.com_disp.visible)
                 scene.FindIteSel(x, y, false);
@@ -360,6 +361,8 @@ namespace RPGView
         // Panels that take a click first; true when one took it.
         bool PanelClick(int x, int y)
         {
+            if (MapClick(x, y))
+                return true;
             if (scene.aspot.disp_visible && InSpotPanel(x, y))
             {
                 scene.aspot.FindOptSel(x, y, true, true);
@@ -395,7 +398,8 @@ namespace RPGView
             scene.MouseUp();
         }
 
-        // F5 saves to slot 1, F9 loads slot 1, Esc goes back to the menu (quits on the menu)
+        // F5 saves to slot 1, F9 loads slot 1, Esc goes back to the menu (quits on the menu); the map's
+        // keys first (GameWindow.Map.cs)
         public void KeyAt(Keys key)
         {
             if (scene == null)
@@ -404,6 +408,8 @@ namespace RPGView
                     Close();
                 return;
             }
+            if (MapKey(key))
+                return;
             if (key == Keys.F5)
             {
                 Directory.CreateDirectory(gi.ascen.dir + @"saves\");

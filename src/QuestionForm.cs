@@ -127,6 +127,13 @@ namespace RPGView
         }
 
 
+        // Only the buttons close the window, so that a wait on closed ends.
+        protected override void OnFormClosing(FormClosingEventArgs e) {
+            if (!closed && e.CloseReason == CloseReason.UserClosing)
+                e.Cancel = true;
+            base.OnFormClosing(e);
+        }
+
         // reaction to input
         private void button1_Click(object sender, EventArgs e) {
             return_but = 1;

@@ -128,12 +128,12 @@ namespace DirXObjects
             dr.Add(new DisplayRectangle(device, 0, y0, width, height, 0.6f, ""));
         }
 
-        // World-map info: site name, description and travel line.
+        // World-map info: td[0] site name or travel line, td[1..5] description (GlobalMapControl.ShowDescrText).
         public void InitDisplayType02(Device device, int width, int height)
         {
             Init(width, height);
-            dr.Add(new DisplayRectangle(device, 5, 5, 305, 95, 0.6f, ""));
-            AddTexts(device, 3, 10, 10);
+            dr.Add(new DisplayRectangle(device, 5, 5, 305, 15 + 6 * LINE_H, 0.6f, ""));
+            AddTexts(device, 6, 10, 10);
         }
 
         // Tip: td[0..13] its text lines, td[14] the Next/Close label, dr[1] its picture.
