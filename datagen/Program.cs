@@ -26,6 +26,7 @@ namespace DataGen
             Dungeon();
             Quests();
             Duel();
+            WorldMap();
             WriteActors();
             WriteJobs();
             Console.WriteLine("Sample game written to " + root);
