@@ -793,7 +793,7 @@ namespace RPGView
 			// is 20. If blocked with blocking_eff 75, that becomes (20 / 100) * 25 = 5. The floor
 			// of 1 means every hit that connects costs health.
 			int dial = you.dval.damage;
-			dial -= you.dval.armor [location];
+			dial -= enemy.dval.armor [location];
 
 			if (blocked) dial = (int)(((float)dial / 100.0f) * (100 - enemy.dval.blocking_eff));
 
