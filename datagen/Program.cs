@@ -24,8 +24,10 @@ namespace DataGen
             Talk();
             WriteItems();
             Dungeon();
+            Extras();
             WriteActors();
             WriteJobs();
+            WriteLanguage();
             Console.WriteLine("Sample game written to " + root);
         }
 

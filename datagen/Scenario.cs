@@ -24,6 +24,8 @@ namespace DataGen
             };
             OptionInfo option = new OptionInfo { name = "Well rested", descr = "Start with full strength.", active = false };
             SCheats cheat = new SCheats { key = 'G', descr = "Gold" };
+            cheat.script.Add(Script("pstat", "+", PS_MONEY, 100));
+            cheat.script.Add(Script("show", "message", 0, 0, "Gold: $100 more."));
 
             using (BinaryWriter w = Bin(@"univ\scen\scenarioinfo.dat"))
             {

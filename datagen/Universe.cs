@@ -102,6 +102,9 @@ namespace DataGen
             town.bc.Add(new Placed { ci = CI_STALL, x = 17, y = 6, pdef1 = PDEF_TOM_STALL, acc = { new float[] { 17, 7 } } });
             // The hatch down to the cellar (issue 13).
             town.bc.Add(new Placed { ci = CI_HATCH, x = 34, y = 10, pdef1 = PDEF_HATCH, acc = { new float[] { 32, 10 } } });
+            // The bard's post (issue 14), beside Tomas's stall, and the town's music.
+            town.bc.Add(new Placed { ci = comps.FindIndex(c => c.name == "post"), x = 15, y = 16, pdef1 = PDEF_BARD_POST, acc = { new float[] { 14, 16 } } });
+            town.music.Add(new MapMusic { fname = TOWN_MUSIC });
             maps.Add(town);
 
             Map forest = new Map { file = "forest.ma2", name = "Forest" };
@@ -147,6 +150,7 @@ namespace DataGen
                 {
                     MapInfo mi = new MapInfo(m.file);
                     mi.mname = m.name;
+                    mi.music.AddRange(m.music);
                     mi.Save(w);
                 }
             }

@@ -403,6 +403,10 @@ namespace RPGView
                 if (tac.tvar[j].desc.trans != "") act.va[j].descr = tac.tvar[j].desc.trans;
                 if (tac.tvar[j].port_name.trans != "") act.va[j].port_name = tac.tvar[j].port_name.trans;
                 if (tac.tvar[j].port_text.trans != "") act.va[j].port_text = tac.tvar[j].port_text.trans;
+                // pers took the variant's name, relation and description when the actor loaded
+                if (j == act.variant && tac.tvar[j].cname.trans != "") act.pers.com_title = act.va[j].com_title;
+                if (j == act.variant && tac.tvar[j].rel.trans != "") act.pers.relation = act.va[j].relation;
+                if (j == act.variant && tac.tvar[j].desc.trans != "") act.pers.descr = act.va[j].descr;
             }
             for (int j = 0; j < tac.tsi.Count; j++)
             {

@@ -129,6 +129,7 @@ namespace RPGView
                     OptionInfo o = gi.ascen.opt[i];
                     AddRow((o.active ? "[x] " : "[ ] ") + o.name, Brushes.White, () => { o.active = !o.active; DrawMenu(); });
                 }
+                LanguageRows();
                 AddRow("", Brushes.Gray, null);
                 AddRow("New game", Brushes.LightGreen, () => StartGame(-1));
                 AddRow("Load game", Brushes.LightGreen, () => StartGame(sel_slot));
@@ -188,6 +189,7 @@ namespace RPGView
             gi.ascen = gi.auniv.scen[n];
             gi.sel_start = -1;
             sel_slot = -1;
+            sel_lang = "";
             menu_word = "";
             DrawMenu();
         }
@@ -227,6 +229,8 @@ namespace RPGView
                 scene = new Scene(device, gi, Bounds.Width, Bounds.Height);
                 // InitData also loads the start map and places the player on the start point.
                 scene.InitData();
+                if (sel_lang != "")
+                    scene.InitLanguage(sel_lang);
                 if (slot != -1)
                     scene.LoadScene(slot);
             }
@@ -252,6 +256,8 @@ namespace RPGView
             device = null;
             menu_word = word;
             status.Visible = false;
+            if (switch_label != null)
+                switch_label.Visible = false;
             gi.img.Visible = true;
             DrawMenu();
         }
@@ -285,6 +291,7 @@ namespace RPGView
             device.EndScene();
             device.Present();
             status.Text = last_message;
+            ShowSwitches();
         }
 
         // Empties scene.p.im; true when the game ended (back on the menu).
@@ -410,7 +417,8 @@ namespace RPGView
             scene.MouseUp();
         }
 
-        // F5 saves to slot 1, F9 loads slot 1, I opens the inventory, Esc goes back to the menu (quits on the menu)
+        // F5 saves to slot 1, F9 loads slot 1, I opens the inventory, Esc goes back to the menu (quits on the menu),
+        // 1 to 9 turn switches on and off, a cheat's letter runs the cheat
         public void KeyAt(Keys key)
         {
             if (scene == null)
@@ -420,6 +428,7 @@ namespace RPGView
                 return;
             }
             CombatKey(key);
+            ExtraKey(key);
             if (key == Keys.F5)
             {
                 Directory.CreateDirectory(gi.ascen.dir + @"saves\");

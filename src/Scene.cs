@@ -1921,8 +1921,16 @@ namespace RPGView
             SkipTime(tm, false);
         }
 
+        /// <summary>
+        /// Loads <scen>\language\<lang>.dat and puts its texts over the loaded ones. It needs the
+        /// actors and the player's lists, so it runs after InitData; clones made later are
+        /// translated by CloneActor.
+        /// </summary>
         public void InitLanguage(string lang)
         {
+            ltrans = new LangTrans(this, scn.auniv.dir, scn.ascen.dir);
+            ltrans.Activate(lang);
+            ltrans.InitiateTranslation();
         }
 
         /// <summary>

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using DirXObjects;
+using Microsoft.DirectX;
+using Xunit;
+
+namespace RPGView.Tests
+{
+    // Language, cheats, switches, sound and music, through the game window on a copy of data/.
+    public class ExtrasTests : IDisposable
+    {
+        string old_dir = Directory.GetCurrentDirectory();
+        string dir;
+        GameWindow w;
+
+        public ExtrasTests()
+        {
+            dir = SampleData.CopyToTemp();
+            w = new GameWindow(dir);
+            Pick(w.gi.univ[0].name);
+            Pick(w.gi.univ[0].scen[0].name);
+            Pick(w.gi.ascen.start[0].name);
+        }
+
+        public void Dispose()
+        {
+            w.Dispose();
+            Directory.SetCurrentDirectory(old_dir);
+            Directory.Delete(dir, true);
+        }
+
+        void Pick(string text)
+        {
+            MenuRow r = w.rows.Find(x => x.act != null && x.text.Trim().EndsWith(text));
+            Assert.True(r != null, "no menu row " + text);
+            w.MenuClick(r.rect.X + 5, r.rect.Y + 5);
+        }
+
+        void NewGame()
+        {
+            Pick("New game");
+            Assert.True(w.scene != null, w.menu_word);
+            Frames(20);
+        }
+
+        void Frames(int n)
+        {
+            for (int i = 0; i < n; i++)
+                w.Frame();
+        }
+
+        ActorInfo Bard()
+        {
+            return w.scene.ac.Find(a => a.pers.name == "Bard");
+        }
+
+        // a click on the bard's head, then the frames the player needs to reach him
+        void TalkToBard()
+        {
+            ActorInfo a = Bard();
+            Matrix m = a.mod.JointPos(a.mod.jo.Count - 1) * Matrix.RotationZ(a.amc.Rot.Z) * Matrix.Translation(a.amc.Trans);
+            Vector3 s = Vector3.TransformCoordinate(Vector3.TransformCoordinate(new Vector3(0, 0, 0), m), w.device.Transform.View * w.device.Transform.Projection);
+            int x = (int)((s.X + 1) / 2 * w.device.Viewport.Width), y = (int)((1 - s.Y) / 2 * w.device.Viewport.Height);
+            w.MouseMoveAt(x, y);
+            w.MouseDownAt(x, y);
+            w.MouseUpAt();
+            for (int i = 0; i < 200 && !w.scene.com_disp.visible; i++)
+                w.Frame();
+        }
+
+        bool Shows(string text)
+        {
+            return w.scene.com_disp.visible && w.scene.com_disp.ld.Exists(l => l.text == text);
+        }
+
+        [Fact]
+        public void TheLanguagePickedOnTheMenuTranslatesTheBardsNameAndLine()
+        {
+            Pick("Deutsch");
+            NewGame();
+            Assert.Equal("Barde", Bard().pers.com_title);
+            TalkToBard();
+            Assert.True(Shows("Barde"));
+            Assert.True(Shows("Willkommen, Reisender! Setz dich und hör ein Lied."));
+            Assert.True(Shows("Auf Wiedersehen."));
+        }
+
+        [Fact]
+        public void TheCheatKeyRunsItsScriptsAndOtherKeysDoNot()
+        {
+            NewGame();
+            StatInfo money = w.scene.p.si.Find(s => s.name == "dollar");
+            w.KeyAt(Keys.H);
+            Assert.Equal(100, (int)money.Val);
+            w.KeyAt(Keys.G);
+            Frames(1);
+            Assert.Equal(200, (int)money.Val);
+            Assert.Equal("Gold: $100 more.", w.last_message);
+
+            // a cheat on a key of the window's own does not run
+            w.gi.ascen.cheat[0].key = 'A';
+            w.KeyAt(Keys.A);
+            Assert.Equal(200, (int)money.Val);
+        }
+
+        [Fact]
+        public void ANumberKeyTurnsTheVisibleSwitchOnAndOff()
+        {
+            NewGame();
+            Assert.Equal("1 Lantern: off", w.switch_label.Text);
+            w.KeyAt(Keys.D1);
+            Frames(1);
+            Assert.True(w.scene.p.swit[0].is_on);
+            Assert.Equal("The lantern is lit.", w.last_message);
+            Assert.Equal("1 Lantern: on", w.switch_label.Text);
+            w.KeyAt(Keys.D1);
+            Frames(1);
+            Assert.False(w.scene.p.swit[0].is_on);
+            Assert.Equal("The lantern is out.", w.last_message);
+
+            // a hidden switch is not listed and takes no key
+            w.scene.p.ac_dummy.ApplyScripts(new List<ScriptInfo> { new ScriptInfo("change", "switch_vis", 0, 0, 0) }, -1);
+            Frames(1);
+            Assert.False(w.switch_label.Visible);
+            w.KeyAt(Keys.D1);
+            Assert.False(w.scene.p.swit[0].is_on);
+        }
+
+        [Fact]
+        public void TheTownsMusicTheLuteAndTheBardsSpokenLineReachTheSoundControl()
+        {
+            NewGame();
+            SoundControl snd = w.scene.snd;
+            Assert.Equal(@".\univ\sounds\town_theme.wav", snd.music_string);
+            Assert.Equal(@".\univ\scen\sounds\lute.wav", snd.bck_string);
+
+            ActorInfo bard = Bard();
+            TalkToBard();
+            Assert.True(Shows("Welcome, traveller! Sit down and hear a song."));
+            Assert.Contains(@".\univ\scen\sounds\bard_greeting.wav", snd.played);
+            Assert.Equal(bard.index, snd.lipsync);
+            Assert.True(bard.mod.anim.lipsync);
+            // lip-sync goes on while the line plays and ends at the frame after its end
+            AudioTrack line = snd.ad[snd.ls_aud_ind];
+            for (int i = 0; i < 100 && bard.mod.anim.lipsync; i++)
+                w.Frame();
+            Assert.False(bard.mod.anim.lipsync);
+            Assert.Equal(-1, snd.lipsync);
+            Assert.Equal(line.Duration, line.CurrentPosition);
+        }
+    }
+}
