@@ -24,6 +24,8 @@ namespace DataGen
             Talk();
             WriteItems();
             Dungeon();
+            Quests();
+            Duel();
             Extras();
             WriteActors();
             WriteJobs();

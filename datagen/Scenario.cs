@@ -4,7 +4,7 @@ using RPGView;
 
 namespace DataGen
 {
-    // The scenario (univ\scen\): its info with start points, option and cheat, the player's spots and quests.
+    // The scenario (univ\scen\): its info with start points, option and cheat, the player's spots (quests: Quests.cs).
     static partial class Program
     {
         public const string SCEN = @".\univ\scen\";
@@ -58,11 +58,6 @@ namespace DataGen
                 w.Write("walk.spot");                   // def_walk
                 w.Write("stand.spot");                  // (unused)
                 w.Write("attack.spot");                 // PCombatInfo.combat_anim
-            }
-
-            using (BinaryWriter w = Bin(@"univ\scen\quests\quests.dat"))
-            {
-                w.Write(0);
             }
         }
     }

@@ -11,8 +11,9 @@ namespace RPGView
         public string sel_lang = "";        // language picked on the menu (<scen>\language\<sel_lang>.dat), "" none
         public Label switch_label;          // the visible switches, at the top in game
 
-        // keys of the window itself: a cheat on one of them never runs
-        static readonly Keys[] own_keys = { Keys.F5, Keys.F9, Keys.Escape, Keys.I, Keys.A };
+        // keys of the window itself (with the duel's): a cheat on one of them never runs
+        static readonly Keys[] own_keys = { Keys.F5, Keys.F9, Keys.Escape, Keys.I, Keys.A,
+            Keys.Right, Keys.Left, Keys.Down, Keys.Up, Keys.Space, Keys.Z, Keys.X };
 
         // The language files of the scenario, by name; the pick goes to Scene.InitLanguage after InitData.
         void LanguageRows()
@@ -58,6 +59,7 @@ namespace RPGView
             {
                 switch_label = new Label { Dock = DockStyle.Top, ForeColor = Color.White, BackColor = Color.Black };
                 Controls.Add(switch_label);
+                switch_label.BringToFront();
             }
             string text = "";
             int n = 0;

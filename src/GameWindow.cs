@@ -57,6 +57,7 @@ namespace RPGView
             status.Visible = false;
             Controls.Add(gi.img);
             Controls.Add(status);
+            InitNotes();
 
             timer.Interval = 40;
             timer.Tick += new EventHandler(TimerTick);
@@ -250,6 +251,7 @@ namespace RPGView
         public void BackToMenu(string word)
         {
             timer.Stop();
+            HideNotes();
             scene = null;
             if (device != null)
                 device.Dispose();
@@ -272,7 +274,7 @@ namespace RPGView
         {
             if (scene == null || ItemsOpen())
                 return;
-            if (!scene.pause_game)
+            if (!scene.pause_game && !QuestOpen())
                 scene.Tick(1);
             if (scene.fade_timer > 0)
                 scene.fade_timer--;
@@ -280,6 +282,7 @@ namespace RPGView
                 scene.fade_timer++;
             if (ReadMessages())
                 return;
+            ShowNotes();
 
             SetCamera();
             device.Clear(ClearFlags.Target | ClearFlags.ZBuffer, Color.Black, 1f, 0);
@@ -290,7 +293,7 @@ namespace RPGView
                 scene.gm.disp.Draw(device);
             device.EndScene();
             device.Present();
-            status.Text = last_message;
+            status.Text = DuelStatus() + last_message;
             ShowSwitches();
         }
 
@@ -329,6 +332,7 @@ namespace RPGView
                         // MP3 (-3) is the duel's view
                         if (im[i].ind != (int)StandardActionType.MP3)
                             TalkMessage(im[i]);
+                        SceneMessage(im[i].ind);
                         break;
                     default:
                         // other kinds come with later issues
@@ -345,6 +349,8 @@ namespace RPGView
         // surface as the floor).
         void SetCamera()
         {
+            if (DuelCamera())
+                return;
             Vector3 at = scene.p.amc.Trans + new Vector3(0, 0, -1);
             float rot = scene.p.amc.Rot.Z;
             Vector3 eye = at + new Vector3(-8 * (float)Math.Cos(rot), -8 * (float)Math.Sin(rot), -6);
@@ -400,7 +406,7 @@ namespace RPGView
             if (scene == null)
                 return;
             scene.p.l_mouse = true;
-            if (PanelClick(x, y))
+            if (TipClick(x, y) || PanelClick(x, y))
                 return;
             Pick(x, y);
             // the floor point: the near-far ray meets z = ground_Z
@@ -427,6 +433,8 @@ namespace RPGView
                     Close();
                 return;
             }
+            if (DuelKey(key))
+                return;
             CombatKey(key);
             ExtraKey(key);
             if (key == Keys.F5)

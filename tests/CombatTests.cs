@@ -30,6 +30,7 @@ namespace RPGView.Tests
             Click(w.gi.univ[0].scen[0].name);
             Click("Outskirts");
             Click("New game");
+            SampleData.ClickTipsAway(w);
             Assert.True(w.scene != null, w.menu_word);
             p = w.scene.p;
             bandit = w.scene.ac.Find(a => a.pers.name == "Bandit");
@@ -177,12 +178,11 @@ namespace RPGView.Tests
             ClickWorld(bandit.amc.Trans);
             Assert.True(FramesUntil(() => bandit.cai.break_ready, 3000), "bandit hp " + bandit.cai.hp);
             p.cai.MP = 10;
-            int msgs = p.fm.Count;
 
             ClickHud(0.405, 0.975);
             Frames(1);
             Assert.Equal(2, bandit.cai.state);
-            Assert.Equal("Not enough mana", p.fm[msgs].text);
+            Assert.Contains("Not enough mana", w.fm_text);
         }
 
         [Fact]

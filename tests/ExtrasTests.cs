@@ -42,6 +42,7 @@ namespace RPGView.Tests
         {
             Pick("New game");
             Assert.True(w.scene != null, w.menu_word);
+            SampleData.ClickTipsAway(w);
             Frames(20);
         }
 

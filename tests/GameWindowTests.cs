@@ -55,6 +55,7 @@ namespace RPGView.Tests
             Click(w.gi.ascen.start[0].name);
             Click("New game");
             Assert.True(w.scene != null, w.menu_word);
+            SampleData.ClickTipsAway(w);
             Frames(10);
         }
 

@@ -27,6 +27,7 @@ namespace RPGView.Tests
             Click(w.gi.univ[0].scen[0].name);
             Click(w.gi.ascen.start[0].name);
             Click("New game");
+            SampleData.ClickTipsAway(w);
             Assert.True(w.scene != null, w.menu_word);
             Frames(20);
         }
