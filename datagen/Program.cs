@@ -26,6 +26,7 @@ namespace DataGen
             Dungeon();
             Quests();
             Duel();
+            WorldMap();
             Extras();
             WriteActors();
             WriteJobs();

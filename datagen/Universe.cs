@@ -10,7 +10,7 @@ namespace DataGen
         public const string UNIV = @".\univ\";
 
         // Component kinds of builds\cp_comp.dat, by index.
-        public const int CI_WALL = 0, CI_GATE = 1, CI_STALL = 2, CI_BENCH = 4, CI_DOOR = 5, CI_SPOT = 6, CI_HATCH = 7, CI_STOOL = 8, CI_RING = 9;
+        public const int CI_WALL = 0, CI_GATE = 1, CI_STALL = 2, CI_BENCH = 4, CI_DOOR = 5, CI_SPOT = 6, CI_HATCH = 7, CI_STOOL = 8, CI_RING = 9, CI_POST = 3;
         // CompleteDG puts component 45 at a generated dungeon's entry as its stairway.
         public const int CI_STAIRS = 45;
 
@@ -111,6 +111,9 @@ namespace DataGen
             // The duel ring (issue 9): Dorn waits at its access point; duels are fought along the ring's
             // rotated y axis, here west (Wren) to east (Dorn). It stands in the hall.
             town.bc.Add(new Placed { ci = CI_RING, x = 28, y = 15, rz = -1.57f, pdef1 = RING, acc = { new float[] { 28, 17 } } });
+            // The carter's places (WorldMap.cs): by day in the square, from 8:00 in the hall.
+            town.bc.Add(new Placed { ci = CI_POST, x = 7, y = 17, pdef1 = PDEF_CARTER_SQUARE, acc = { new float[] { 7, 16 } } });
+            town.bc.Add(new Placed { ci = CI_POST, x = 26, y = 5, pdef1 = PDEF_CARTER_HALL, acc = { new float[] { 27, 5 } } });
             // The bard's post (issue 14), beside Tomas's stall, and the town's music.
             town.bc.Add(new Placed { ci = comps.FindIndex(c => c.name == "post"), x = 15, y = 16, pdef1 = PDEF_BARD_POST, acc = { new float[] { 14, 16 } } });
             town.music.Add(new MapMusic { fname = TOWN_MUSIC });

@@ -293,6 +293,7 @@ namespace RPGView
                 scene.gm.disp.Draw(device);
             device.EndScene();
             device.Present();
+            MapStatus();
             status.Text = DuelStatus() + last_message;
             ShowSwitches();
         }
@@ -370,7 +371,7 @@ namespace RPGView
 
         public void MouseMoveAt(int x, int y)
         {
-            if (scene == null)
+            if (scene == null || MapMouseMove(x, y))
                 return;
             if (scene.com_disp.visible)
                 scene.FindIteSel(x, y, false);
@@ -388,6 +389,8 @@ namespace RPGView
         // Panels that take a click first; true when one took it.
         bool PanelClick(int x, int y)
         {
+            if (MapClick(x, y))
+                return true;
             if (scene.aspot.disp_visible && InSpotPanel(x, y))
             {
                 scene.aspot.FindOptSel(x, y, true, true);
@@ -423,8 +426,9 @@ namespace RPGView
             scene.MouseUp();
         }
 
-        // F5 saves to slot 1, F9 loads slot 1, I opens the inventory, Esc goes back to the menu (quits on the menu),
-        // 1 to 9 turn switches on and off, a cheat's letter runs the cheat
+        // F5 saves to slot 1, F9 loads slot 1, I opens the inventory, Esc goes back to the menu (quits on the
+        // menu); the map's keys first (GameWindow.Map.cs); 1 to 9 turn switches on and off, a cheat's letter runs
+        // the cheat
         public void KeyAt(Keys key)
         {
             if (scene == null)
@@ -433,6 +437,8 @@ namespace RPGView
                     Close();
                 return;
             }
+            if (MapKey(key))
+                return;
             if (DuelKey(key))
                 return;
             CombatKey(key);
