@@ -18,6 +18,7 @@ namespace DataGen
             File.WriteAllText(Path.Combine(root, "files", "log.txt"), "");
             Universe();
             Scenario();
+            Skills();
             Console.WriteLine("Sample game written to " + root);
         }
 

@@ -18,7 +18,7 @@ namespace DataGen
         {
             List<StartInfo> starts = new List<StartInfo>
             {
-                new StartInfo { name = "Town square", descr = "Morning in the town square.", map = 1, pos_x = 6, pos_y = 10, available = true },
+                new StartInfo { name = "Town square", descr = "Morning in the town square.", map = 1, pos_x = 6, pos_y = 10, available = true, script = ExpScript() },
                 new StartInfo { name = "Forest clearing", descr = "A quiet clearing in the forest.", map = 2, pos_x = 15, pos_y = 15, rot_z = 1.5f, available = true },
             };
             OptionInfo option = new OptionInfo { name = "Well rested", descr = "Start with full strength.", active = false };
