@@ -22,12 +22,13 @@ namespace DataGen
             Shop();
             Combat();
             Talk();
-            WriteItems();
             Dungeon();
             Quests();
             Duel();
             WorldMap();
             Extras();
+            Skills();
+            WriteItems();
             WriteActors();
             WriteJobs();
             WriteLanguage();

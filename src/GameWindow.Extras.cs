@@ -12,7 +12,7 @@ namespace RPGView
         public Label switch_label;          // the visible switches, at the top in game
 
         // keys of the window itself (with the duel's): a cheat on one of them never runs
-        static readonly Keys[] own_keys = { Keys.F5, Keys.F9, Keys.Escape, Keys.I, Keys.A,
+        static readonly Keys[] own_keys = { Keys.F5, Keys.F9, Keys.Escape, Keys.I, Keys.K, Keys.A,
             Keys.Right, Keys.Left, Keys.Down, Keys.Up, Keys.Space, Keys.Z, Keys.X };
 
         // The language files of the scenario, by name; the pick goes to Scene.InitLanguage after InitData.

@@ -272,7 +272,7 @@ namespace RPGView
         // one 40 ms frame
         public void Frame()
         {
-            if (scene == null || ItemsOpen())
+            if (scene == null || ItemsOpen() || SkillsOpen())
                 return;
             if (!scene.pause_game && !QuestOpen())
                 scene.Tick(1);
@@ -294,7 +294,7 @@ namespace RPGView
             device.EndScene();
             device.Present();
             MapStatus();
-            status.Text = DuelStatus() + last_message;
+            status.Text = DuelStatus() + SkillsStatus() + last_message;
             ShowSwitches();
         }
 
@@ -426,7 +426,7 @@ namespace RPGView
             scene.MouseUp();
         }
 
-        // F5 saves to slot 1, F9 loads slot 1, I opens the inventory, Esc goes back to the menu (quits on the
+        // F5 saves to slot 1, F9 loads slot 1, I opens the inventory, K the skills, Esc goes back to the menu (quits on the
         // menu); the map's keys first (GameWindow.Map.cs); 1 to 9 turn switches on and off, a cheat's letter runs
         // the cheat
         public void KeyAt(Keys key)
@@ -461,6 +461,8 @@ namespace RPGView
             }
             if (key == Keys.I)
                 OpenInventory();
+            if (key == Keys.K)
+                OpenSkills();
             if (key == Keys.Escape)
                 BackToMenu("");
         }
