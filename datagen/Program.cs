@@ -22,13 +22,16 @@ namespace DataGen
             Shop();
             Combat();
             Talk();
-            WriteItems();
             Dungeon();
             Quests();
             Duel();
             WorldMap();
+            Extras();
+            Skills();
+            WriteItems();
             WriteActors();
             WriteJobs();
+            WriteLanguage();
             Console.WriteLine("Sample game written to " + root);
         }
 

@@ -18,12 +18,14 @@ namespace DataGen
         {
             List<StartInfo> starts = new List<StartInfo>
             {
-                new StartInfo { name = "Town square", descr = "Morning in the town square.", map = 1, pos_x = 6, pos_y = 10, available = true },
+                new StartInfo { name = "Town square", descr = "Morning in the town square.", map = 1, pos_x = 6, pos_y = 10, available = true, script = ExpScript() },
                 new StartInfo { name = "Forest clearing", descr = "A quiet clearing in the forest.", map = 2, gsite = 1, pos_x = 15, pos_y = 15, rot_z = 1.5f, available = true },
                 new StartInfo { name = "Outskirts", descr = "Outside the town walls a bandit waits for travellers.", map = 3, pos_x = 15, pos_y = 8, rot_z = 1.57f, available = true },
             };
             OptionInfo option = new OptionInfo { name = "Well rested", descr = "Start with full strength.", active = false };
             SCheats cheat = new SCheats { key = 'G', descr = "Gold" };
+            cheat.script.Add(Script("pstat", "+", PS_MONEY, 100));
+            cheat.script.Add(Script("show", "message", 0, 0, "Gold: $100 more."));
 
             using (BinaryWriter w = Bin(@"univ\scen\scenarioinfo.dat"))
             {

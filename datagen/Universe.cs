@@ -114,6 +114,9 @@ namespace DataGen
             // The carter's places (WorldMap.cs): by day in the square, from 8:00 in the hall.
             town.bc.Add(new Placed { ci = CI_POST, x = 7, y = 17, pdef1 = PDEF_CARTER_SQUARE, acc = { new float[] { 7, 16 } } });
             town.bc.Add(new Placed { ci = CI_POST, x = 26, y = 5, pdef1 = PDEF_CARTER_HALL, acc = { new float[] { 27, 5 } } });
+            // The bard's post (issue 14), beside Tomas's stall, and the town's music.
+            town.bc.Add(new Placed { ci = comps.FindIndex(c => c.name == "post"), x = 15, y = 16, pdef1 = PDEF_BARD_POST, acc = { new float[] { 14, 16 } } });
+            town.music.Add(new MapMusic { fname = TOWN_MUSIC });
             maps.Add(town);
 
             Map forest = new Map { file = "forest.ma2", name = "Forest" };
@@ -159,6 +162,7 @@ namespace DataGen
                 {
                     MapInfo mi = new MapInfo(m.file);
                     mi.mname = m.name;
+                    mi.music.AddRange(m.music);
                     mi.Save(w);
                 }
             }

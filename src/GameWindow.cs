@@ -130,6 +130,7 @@ namespace RPGView
                     OptionInfo o = gi.ascen.opt[i];
                     AddRow((o.active ? "[x] " : "[ ] ") + o.name, Brushes.White, () => { o.active = !o.active; DrawMenu(); });
                 }
+                LanguageRows();
                 AddRow("", Brushes.Gray, null);
                 AddRow("New game", Brushes.LightGreen, () => StartGame(-1));
                 AddRow("Load game", Brushes.LightGreen, () => StartGame(sel_slot));
@@ -189,6 +190,7 @@ namespace RPGView
             gi.ascen = gi.auniv.scen[n];
             gi.sel_start = -1;
             sel_slot = -1;
+            sel_lang = "";
             menu_word = "";
             DrawMenu();
         }
@@ -228,6 +230,8 @@ namespace RPGView
                 scene = new Scene(device, gi, Bounds.Width, Bounds.Height);
                 // InitData also loads the start map and places the player on the start point.
                 scene.InitData();
+                if (sel_lang != "")
+                    scene.InitLanguage(sel_lang);
                 if (slot != -1)
                     scene.LoadScene(slot);
             }
@@ -254,6 +258,8 @@ namespace RPGView
             device = null;
             menu_word = word;
             status.Visible = false;
+            if (switch_label != null)
+                switch_label.Visible = false;
             gi.img.Visible = true;
             DrawMenu();
         }
@@ -266,7 +272,7 @@ namespace RPGView
         // one 40 ms frame
         public void Frame()
         {
-            if (scene == null || ItemsOpen())
+            if (scene == null || ItemsOpen() || SkillsOpen())
                 return;
             if (!scene.pause_game && !QuestOpen())
                 scene.Tick(1);
@@ -288,7 +294,8 @@ namespace RPGView
             device.EndScene();
             device.Present();
             MapStatus();
-            status.Text = DuelStatus() + last_message;
+            status.Text = DuelStatus() + SkillsStatus() + last_message;
+            ShowSwitches();
         }
 
         // Empties scene.p.im; true when the game ended (back on the menu).
@@ -419,8 +426,9 @@ namespace RPGView
             scene.MouseUp();
         }
 
-        // F5 saves to slot 1, F9 loads slot 1, I opens the inventory, Esc goes back to the menu (quits on the
-        // menu); the map's keys first (GameWindow.Map.cs)
+        // F5 saves to slot 1, F9 loads slot 1, I opens the inventory, K the skills, Esc goes back to the menu (quits on the
+        // menu); the map's keys first (GameWindow.Map.cs); 1 to 9 turn switches on and off, a cheat's letter runs
+        // the cheat
         public void KeyAt(Keys key)
         {
             if (scene == null)
@@ -434,6 +442,7 @@ namespace RPGView
             if (DuelKey(key))
                 return;
             CombatKey(key);
+            ExtraKey(key);
             if (key == Keys.F5)
             {
                 Directory.CreateDirectory(gi.ascen.dir + @"saves\");
@@ -452,6 +461,8 @@ namespace RPGView
             }
             if (key == Keys.I)
                 OpenInventory();
+            if (key == Keys.K)
+                OpenSkills();
             if (key == Keys.Escape)
                 BackToMenu("");
         }

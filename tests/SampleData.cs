@@ -48,6 +48,21 @@ namespace RPGView.Tests
             return gi;
         }
 
+        // A game window on a copy of data/, its new game started on start point start, the start tips clicked away.
+        public static GameWindow NewGameWindow(int start = 0)
+        {
+            GameWindow w = new GameWindow(CopyToTemp());
+            w.gi.sel_univ = 0;
+            w.gi.auniv = w.gi.univ[0];
+            w.gi.sel_scen = 0;
+            w.gi.ascen = w.gi.auniv.scen[0];
+            w.gi.sel_start = start;
+            w.gi.astart = w.gi.ascen.start[start];
+            Assert.True(w.StartGame(-1), w.menu_word);
+            ClickTipsAway(w);
+            return w;
+        }
+
         // The start tips pause the game until their Next/Close label is clicked.
         public static void ClickTipsAway(GameWindow w)
         {
