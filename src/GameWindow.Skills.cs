@@ -15,7 +15,7 @@ namespace RPGView
             if (skills != null)
                 skills.Dispose();
             skills = new SkillsWindow(scene.p.skill);
-            skills.FormClosed += (s, e) => Activate();
+            skills.FormClosed += (s, e) => { Activate(); Focus(); };
             skills.Show(this);
         }
 

@@ -1,3 +1,4 @@
+using System.Windows.Forms;
 using Xunit;
 
 namespace RPGView.Tests
@@ -55,6 +56,20 @@ namespace RPGView.Tests
             w.skills.Close();
             w.Frame();
             Assert.NotEqual(s, w.scene.time.s);
+            w.Dispose();
+        }
+
+        [Fact]
+        public void WhenTheSkillsWindowClosesTheGameWindowTakesTheKeysAgain()
+        {
+            GameWindow w = SampleData.NewGameWindow();
+            w.Show();
+            Application.DoEvents();
+            w.KeyAt(Keys.K);
+            Application.DoEvents();
+            w.skills.Close();
+            Application.DoEvents();
+            Assert.True(w.Focused);
             w.Dispose();
         }
 
