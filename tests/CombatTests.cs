@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Windows.Forms;
 using Microsoft.DirectX;
 using Xunit;
@@ -8,54 +7,18 @@ namespace RPGView.Tests
 {
     // Combat on the Outskirts (a combat map) through the game window: clicks at screen points, HUD buttons
     // at the fractions of the screen that PlayerInfo.ClickPerformed tests, keys through KeyAt.
-    public class CombatTests : IDisposable
+    public class CombatTests : WindowTest
     {
-        string old_dir = Directory.GetCurrentDirectory();
-        string dir = Path.Combine(Path.GetTempPath(), "rpgview_cmb_" + Path.GetRandomFileName());
-        GameWindow w;
         PlayerInfo p;
         ActorInfo bandit, wisp;
 
         public CombatTests()
         {
-            string src = Path.Combine(SampleData.Root(), "data");
-            foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
-            {
-                string t = Path.Combine(dir, f.Substring(src.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(t));
-                File.Copy(f, t);
-            }
-            w = new GameWindow(dir);
-            Click(w.gi.univ[0].name);
-            Click(w.gi.univ[0].scen[0].name);
-            Click("Outskirts");
-            Click("New game");
-            SampleData.ClickTipsAway(w);
-            Assert.True(w.scene != null, w.menu_word);
+            NewGameOnTheMenu("Outskirts");
             p = w.scene.p;
-            bandit = w.scene.ac.Find(a => a.pers.name == "Bandit");
-            wisp = w.scene.ac.Find(a => a.pers.name == "Wisp");
+            bandit = Actor("Bandit");
+            wisp = Actor("Wisp");
             Frames(20);
-        }
-
-        public void Dispose()
-        {
-            w.Dispose();
-            Directory.SetCurrentDirectory(old_dir);
-            Directory.Delete(dir, true);
-        }
-
-        void Click(string text)
-        {
-            MenuRow r = w.rows.Find(x => x.act != null && x.text.Trim().EndsWith(text));
-            Assert.True(r != null, "no menu row " + text);
-            w.MenuClick(r.rect.X + 5, r.rect.Y + 5);
-        }
-
-        void Frames(int n)
-        {
-            for (int i = 0; i < n && w.scene != null; i++)
-                w.Frame();
         }
 
         // Frames until done (at most n); false when it never was.
@@ -64,20 +27,6 @@ namespace RPGView.Tests
             for (int i = 0; i < n && w.scene != null && !done(); i++)
                 w.Frame();
             return w.scene == null || done();
-        }
-
-        void ClickScreen(int x, int y)
-        {
-            w.MouseMoveAt(x, y);
-            w.MouseDownAt(x, y);
-            w.MouseUpAt();
-        }
-
-        // a left click on the screen point of world point f
-        void ClickWorld(Vector3 f)
-        {
-            Vector3 s = Vector3.TransformCoordinate(f, w.device.Transform.View * w.device.Transform.Projection);
-            ClickScreen((int)((s.X + 1) / 2 * w.device.Viewport.Width), (int)((1 - s.Y) / 2 * w.device.Viewport.Height));
         }
 
         // a left click on a HUD button, given as fractions of the screen

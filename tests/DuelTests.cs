@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Windows.Forms;
 using Microsoft.DirectX;
 using Xunit;
@@ -8,76 +6,17 @@ namespace RPGView.Tests
 {
     // Dorn's reply starts a duel between Wren (fighter 0, the keys) and Dorn (fighter 1, DuelingAI) at the
     // ring in the town; played through the game window on a copy of data/.
-    public class DuelTests : IDisposable
+    public class DuelTests : WindowTest
     {
-        string old_dir = Directory.GetCurrentDirectory();
-        string dir = Path.Combine(Path.GetTempPath(), "rpgview_duel_" + Path.GetRandomFileName());
-        GameWindow w;
         DuelingAI d;
-
-        public DuelTests()
-        {
-            string src = Path.Combine(SampleData.Root(), "data");
-            foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
-            {
-                string t = Path.Combine(dir, f.Substring(src.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(t));
-                File.Copy(f, t);
-            }
-            w = new GameWindow(dir);
-        }
-
-        public void Dispose()
-        {
-            w.Dispose();
-            Directory.SetCurrentDirectory(old_dir);
-            Directory.Delete(dir, true);
-        }
-
-        void Click(string text)
-        {
-            MenuRow r = w.rows.Find(x => x.act != null && x.text.Trim().EndsWith(text));
-            Assert.True(r != null, "no menu row " + text);
-            w.MenuClick(r.rect.X + 5, r.rect.Y + 5);
-        }
-
-        void Frames(int n)
-        {
-            for (int i = 0; i < n; i++)
-                w.Frame();
-        }
-
-        Vector3 Screen(Vector3 f)
-        {
-            Vector3 s = Vector3.TransformCoordinate(f, w.device.Transform.View * w.device.Transform.Projection);
-            return new Vector3((s.X + 1) / 2 * w.device.Viewport.Width, (1 - s.Y) / 2 * w.device.Viewport.Height, 0);
-        }
-
-        void ClickAt(int x, int y)
-        {
-            w.MouseMoveAt(x, y);
-            w.MouseDownAt(x, y);
-            w.MouseUpAt();
-        }
-
-        ActorInfo Actor(string name)
-        {
-            return w.scene.ac.Find(a => a.pers.name == name);
-        }
 
         // new game in the town square, a click on Dorn, a click on his reply
         void StartDuel()
         {
-            Click(w.gi.univ[0].name);
-            Click(w.gi.univ[0].scen[0].name);
-            Click(w.gi.ascen.start[0].name);
-            Click("New game");
-            SampleData.ClickTipsAway(w);
-            Assert.True(w.scene != null, w.menu_word);
+            NewGameOnTheMenu();
             d = w.scene.p.duel;
             Frames(20);
-            Vector3 dorn = Screen(Actor("Dorn").amc.Trans + new Vector3(0, 0, 1));
-            ClickAt((int)dorn.X, (int)dorn.Y);
+            ClickWorld(Actor("Dorn").amc.Trans + new Vector3(0, 0, 1));
             DirXObjects.DisplayLine reply = null;
             for (int i = 0; i < 1000 && reply == null; i++)
             {
@@ -85,7 +24,7 @@ namespace RPGView.Tests
                 reply = w.scene.com_disp.ld.Find(l => l.kind == 2 && l.text.StartsWith("I'll lead Wren"));
             }
             Assert.True(reply != null, "no reply to start the duel");
-            ClickAt(reply.x + 5, reply.y + 2);
+            ClickScreen(reply.x + 5, reply.y + 2);
             Frames(1);
             Assert.True(d.is_on && w.duel_view);
         }
@@ -120,8 +59,8 @@ namespace RPGView.Tests
         {
             StartDuel();
             // the duel's camera: Wren on the left, Dorn on the right
-            Assert.True(Screen(Actor("Wren").amc.Trans).X < w.device.Viewport.Width / 2);
-            Assert.True(Screen(Actor("Dorn").amc.Trans).X > w.device.Viewport.Width / 2);
+            Assert.True(ScreenPosition(Actor("Wren").amc.Trans).X < w.device.Viewport.Width / 2);
+            Assert.True(ScreenPosition(Actor("Dorn").amc.Trans).X > w.device.Viewport.Width / 2);
             Assert.Contains("Wren 100 : Dorn 100", Status());
 
             w.KeyAt(Keys.Right);

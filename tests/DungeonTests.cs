@@ -14,18 +14,21 @@ namespace RPGView.Tests
         static Scene ClimbDown()
         {
             Scene s = SampleData.NewGame();
-            for (int i = 0; i < 20; i++)
-                s.Tick(1);
-            ActorInfo hatch = Hatch(s);
-            s.FindSelection(new Vector3(34, 10, 50), new Vector3(34, 10, 0));
-            s.p.ClickPerformed(new Vector3(34, 10, 0), new Vector2(512, 384));
-            for (int i = 0; i < 2000 && s.p.sync_to != hatch.index; i++)
-                s.Tick(1);
-            Assert.Equal(hatch.index, s.p.sync_to);
-            for (int i = 0; i < 10; i++)
-                s.Tick(1);
-            Click(s, "Climb down.");
+            SampleData.Ticks(s, 20);
+            WalkToAndAnswer(s, Hatch(s), new Vector3(34, 10, 0), "Climb down.");
             return s;
+        }
+
+        // The player clicking thing a at point at, walking to it and choosing reply.
+        static void WalkToAndAnswer(Scene s, ActorInfo a, Vector3 at, string reply)
+        {
+            s.FindSelection(at + new Vector3(0, 0, 50), at);
+            s.p.ClickPerformed(at, new Vector2(512, 384));
+            for (int i = 0; i < 2000 && s.p.sync_to != a.index; i++)
+                s.Tick(1);
+            Assert.Equal(a.index, s.p.sync_to);
+            SampleData.Ticks(s, 10);
+            Click(s, reply);
         }
 
         static ActorInfo Hatch(Scene s)
@@ -83,8 +86,7 @@ namespace RPGView.Tests
             int far = Steps(s, start).OrderBy(x => x.Value).Last().Key;
             Assert.NotEqual(start, far);
 
-            for (int i = 0; i < 20; i++)
-                s.Tick(1);
+            SampleData.Ticks(s, 20);
             s.p.ClickPerformed(s.so.room[far].middle, new Vector2(512, 384));
             for (int i = 0; i < 5000 && s.p.amc.InRoom() != far; i++)
                 s.Tick(1);
@@ -161,8 +163,7 @@ namespace RPGView.Tests
             // A skeleton costs 30, so two of the three slots or more get one.
             List<BComponent> taken = s.so.bc.Where(b => b.pdef2 == 1 && b.pdef3 == 5).ToList();
             Assert.Equal(2, taken.Count);
-            for (int i = 0; i < 20; i++)
-                s.Tick(1);
+            SampleData.Ticks(s, 20);
             List<ActorInfo> guards = s.ac.Where(a => a.pers.name == "Skeleton" && a.in_map).ToList();
             Assert.Equal(2, guards.Count);
             foreach (BComponent b in taken)
@@ -173,18 +174,10 @@ namespace RPGView.Tests
         public void TheStairwayLeadsBackUpToTheHatch()
         {
             Scene s = ClimbDown();
-            for (int i = 0; i < 20; i++)
-                s.Tick(1);
+            SampleData.Ticks(s, 20);
             ActorInfo stairway = s.ac.Single(a => a.type == 2);
             BComponent stairs = s.so.bc.Single(b => b.pdef2 == 4);
-            s.FindSelection(stairs.trans + new Vector3(0, 0, 50), stairs.trans);
-            s.p.ClickPerformed(stairs.trans, new Vector2(512, 384));
-            for (int i = 0; i < 2000 && s.p.sync_to != stairway.index; i++)
-                s.Tick(1);
-            Assert.Equal(stairway.index, s.p.sync_to);
-            for (int i = 0; i < 10; i++)
-                s.Tick(1);
-            Click(s, "Climb up.");
+            WalkToAndAnswer(s, stairway, stairs.trans, "Climb up.");
             Assert.Equal(1, s.act_map);
             Assert.Equal("Town", s.so.map_name);
             Assert.True((s.p.amc.Trans - new Vector3(34, 10, 0)).Length() < 4);

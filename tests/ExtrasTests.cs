@@ -1,87 +1,39 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Windows.Forms;
 using DirXObjects;
-using Microsoft.DirectX;
 using Xunit;
 
 namespace RPGView.Tests
 {
     // Language, cheats, switches, sound and music, through the game window on a copy of data/.
-    public class ExtrasTests : IDisposable
+    public class ExtrasTests : WindowTest
     {
-        string old_dir = Directory.GetCurrentDirectory();
-        string dir;
-        GameWindow w;
-
         public ExtrasTests()
         {
-            dir = SampleData.CopyToTemp();
-            w = new GameWindow(dir);
-            Pick(w.gi.univ[0].name);
-            Pick(w.gi.univ[0].scen[0].name);
-            Pick(w.gi.ascen.start[0].name);
+            PickStart();
         }
 
-        public void Dispose()
-        {
-            w.Dispose();
-            Directory.SetCurrentDirectory(old_dir);
-            Directory.Delete(dir, true);
-        }
-
-        void Pick(string text)
-        {
-            MenuRow r = w.rows.Find(x => x.act != null && x.text.Trim().EndsWith(text));
-            Assert.True(r != null, "no menu row " + text);
-            w.MenuClick(r.rect.X + 5, r.rect.Y + 5);
-        }
-
+        // "New game" on the rows picked (a language maybe among them)
         void NewGame()
         {
-            Pick("New game");
-            Assert.True(w.scene != null, w.menu_word);
-            SampleData.ClickTipsAway(w);
+            ClickNewGame();
             Frames(20);
-        }
-
-        void Frames(int n)
-        {
-            for (int i = 0; i < n; i++)
-                w.Frame();
-        }
-
-        ActorInfo Bard()
-        {
-            return w.scene.ac.Find(a => a.pers.name == "Bard");
         }
 
         // a click on the bard's head, then the frames the player needs to reach him
         void TalkToBard()
         {
-            ActorInfo a = Bard();
-            Matrix m = a.mod.JointPos(a.mod.jo.Count - 1) * Matrix.RotationZ(a.amc.Rot.Z) * Matrix.Translation(a.amc.Trans);
-            Vector3 s = Vector3.TransformCoordinate(Vector3.TransformCoordinate(new Vector3(0, 0, 0), m), w.device.Transform.View * w.device.Transform.Projection);
-            int x = (int)((s.X + 1) / 2 * w.device.Viewport.Width), y = (int)((1 - s.Y) / 2 * w.device.Viewport.Height);
-            w.MouseMoveAt(x, y);
-            w.MouseDownAt(x, y);
-            w.MouseUpAt();
+            ClickScreen(Head(Actor("Bard")));
             for (int i = 0; i < 200 && !w.scene.com_disp.visible; i++)
                 w.Frame();
-        }
-
-        bool Shows(string text)
-        {
-            return w.scene.com_disp.visible && w.scene.com_disp.ld.Exists(l => l.text == text);
         }
 
         [Fact]
         public void TheLanguagePickedOnTheMenuTranslatesTheBardsNameAndLine()
         {
-            Pick("Deutsch");
+            ClickRow("Deutsch");
             NewGame();
-            Assert.Equal("Barde", Bard().pers.com_title);
+            Assert.Equal("Barde", Actor("Bard").pers.com_title);
             TalkToBard();
             Assert.True(Shows("Barde"));
             Assert.True(Shows("Willkommen, Reisender! Setz dich und hör ein Lied."));
@@ -137,7 +89,7 @@ namespace RPGView.Tests
             Assert.Equal(@".\univ\sounds\town_theme.wav", snd.music_string);
             Assert.Equal(@".\univ\scen\sounds\lute.wav", snd.bck_string);
 
-            ActorInfo bard = Bard();
+            ActorInfo bard = Actor("Bard");
             TalkToBard();
             Assert.True(Shows("Welcome, traveller! Sit down and hear a song."));
             Assert.Contains(@".\univ\scen\sounds\bard_greeting.wav", snd.played);

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using DirXObjects;
@@ -10,59 +8,20 @@ namespace RPGView.Tests
 {
     // Tips, quests, ideas and floating messages of the sample game, through the game window: the
     // start tips, the elder in the town square (quest 0 by his replies), the idea while the quest runs.
-    public class QuestTests : IDisposable
+    public class QuestTests : WindowTest
     {
-        string old_dir = Directory.GetCurrentDirectory();
-        string dir;
-        GameWindow w;
-
-        public QuestTests()
-        {
-            dir = SampleData.CopyToTemp();
-            w = new GameWindow(dir);
-        }
-
-        public void Dispose()
-        {
-            w.Dispose();
-            Directory.SetCurrentDirectory(old_dir);
-            Directory.Delete(dir, true);
-        }
-
-        void Click(string text)
-        {
-            MenuRow r = w.rows.Find(x => x.act != null && x.text.Trim().EndsWith(text));
-            w.MenuClick(r.rect.X + 5, r.rect.Y + 5);
-        }
-
+        // a new game through the menu rows, its start tips left open
         void NewGame()
         {
-            Click(w.gi.univ[0].name);
-            Click(w.gi.univ[0].scen[0].name);
-            Click(w.gi.ascen.start[0].name);
-            Click("New game");
-            Assert.True(w.scene != null, w.menu_word);
+            NewGameOnTheMenu(click_tips_away: false);
             Frames(10);
-        }
-
-        void Frames(int n)
-        {
-            for (int i = 0; i < n; i++)
-                w.Frame();
-        }
-
-        void ClickAt(int x, int y)
-        {
-            w.MouseMoveAt(x, y);
-            w.MouseDownAt(x, y);
-            w.MouseUpAt();
         }
 
         // the tip's Next/Close label
         void ClickTip()
         {
             TextData b = w.scene.tip_disp.td[14];
-            ClickAt(b.x + 5, b.y + 5);
+            ClickScreen(b.x + 5, b.y + 5);
         }
 
         // game time in its steps (200 a minute)
@@ -74,16 +33,15 @@ namespace RPGView.Tests
         // clicks the elder, then his reply
         void Talk(string reply)
         {
-            ActorInfo e = w.scene.ac.Find(a => a.pers.name == "Elder");
+            ActorInfo e = Actor("Elder");
             Vector3 j = new Vector3(0, 0, 0);
             j.TransformCoordinate(e.mod.JointPos(0) * Matrix.RotationZ(e.amc.Rot.Z) * Matrix.Translation(e.amc.Trans));
-            Vector3 s = Vector3.TransformCoordinate(j, w.device.Transform.View * w.device.Transform.Projection);
-            ClickAt((int)((s.X + 1) / 2 * w.device.Viewport.Width), (int)((1 - s.Y) / 2 * w.device.Viewport.Height));
+            ClickWorld(j);
             for (int i = 0; i < 100 && !w.scene.com_disp.visible; i++)
                 w.Frame();
             DisplayLine r = w.scene.com_disp.ld.Find(l => l.kind == 2 && l.text == reply);
             Assert.True(r != null, "no reply " + reply);
-            ClickAt(r.x + 5, r.y + 5);
+            ClickScreen(r.x + 5, r.y + 5);
         }
 
         // frames until a quest text is open
@@ -199,8 +157,8 @@ namespace RPGView.Tests
             ClickTip();
             w.KeyAt(Keys.F5);
             w.KeyAt(Keys.Escape);
-            Click("Slot 1");
-            Click("Load game");
+            ClickRow("Slot 1");
+            ClickRow("Load game");
             Assert.True(w.scene != null, w.menu_word);
             // the new scene showed the start tip again; the loaded states hide it
             Assert.False(w.scene.tip_disp.visible);

@@ -39,28 +39,35 @@ namespace RPGView.Tests
             CopyToTemp();
             GameInfo gi = new GameInfo();
             gi.Load(".");
-            gi.sel_univ = 0;
-            gi.sel_scen = 0;
-            gi.sel_start = start;
-            gi.auniv = gi.univ[0];
-            gi.ascen = gi.auniv.scen[0];
-            gi.astart = gi.ascen.start[start];
+            Pick(gi, start);
             return gi;
+        }
+
+        // The first universe and scenario and start point start picked, as the menu rows pick them.
+        public static void Pick(GameInfo gi, int start)
+        {
+            gi.sel_univ = 0;
+            gi.auniv = gi.univ[0];
+            gi.sel_scen = 0;
+            gi.ascen = gi.auniv.scen[0];
+            gi.sel_start = start;
+            gi.astart = gi.ascen.start[start];
         }
 
         // A game window on a copy of data/, its new game started on start point start, the start tips clicked away.
         public static GameWindow NewGameWindow(int start = 0)
         {
             GameWindow w = new GameWindow(CopyToTemp());
-            w.gi.sel_univ = 0;
-            w.gi.auniv = w.gi.univ[0];
-            w.gi.sel_scen = 0;
-            w.gi.ascen = w.gi.auniv.scen[0];
-            w.gi.sel_start = start;
-            w.gi.astart = w.gi.ascen.start[start];
+            StartGame(w, start);
+            return w;
+        }
+
+        // The new game of window w on start point start, picked without the menu rows, the start tips clicked away.
+        public static void StartGame(GameWindow w, int start = 0)
+        {
+            Pick(w.gi, start);
             Assert.True(w.StartGame(-1), w.menu_word);
             ClickTipsAway(w);
-            return w;
         }
 
         // The start tips pause the game until their Next/Close label is clicked.
@@ -77,6 +84,13 @@ namespace RPGView.Tests
             Scene s = new Scene(device, gi, 1024, 768);
             s.InitData();
             return s;
+        }
+
+        // n ticks of scene s
+        public static void Ticks(Scene s, int n)
+        {
+            for (int i = 0; i < n; i++)
+                s.Tick(1);
         }
     }
 }

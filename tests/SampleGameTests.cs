@@ -8,8 +8,7 @@ namespace RPGView.Tests
         public void SampleGameStartsOnTheStartPointsMapAndPosition()
         {
             Scene s = SampleData.NewGame();
-            for (int i = 0; i < 20; i++)
-                s.Tick(1);
+            SampleData.Ticks(s, 20);
             Assert.Equal(s.scn.astart.map, s.act_map);
             Assert.Equal("Town", s.so.map_name);
             Assert.Equal(s.scn.astart.pos_x, s.p.amc.Trans.X, 1);

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Windows.Forms;
 using Microsoft.DirectX;
 using DirXObjects;
@@ -9,46 +7,16 @@ namespace RPGView.Tests
 {
     // Tomas's stall, the player's inventory and the storage, through the game window and its items
     // window (ItemsForm over ItemsInfo), clicked where ItemsInfo draws.
-    public class ShopTests : IDisposable
+    public class ShopTests : WindowTest
     {
         // the sample game's catalogue (datagen/Shop.cs)
         const int CLOTHES = 0, GOODS = 1, HAT = 0, COAT = 1, ARMOUR = 2, BREAD = 0;
         const int BODY = 1;
 
-        string old_dir = Directory.GetCurrentDirectory();
-        string dir;
-        GameWindow w;
-
         public ShopTests()
         {
-            dir = SampleData.CopyToTemp();
-            w = new GameWindow(dir);
-            Click(w.gi.univ[0].name);
-            Click(w.gi.univ[0].scen[0].name);
-            Click(w.gi.ascen.start[0].name);
-            Click("New game");
-            SampleData.ClickTipsAway(w);
-            Assert.True(w.scene != null, w.menu_word);
+            NewGameOnTheMenu();
             Frames(20);
-        }
-
-        public void Dispose()
-        {
-            w.Dispose();
-            Directory.SetCurrentDirectory(old_dir);
-            Directory.Delete(dir, true);
-        }
-
-        void Click(string text)
-        {
-            MenuRow r = w.rows.Find(x => x.act != null && x.text.Trim().EndsWith(text));
-            w.MenuClick(r.rect.X + 5, r.rect.Y + 5);
-        }
-
-        void Frames(int n)
-        {
-            for (int i = 0; i < n; i++)
-                w.Frame();
         }
 
         ItemsInfo Item
@@ -58,7 +26,7 @@ namespace RPGView.Tests
 
         ActorInfo Tomas
         {
-            get { return w.scene.ac.Find(a => a.pers.name == "Tomas"); }
+            get { return Actor("Tomas"); }
         }
 
         double Money
@@ -77,20 +45,13 @@ namespace RPGView.Tests
         {
             ActorInfo t = Tomas;
             Vector3 j = Vector3.TransformCoordinate(new Vector3(), t.mod.JointPos(0) * Matrix.Translation(t.Act_Anim.off_pos) * Matrix.RotationZ(t.amc.Rot.Z) * Matrix.Translation(t.amc.Trans));
-            Vector3 s = Vector3.TransformCoordinate(j, w.device.Transform.View * w.device.Transform.Projection);
-            int x = (int)((s.X + 1) / 2 * w.device.Viewport.Width);
-            int y = (int)((1 - s.Y) / 2 * w.device.Viewport.Height);
-            w.MouseMoveAt(x, y);
-            w.MouseDownAt(x, y);
-            w.MouseUpAt();
+            ClickWorld(j);
             for (int i = 0; i < 100 && !w.scene.com_disp.visible; i++)
                 Frames(1);
             DisplayLine r = w.scene.com_disp.ld.Find(l => l.kind == 2 && l.text == text);
             Assert.True(r != null, "no reply " + text);
             Frames(10);
-            w.MouseMoveAt(r.x + 5, r.y + 5);
-            w.MouseDownAt(r.x + 5, r.y + 5);
-            w.MouseUpAt();
+            ClickScreen(r.x + 5, r.y + 5);
             Frames(1);
             Assert.True(w.ItemsOpen(), "the items window is closed");
         }

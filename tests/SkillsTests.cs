@@ -11,8 +11,7 @@ namespace RPGView.Tests
         static Scene AfterAMinute()
         {
             Scene s = SampleData.NewGame();
-            for (int i = 0; i < 110; i++)
-                s.Tick(1);
+            SampleData.Ticks(s, 110);
             return s;
         }
 

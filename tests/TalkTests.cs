@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using DirXObjects;
 using Microsoft.DirectX;
 using Xunit;
@@ -8,69 +6,12 @@ using Xunit;
 namespace RPGView.Tests
 {
     // Talking to Mira and working at the workbench with Tom, through the game window on a copy of data/.
-    public class TalkTests : IDisposable
+    public class TalkTests : WindowTest
     {
-        string old_dir = Directory.GetCurrentDirectory();
-        string dir;
-        GameWindow w;
-
         public TalkTests()
         {
-            dir = SampleData.CopyToTemp();
-            w = new GameWindow(dir);
-            w.MenuClick(Row(w.gi.univ[0].name).X, Row(w.gi.univ[0].name).Y);
-            w.MenuClick(Row(w.gi.univ[0].scen[0].name).X, Row(w.gi.univ[0].scen[0].name).Y);
-            w.MenuClick(Row(w.gi.ascen.start[0].name).X, Row(w.gi.ascen.start[0].name).Y);
-            w.MenuClick(Row("New game").X, Row("New game").Y);
-            SampleData.ClickTipsAway(w);
-            Assert.True(w.scene != null, w.menu_word);
+            NewGameOnTheMenu();
             Frames(20);
-        }
-
-        public void Dispose()
-        {
-            w.Dispose();
-            Directory.SetCurrentDirectory(old_dir);
-            Directory.Delete(dir, true);
-        }
-
-        System.Drawing.Point Row(string text)
-        {
-            MenuRow r = w.rows.Find(x => x.act != null && x.text.Trim().EndsWith(text));
-            Assert.True(r != null, "no menu row " + text);
-            return new System.Drawing.Point(r.rect.X + 5, r.rect.Y + 5);
-        }
-
-        void Frames(int n)
-        {
-            for (int i = 0; i < n; i++)
-                w.Frame();
-        }
-
-        ActorInfo Actor(string name)
-        {
-            return w.scene.ac.Find(a => a.pers.name == name);
-        }
-
-        // the screen point of world point v
-        System.Drawing.Point Screen(Vector3 v)
-        {
-            Vector3 s = Vector3.TransformCoordinate(v, w.device.Transform.View * w.device.Transform.Projection);
-            return new System.Drawing.Point((int)((s.X + 1) / 2 * w.device.Viewport.Width), (int)((1 - s.Y) / 2 * w.device.Viewport.Height));
-        }
-
-        // a character's head joint on the screen
-        System.Drawing.Point Head(ActorInfo a)
-        {
-            Matrix m = a.mod.JointPos(a.mod.jo.Count - 1) * Matrix.RotationZ(a.amc.Rot.Z) * Matrix.Translation(a.amc.Trans);
-            return Screen(Vector3.TransformCoordinate(new Vector3(0, 0, 0), m));
-        }
-
-        void Click(System.Drawing.Point pt)
-        {
-            w.MouseMoveAt(pt.X, pt.Y);
-            w.MouseDownAt(pt.X, pt.Y);
-            w.MouseUpAt();
         }
 
         // a reply line of the conversation panel
@@ -81,11 +22,6 @@ namespace RPGView.Tests
             return new System.Drawing.Point(l.x + 10, l.y + 5);
         }
 
-        bool Shows(string text)
-        {
-            return w.scene.com_disp.visible && w.scene.com_disp.ld.Exists(x => x.text == text);
-        }
-
         // a row of the spot menu
         System.Drawing.Point Option(int k)
         {
@@ -94,7 +30,7 @@ namespace RPGView.Tests
 
         void StartTalk()
         {
-            Click(Head(Actor("Mira")));
+            ClickScreen(Head(Actor("Mira")));
             Frames(2);
             Assert.True(Shows("Good day! Fresh herbs from the forest, if you like."));
         }
@@ -126,17 +62,17 @@ namespace RPGView.Tests
         {
             ActorInfo mira = Actor("Mira");
             StartTalk();
-            Click(Reply("What herbs do you sell?"));
+            ClickScreen(Reply("What herbs do you sell?"));
             Frames(10);
             Assert.True(Shows("Sage, mint and thyme, picked in the forest clearing."));
             Assert.False(Shows("What herbs do you sell?"));
-            Click(Reply("Goodbye."));
+            ClickScreen(Reply("Goodbye."));
             Frames(20);
             Assert.False(w.scene.com_disp.visible);
             Assert.Equal(-1, w.scene.p.occupied);
 
             StartTalk();
-            Click(Reply("Your herbs look splendid."));
+            ClickScreen(Reply("Your herbs look splendid."));
             Frames(2);
             Assert.Equal(60, (int)mira.pers.si[0].Val);
             Assert.Equal("Mira smiles: her trust in you grows.", w.last_message);
@@ -149,7 +85,7 @@ namespace RPGView.Tests
         {
             StartTalk();
             System.Drawing.Point r = Reply("Your herbs look splendid.");
-            Click(new System.Drawing.Point(r.X, r.Y + DirXDisplay.LINE_H * 3));
+            ClickScreen(new System.Drawing.Point(r.X, r.Y + DirXDisplay.LINE_H * 3));
             Frames(10);
             Assert.Equal(50, (int)Actor("Mira").pers.si[0].Val);
             Assert.True(Shows("Your herbs look splendid."));
@@ -164,22 +100,22 @@ namespace RPGView.Tests
             w.MouseMoveAt(pt.X, pt.Y);
             Assert.True(bench.highlight);
             Assert.Equal("Workbench", w.scene.pers_disp.td[0].text);
-            Click(pt);
+            ClickScreen(pt);
             Frames(150);
             Assert.True(Shows("Saws, chisels and planks. Tom keeps the tools sharp."), "player at " + w.scene.p.amc.Trans);
 
-            Click(Reply("Work at the bench with Tom."));
+            ClickScreen(Reply("Work at the bench with Tom."));
             // Tom takes the inserted schedule at the next game minute (200 steps of 2)
             Frames(110);
             Assert.True(w.scene.aspot.disp_visible);
             Assert.Equal("Saw the planks", w.scene.aspot.spot_disp.td[0].text);
             Assert.Equal("Carve a spoon", w.scene.aspot.spot_disp.td[1].text);
 
-            Click(Option(0));
+            ClickScreen(Option(0));
             Frames(12);
             Assert.Equal(10, w.scene.aspot.score);
             Assert.Equal("Finish", w.scene.aspot.spot_disp.td[0].text);
-            Click(Option(0));
+            ClickScreen(Option(0));
             Frames(2);
             Assert.False(w.scene.aspot.disp_visible);
             Assert.Equal("Tom: score 10", w.last_message);

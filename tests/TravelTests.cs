@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO;
 using System.Windows.Forms;
 using Microsoft.DirectX;
 using Xunit;
@@ -10,69 +9,16 @@ namespace RPGView.Tests
     // The world map, fast travel and waiting through the game window, on a copy of data/: the carter
     // (act050) in the town square opens the map; sites Town (8, 10) and Forest (14, 18) change the map
     // on arrival; the wolves' encounter asks on any journey.
-    public class TravelTests : IDisposable
+    public class TravelTests : WindowTest
     {
-        string old_dir = Directory.GetCurrentDirectory();
-        string dir = Path.Combine(Path.GetTempPath(), "rpgview_travel_" + Path.GetRandomFileName());
-        GameWindow w;
         string asked;
-
-        public TravelTests()
-        {
-            string src = Path.Combine(SampleData.Root(), "data");
-            foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
-            {
-                string t = Path.Combine(dir, f.Substring(src.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(t));
-                File.Copy(f, t);
-            }
-            w = new GameWindow(dir);
-        }
-
-        public void Dispose()
-        {
-            // no ticks of this game in a later test's DoEvents
-            w.timer.Stop();
-            if (w.scene != null)
-                w.scene.gm.timer1.Enabled = false;
-            w.Dispose();
-            Directory.SetCurrentDirectory(old_dir);
-            Directory.Delete(dir, true);
-        }
 
         GlobalMapControl Gm { get { return w.scene.gm; } }
 
         void NewGame(int start)
         {
-            w.gi.sel_univ = 0;
-            w.gi.auniv = w.gi.univ[0];
-            w.gi.sel_scen = 0;
-            w.gi.ascen = w.gi.auniv.scen[0];
-            w.gi.sel_start = start;
-            w.gi.astart = w.gi.ascen.start[start];
-            Assert.True(w.StartGame(-1), w.menu_word);
-            SampleData.ClickTipsAway(w);
+            SampleData.StartGame(w, start);
             Frames(20);
-        }
-
-        void Frames(int n)
-        {
-            for (int i = 0; i < n; i++)
-                w.Frame();
-        }
-
-        // the screen point of world point v
-        Point Screen(Vector3 v)
-        {
-            Vector3 s = Vector3.TransformCoordinate(v, w.device.Transform.View * w.device.Transform.Projection);
-            return new Point((int)((s.X + 1) / 2 * w.device.Viewport.Width), (int)((1 - s.Y) / 2 * w.device.Viewport.Height));
-        }
-
-        void Click(Point pt)
-        {
-            w.MouseMoveAt(pt.X, pt.Y);
-            w.MouseDownAt(pt.X, pt.Y);
-            w.MouseUpAt();
         }
 
         // the screen point of a site, as the window gives the mouse to the map
@@ -82,14 +28,14 @@ namespace RPGView.Tests
             return new Point((int)Math.Round((p.X - 2.3f) * 12.4f), (int)Math.Round(p.Y * 12.4f));
         }
 
-        ActorInfo Carter { get { return w.scene.ac.Find(a => a.pers.name == "Carter"); } }
+        ActorInfo Carter { get { return Actor("Carter"); } }
 
         // Clicks the carter, walks to him and picks the reply that opens the map.
         void OpenMapByCarter()
         {
             Point pc = Screen(Carter.amc.Trans);
             w.MouseMoveAt(pc.X, pc.Y);
-            Click(pc);
+            ClickScreen(pc);
             for (int i = 0; i < 300 && !w.scene.com_disp.visible; i++)
                 Frames(1);
             Assert.True(w.scene.com_disp.visible, "no talk with the carter");
@@ -97,7 +43,7 @@ namespace RPGView.Tests
             var ld = w.scene.com_disp.ld;
             int line = ld.FindIndex(l => l.kind == 2 && l.text.Contains("Show me the map"));
             Assert.True(line != -1, "no reply that opens the map");
-            Click(new Point(w.scene.com_disp.x0 + 5, ld[line].y + 5));
+            ClickScreen(new Point(w.scene.com_disp.x0 + 5, ld[line].y + 5));
             Frames(1);
         }
 
@@ -119,7 +65,7 @@ namespace RPGView.Tests
         // Hovers and clicks site i on the open map, then lets the map's timer run the journey.
         void Journey(int i)
         {
-            Click(Site(i));
+            ClickScreen(Site(i));
             DateTime t0 = DateTime.Now;
             while (Gm.timer1.Enabled && (DateTime.Now - t0).TotalSeconds < 30)
                 Application.DoEvents();
@@ -168,7 +114,7 @@ namespace RPGView.Tests
             Assert.Equal(30, w.scene.time.m);
             Assert.Equal(1, w.scene.act_map);
 
-            Click(new Point(500, 500));
+            ClickScreen(500, 500);
             Assert.Equal(-1, Gm.global_ind);
             Assert.Equal(2, w.scene.act_map);
             Assert.Equal("Forest", w.scene.so.map_name);
@@ -225,7 +171,7 @@ namespace RPGView.Tests
             w.scene.ShowGlobal(0, 0, 0);
             Answer("Ignore");
             Journey(1);
-            Click(new Point(500, 500));
+            ClickScreen(500, 500);
             Assert.Equal(2, w.scene.act_map);
             Frames(20);
             int before = w.scene.time.h * 60 + w.scene.time.m;
