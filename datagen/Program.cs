@@ -20,7 +20,9 @@ namespace DataGen
             Universe();
             Scenario();
             Shop();
+            Town();
             WriteActors();
+            WriteJobs();
             Console.WriteLine("Sample game written to " + root);
         }
 

@@ -58,6 +58,7 @@ namespace DataGen
         };
 
         static List<Map> maps = new List<Map>();
+        static int map_archive;             // the archive's map number (maps are numbered from 1)
 
         static void Universe()
         {
@@ -87,6 +88,21 @@ namespace DataGen
             forest.room.Add(new Room { name = "Clearing", x1 = 0, y1 = 0, x2 = 30, y2 = 30 });
             forest.bc.Add(new Placed { ci = CI_GATE, x = 15, y = 2, pdef1 = 1, acc = { new float[] { 15, 4 } } });
             maps.Add(forest);
+
+            // The living town (issue 12): Marta's places in the square (pdef1 60) and in the hall (61),
+            // spots of the public jobs (pdef3 = the job's pdef: 60 shopping, 61 visiting the hall), and
+            // the door in the hall (65) to the archive, a map open from 8 to 17 with its door (66).
+            town.bc.Add(new Placed { ci = CI_STALL, x = 14, y = 4, pdef1 = 60, acc = { new float[] { 14, 6 } } });
+            town.bc.Add(new Placed { ci = CI_STALL, x = 30, y = 18, pdef1 = 61, acc = { new float[] { 30, 16 } } });
+            town.bc.Add(new Placed { ci = CI_STALL, x = 16, y = 16, pdef1 = 62, pdef3 = 60, acc = { new float[] { 16, 14 } } });
+            town.bc.Add(new Placed { ci = CI_STALL, x = 4, y = 16, pdef1 = 63, pdef3 = 60, acc = { new float[] { 4, 14 } } });
+            town.bc.Add(new Placed { ci = CI_STALL, x = 26, y = 2, pdef1 = 64, pdef3 = 61, acc = { new float[] { 26, 4 } } });
+            town.bc.Add(new Placed { ci = CI_GATE, x = 39, y = 10, pdef1 = 65, acc = { new float[] { 37, 10 } } });
+            Map archive = new Map { file = "archive.ma2", name = "Archive", open_from = 8, open_to = 17 };
+            archive.room.Add(new Room { name = "Archive", x1 = 0, y1 = 0, x2 = 12, y2 = 12 });
+            archive.bc.Add(new Placed { ci = CI_GATE, x = 1, y = 6, pdef1 = 66, acc = { new float[] { 3, 6 } } });
+            maps.Add(archive);
+            map_archive = maps.Count;
 
             using (BinaryWriter w = Bin(@"univ\builds\cp_comp.dat"))
             {

@@ -264,7 +264,7 @@ namespace RPGView
         // one 40 ms frame
         public void Frame()
         {
-            if (scene == null || ItemsOpen())
+            if (scene == null || ItemsOpen() || JobOfferOpen())
                 return;
             if (!scene.pause_game)
                 scene.Tick(1);
@@ -310,6 +310,12 @@ namespace RPGView
                         break;
                     case 6:
                         OpenTransfer(im[i].ind);
+                        break;
+                    case 1:
+                        OfferJob(im[i].ind);
+                        break;
+                    case 3:
+                        EndJob(im[i].ind);
                         break;
                     case 7:
                         last_message = im[i].msg;

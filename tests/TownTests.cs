@@ -1,0 +1,363 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using Microsoft.DirectX;
+using DirXObjects;
+using Xunit;
+
+namespace RPGView.Tests
+{
+    // The living town (datagen/Town.cs) through the game window: Marta's day, the clock's new day and its
+    // autosave, both time modes, the townsfolk as citizens and customers, the archive job and its timed
+    // effect, and the archive's opening hours. A game minute is 100 frames.
+    public class TownTests : IDisposable
+    {
+        const int MARKET = 60, HALL = 61, SHOP1 = 62, SHOP2 = 63, VISIT = 64, ARCHIVE_DOOR = 65;   // pdef1s
+        const int JOB_VISITING = 61;        // the public job "Visiting the hall"'s pdef
+        const int TE_ARCHIVE = 60;
+
+        string old_dir = Directory.GetCurrentDirectory();
+        string dir;
+        GameWindow w;
+
+        public TownTests()
+        {
+            dir = SampleData.CopyToTemp();
+            w = new GameWindow(dir);
+            Click(w.gi.univ[0].name);
+            Click(w.gi.univ[0].scen[0].name);
+            Click(w.gi.ascen.start[0].name);
+        }
+
+        public void Dispose()
+        {
+            w.Dispose();
+            Directory.SetCurrentDirectory(old_dir);
+            Directory.Delete(dir, true);
+        }
+
+        void Click(string text)
+        {
+            MenuRow r = w.rows.Find(x => x.act != null && x.text.Trim().EndsWith(text));
+            Assert.True(r != null, "no menu row " + text);
+            w.MenuClick(r.rect.X + 5, r.rect.Y + 5);
+        }
+
+        void NewGame()
+        {
+            Click("New game");
+            Assert.True(w.scene != null, w.menu_word);
+            Frames(20);
+        }
+
+        void Frames(int n)
+        {
+            for (int i = 0; i < n; i++)
+                w.Frame();
+        }
+
+        // frames until the clock reads h:m
+        void Until(int h, int m)
+        {
+            for (int i = 0; i < 100000 && w.scene.time.GetMinutes() < h * 60 + m; i++)
+                w.Frame();
+        }
+
+        Scene S
+        {
+            get { return w.scene; }
+        }
+
+        ActorInfo Marta
+        {
+            get { return S.ac.Find(a => a.pers.name == "Marta"); }
+        }
+
+        TEffectData Effect
+        {
+            get { return S.p.teffect.te.Find(t => t.id == TE_ARCHIVE); }
+        }
+
+        double Money
+        {
+            get { return S.p.si.Find(s => s.cat == 5).Val; }
+        }
+
+        string SaveFile(int slot)
+        {
+            return Path.Combine(dir, "univ", "scen", "saves", string.Format("save{0:00}.dat", slot));
+        }
+
+        // the component an actor stands in, by pdef1 (-1 none)
+        int At(ActorInfo a)
+        {
+            return a.amc.comp_act >= 0 && a.amc.comp_act < S.so.bc.Count ? S.so.bc[a.amc.comp_act].pdef1 : -1;
+        }
+
+        // customers in the map at the job spot with pdef1
+        List<ActorInfo> CustomersAt(int pdef1)
+        {
+            return S.ac.FindAll(a => a.cit_ind >= 0 && a.in_map && a.asch != -1 && a.Act_Sch.comp == pdef1);
+        }
+
+        // a left click on the screen point of p
+        void ClickAt(Vector3 p)
+        {
+            Vector3 s = Vector3.TransformCoordinate(p, w.device.Transform.View * w.device.Transform.Projection);
+            int x = (int)((s.X + 1) / 2 * w.device.Viewport.Width);
+            int y = (int)((1 - s.Y) / 2 * w.device.Viewport.Height);
+            w.MouseMoveAt(x, y);
+            w.MouseDownAt(x, y);
+            w.MouseUpAt();
+        }
+
+        // A minute later (after a conversation the player stands still for a moment, and after a new
+        // period people take up their places at the next minute), clicks Marta; her replies.
+        List<DisplayLine> Talk()
+        {
+            Frames(101);
+            ActorInfo t = Marta;
+            ClickAt(Vector3.TransformCoordinate(new Vector3(), t.mod.JointPos(0) * Matrix.Translation(t.Act_Anim.off_pos) * Matrix.RotationZ(t.amc.Rot.Z) * Matrix.Translation(t.amc.Trans)));
+            for (int i = 0; i < 1000 && !S.com_disp.visible; i++)
+                Frames(1);
+            Frames(10);
+            return S.com_disp.ld.FindAll(l => l.kind == 2);
+        }
+
+        void Reply(string text)
+        {
+            Talk();
+            Say(text);
+        }
+
+        // clicks a reply of the open conversation
+        void Say(string text)
+        {
+            DisplayLine r = S.com_disp.ld.Find(l => l.kind == 2 && l.text == text);
+            Assert.True(r != null, "no reply " + text);
+            w.MouseMoveAt(r.x + 5, r.y + 5);
+            w.MouseDownAt(r.x + 5, r.y + 5);
+            w.MouseUpAt();
+            Frames(1);
+        }
+
+        // a button of the job offer
+        void Answer(string text)
+        {
+            Button b = null;
+            foreach (Control c in w.job_offer.Controls)
+                if (c is Button && c.Visible && c.Text == text)
+                    b = (Button)c;
+            Assert.True(b != null, "no button " + text);
+            b.PerformClick();
+        }
+
+        void TakeTheJob()
+        {
+            Reply("Any work for me?");
+            Assert.True(w.JobOfferOpen());
+            Answer("Take the job");
+        }
+
+        // Clicks the archive door (in the hall or in the archive); true when the map changed.
+        bool GoThroughTheArchiveDoor()
+        {
+            int start = S.act_map;
+            Frames(20);
+            ClickAt(S.so.bc.Find(b => b.pdef1 == ARCHIVE_DOOR || b.pdef1 == ARCHIVE_DOOR + 1).trans + new Vector3(0, 0, -1));
+            for (int i = 0; i < 2000 && S.act_map == start; i++)
+                Frames(1);
+            return S.act_map != start;
+        }
+
+        [Fact]
+        public void AsTheClockRunsMartaGoesFromTheMarketToTheHall()
+        {
+            NewGame();
+            Assert.Equal("At the market", Marta.Act_Sch.name);
+            Assert.Equal(MARKET, At(Marta));
+
+            Until(7, 45);
+            Frames(101);
+            Assert.Equal("In the town hall", Marta.Act_Sch.name);
+            Assert.Equal("Marta walks over to the town hall.", w.last_message);
+            Frames(1000);
+            Assert.Equal(HALL, At(Marta));
+        }
+
+        [Fact]
+        public void MidnightBringsANewDayAndItsAutosave()
+        {
+            NewGame();
+            Until(7, 46);
+            S.time.h = 23;
+            S.time.m = 59;
+            Frames(101);
+            Assert.Equal(2, S.time.d);
+            Assert.Equal(0, S.time.h);
+            Assert.True(File.Exists(SaveFile(6)));
+            Assert.Equal("At the market", Marta.Act_Sch.name);
+            // the public jobs' hours (6 to 20) are over: the customers have gone
+            Assert.Empty(CustomersAt(SHOP1));
+
+            w.KeyAt(Keys.Escape);
+            Click("Slot 6 (autosave)");
+            Click("Load game");
+            Assert.True(w.scene != null, w.menu_word);
+            Assert.Equal(2, S.time.d);
+        }
+
+        [Fact]
+        public void InPeriodsWaitingMovesOnAPeriodAndPastTheLastANewDayComes()
+        {
+            w.gi.ascen.time_type = 1;
+            NewGame();
+            Assert.True(S.time.per_active);
+            Assert.Equal(0, S.time.p);
+            Assert.Equal(0, S.time.h);
+            Assert.Equal("At the market", Marta.Act_Sch.name);
+
+            Reply("I'll wait a while.");
+            Assert.Equal(1, S.time.p);
+            Reply("I'll wait a while.");
+            Assert.Equal(2, S.time.p);
+            Assert.InRange(S.time.h, 12, 17);
+            Frames(101);
+            Assert.Equal("In the town hall", Marta.Act_Sch.name);
+            Frames(1000);
+            Assert.Equal(HALL, At(Marta));
+
+            Assert.False(File.Exists(SaveFile(6)));
+            Reply("I'll wait a while.");
+            Reply("I'll wait a while.");
+            Assert.Equal(2, S.time.d);
+            Assert.Equal(0, S.time.p);
+            Frames(101);
+            Assert.True(File.Exists(SaveFile(6)));
+            Assert.Equal("At the market", Marta.Act_Sch.name);
+        }
+
+        [Fact]
+        public void TownsfolkAreCitizensAndCustomersAtTheJobSpots()
+        {
+            NewGame();
+            string[] names = File.ReadAllLines(Path.Combine(dir, "univ", "files", "names00.txt"));
+            Assert.Equal(4, S.p.job.cit.Count);
+            foreach (Citizen c in S.p.job.cit)
+                Assert.Contains(c.pers.com_title, names);
+            foreach (int spot in new[] { SHOP1, SHOP2, VISIT })
+            {
+                ActorInfo a = Assert.Single(CustomersAt(spot));
+                Assert.Equal("Townsperson", a.pers.name);
+                Assert.Contains(a.pers.com_title, names);
+                Frames(100);
+                Assert.Equal(spot, At(a));
+            }
+            // three townsfolk at work: the type's actor and two clones of it
+            Assert.Equal(3, S.ac.FindAll(a => a.pers.name == "Townsperson").Count);
+        }
+
+        [Fact]
+        public void TheJobSwitchEmptiesTheHallsSpotUntilTheJobIsOnAgain()
+        {
+            NewGame();
+            TakeTheJob();
+            Frames(1);
+            Assert.Contains(JOB_VISITING, S.p.job.disabled);
+            // the town's customers are placed anew on the way back from the archive
+            Until(8, 0);
+            Assert.True(GoThroughTheArchiveDoor());
+            Assert.True(GoThroughTheArchiveDoor());
+            Assert.Empty(CustomersAt(VISIT));
+            Assert.Single(CustomersAt(SHOP1));
+
+            for (int i = 0; i < 10000 && Effect.active; i++)
+                Frames(1);
+            Assert.Empty(S.p.job.disabled);
+            Assert.True(GoThroughTheArchiveDoor());
+            Assert.True(GoThroughTheArchiveDoor());
+            Assert.Single(CustomersAt(VISIT));
+        }
+
+        [Fact]
+        public void TheJobOfferedAndTakenRunsItsStartScriptsAndEndsWithItsEffect()
+        {
+            NewGame();
+            Reply("Any work for me?");
+            Assert.True(w.JobOfferOpen());
+            Assert.Contains("Archive clerk", w.job_offer.q_txt);
+            Assert.Contains("Salary: 20", w.job_offer.q_txt);
+            int clock = S.time.GetMinutes() * 200 + S.time.s;
+            Frames(10);
+            Assert.Equal(clock, S.time.GetMinutes() * 200 + S.time.s);
+
+            Answer("Take the job");
+            Assert.False(w.JobOfferOpen());
+            Assert.True(Effect.active);
+            Assert.Equal(60, Effect.timer);
+            Frames(1);
+            Assert.Equal("You start sorting the town records.", w.last_message);
+
+            int start = S.time.GetMinutes();
+            for (int i = 0; i < 10000 && Effect.active; i++)
+                Frames(1);
+            Assert.InRange(S.time.GetMinutes() - start, 55, 65);
+            Frames(1);
+            Assert.Equal(120, Money);
+            Assert.Equal("Your archive work is over. Marta pays you $20.", w.last_message);
+        }
+
+        [Fact]
+        public void AJobOfferTurnedDownRunsNothing()
+        {
+            NewGame();
+            Reply("Any work for me?");
+            Answer("No, thanks");
+            Frames(1);
+            Assert.False(w.JobOfferOpen());
+            Assert.False(Effect.active);
+            Assert.Empty(S.p.job.disabled);
+        }
+
+        [Fact]
+        public void StoppingTheWorkEndsTheEffectAndTheJobOnce()
+        {
+            const string STOP = "I'll stop the archive work for today.";
+            NewGame();
+            Assert.False(Talk().Exists(l => l.text == STOP));
+            Say("Goodbye.");
+            TakeTheJob();
+            Reply(STOP);
+            Frames(1);
+            Assert.False(Effect.active);
+            Assert.Equal(-1, Effect.job_id);
+            Assert.Equal(120, Money);
+            Assert.Equal("Your archive work is over. Marta pays you $20.", w.last_message);
+
+            Assert.False(Talk().Exists(l => l.text == STOP));
+            Say("Goodbye.");
+            int start = S.time.GetMinutes();
+            Frames(7000);
+            Assert.True(S.time.GetMinutes() - start >= 60);
+            Assert.Equal(120, Money);
+        }
+
+        [Fact]
+        public void TheArchiveSendsThePlayerOutBeforeItOpensAndKeepsHimAfter()
+        {
+            NewGame();
+            Assert.True(GoThroughTheArchiveDoor());
+            Assert.Equal("Archive", S.so.map_name);
+            Frames(200);
+            Assert.Equal(1, S.act_map);
+            // at the door in the hall
+            Assert.True((S.p.amc.Trans - new Vector3(37, 10, 0)).Length() < 0.6f, "player at " + S.p.amc.Trans);
+
+            Until(8, 0);
+            Assert.True(GoThroughTheArchiveDoor());
+            Frames(1000);
+            Assert.Equal("Archive", S.so.map_name);
+        }
+    }
+}
