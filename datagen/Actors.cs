@@ -18,6 +18,7 @@ namespace DataGen
         public int body_type;
         public bool draw_last;
         public string inv_img = "";
+        public int pick = 2;                // objects: how far off the mouse ray they are picked (dat id 0)
 
         // The one variant, va[0].
         public string model = "";           // model_file, under <univ>\models\ (characters only)
@@ -219,7 +220,8 @@ namespace DataGen
                 Ints(w, a.gender, a.type, a.pdef);
                 w.Write(a.draw_last);
                 w.Write(a.inv_img);
-                w.Write(0);                                 // dat pairs
+                w.Write(1);                                 // dat pairs: id 0, the pick radius
+                Ints(w, 0, a.pick);
                 w.Write(a.body_type);
 
                 w.Write(1);

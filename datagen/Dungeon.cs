@@ -73,32 +73,6 @@ namespace DataGen
             stairs.Schedule("Steps", 0, 0, -2, -1, 0, stairs.Conversation("Stairway", "Stone steps lead up to the hall.", up, stay));
         }
 
-        // Public jobs (univ\files\jobsinfo.dat), and the types of citizens with the actor each is cloned
-        // from (the scenario's jobsinfo.dat, after its player jobs), filled by every part that has them.
-        static List<PublicJob> public_jobs = new List<PublicJob>();
-        static List<KeyValuePair<PublicType, ActorSpec>> public_types = new List<KeyValuePair<PublicType, ActorSpec>>();
-
-        // After WriteActors, which gives the actors their indices.
-        static void WriteJobs()
-        {
-            using (BinaryWriter w = Bin(@"univ\files\jobsinfo.dat"))
-            {
-                w.Write(public_jobs.Count);
-                foreach (PublicJob j in public_jobs)
-                    j.Save(w);
-            }
-            using (BinaryWriter w = Bin(@"univ\scen\files\jobsinfo.dat"))
-            {
-                w.Write(0);                             // player jobs
-                w.Write(public_types.Count);
-                foreach (KeyValuePair<PublicType, ActorSpec> t in public_types)
-                {
-                    t.Key.ac_ind = t.Value.index;
-                    t.Key.Save(w);
-                }
-            }
-        }
-
         // One building of the set: a w×h box walled with posts every 2 units, a door in the middle of
         // each side named (W, E, S, N), one room over the whole box and, in rooms, an enemy slot in the
         // middle. A door is a connection (rem_wall) whose rotation points into the building: Generate

@@ -28,6 +28,7 @@ namespace DataGen
             WorldMap();
             Extras();
             Skills();
+            Town();
             WriteItems();
             WriteActors();
             WriteJobs();

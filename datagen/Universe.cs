@@ -72,6 +72,7 @@ namespace DataGen
         };
 
         static List<Map> maps = new List<Map>();
+        static int map_archive;             // the archive's map number (maps are numbered from 1)
 
         static void Universe()
         {
@@ -132,6 +133,20 @@ namespace DataGen
             while (comps.Count < CI_STAIRS)
                 comps.Add(new Comp { name = "spare", model = "wall.vel" });
             comps.Add(new Comp { name = "stairs", model = "stairs.vel", pass = 1, acc = { new float[] { 2, 0 } } });
+            // The living town (issue 12): Marta's places in the square (pdef1 60) and in the hall (61),
+            // spots of the public jobs (pdef3 = the job's pdef: 60 shopping, 61 visiting the hall), and
+            // the door in the hall (65) to the archive, a map open from 8 to 17 with its door (66).
+            town.bc.Add(new Placed { ci = CI_STALL, x = 9, y = 2, pdef1 = 60, acc = { new float[] { 9, 4 } } });
+            town.bc.Add(new Placed { ci = CI_STALL, x = 36, y = 18, pdef1 = 61, acc = { new float[] { 36, 16 } } });
+            town.bc.Add(new Placed { ci = CI_STALL, x = 18, y = 18, pdef1 = 62, pdef3 = 60, acc = { new float[] { 18, 16 } } });
+            town.bc.Add(new Placed { ci = CI_STALL, x = 2, y = 18, pdef1 = 63, pdef3 = 60, acc = { new float[] { 2, 16 } } });
+            town.bc.Add(new Placed { ci = CI_STALL, x = 32, y = 2, pdef1 = 64, pdef3 = 61, acc = { new float[] { 32, 4 } } });
+            town.bc.Add(new Placed { ci = CI_GATE, x = 39, y = 6, pdef1 = 65, acc = { new float[] { 37, 6 } } });
+            Map archive = new Map { file = "archive.ma2", name = "Archive", open_from = 8, open_to = 17 };
+            archive.room.Add(new Room { name = "Archive", x1 = 0, y1 = 0, x2 = 12, y2 = 12 });
+            archive.bc.Add(new Placed { ci = CI_GATE, x = 1, y = 6, pdef1 = 66, acc = { new float[] { 3, 6 } } });
+            maps.Add(archive);
+            map_archive = maps.Count;
 
             using (BinaryWriter w = Bin(@"univ\builds\cp_comp.dat"))
             {

@@ -272,7 +272,7 @@ namespace RPGView
         // one 40 ms frame
         public void Frame()
         {
-            if (scene == null || ItemsOpen() || SkillsOpen())
+            if (scene == null || ItemsOpen() || SkillsOpen() || JobOfferOpen())
                 return;
             if (!scene.pause_game && !QuestOpen())
                 scene.Tick(1);
@@ -321,6 +321,12 @@ namespace RPGView
                         break;
                     case 6:
                         OpenTransfer(im[i].ind);
+                        break;
+                    case 1:
+                        OfferJob(im[i].ind);
+                        break;
+                    case 3:
+                        EndJob(im[i].ind);
                         break;
                     case 7:
                         last_message = im[i].msg;
