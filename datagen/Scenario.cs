@@ -31,7 +31,7 @@ namespace DataGen
             {
                 Strs(w, UNIV, "Sample universe", "A small universe that ships with the player.");
                 // ScenarioInfo, in the order of its Load.
-                Strs(w, "Sample scenario", "A town and a forest to walk in.", SCEN, @"models\player.vel", "Hero");
+                Strs(w, "Sample scenario", "A town with its hall, market and cellar, a forest, and the outskirts where a bandit waits.", SCEN, @"models\player.vel", "Hero");
                 w.Write(0);                             // time_type: by the minute
                 Strs(w, "", "Sample", "1");             // wiki, game name, version
                 w.Write(false);                         // has_ideas
