@@ -342,7 +342,7 @@ namespace RPGView
                         SceneMessage(im[i].ind);
                         break;
                     default:
-                        // other kinds come with later issues
+                        // the game posts no other kinds
                         break;
                 }
             }
