@@ -134,13 +134,11 @@ namespace DataGen
         // A small blank picture, PNG or JPEG by its name.
         static void Blank(string path)
         {
-            string full = Path.Combine(root, path.Replace('\\', '/'));
-            Directory.CreateDirectory(Path.GetDirectoryName(full));
             using (Bitmap b = new Bitmap(8, 8))
             {
                 using (Graphics g = Graphics.FromImage(b))
                     g.Clear(Color.Gray);
-                b.Save(full, path.EndsWith(".png") ? ImageFormat.Png : ImageFormat.Jpeg);
+                b.Save(Full(path), path.EndsWith(".png") ? ImageFormat.Png : ImageFormat.Jpeg);
             }
         }
 

@@ -36,19 +36,23 @@ namespace DataGen
             Console.WriteLine("Sample game written to " + root);
         }
 
-        // A file under the game folder, given with backslashes as the game names it.
-        static BinaryWriter Bin(string path)
+        // The full name of a file under the game folder, given with backslashes as the game names it;
+        // its folder is made.
+        static string Full(string path)
         {
             string full = Path.Combine(root, path.Replace('\\', '/'));
             Directory.CreateDirectory(Path.GetDirectoryName(full));
-            return new BinaryWriter(File.Create(full));
+            return full;
+        }
+
+        static BinaryWriter Bin(string path)
+        {
+            return new BinaryWriter(File.Create(Full(path)));
         }
 
         static void Text(string path, string text)
         {
-            string full = Path.Combine(root, path.Replace('\\', '/'));
-            Directory.CreateDirectory(Path.GetDirectoryName(full));
-            File.WriteAllText(full, text);
+            File.WriteAllText(Full(path), text);
         }
 
         static void Ints(BinaryWriter w, params int[] v)

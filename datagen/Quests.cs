@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using RPGView;
 
@@ -46,14 +44,7 @@ namespace DataGen
                 Script("show", "message", 0, 0, "The elder gives you his blessing.").Save(w);
                 Ints(w, 0, 0, 0, 0, 0);
             }
-            using (Bitmap b = new Bitmap(80, 80))
-            {
-                using (Graphics g = Graphics.FromImage(b))
-                    g.Clear(Color.SaddleBrown);
-                string f = Path.Combine(root, "univ", "scen", "quests", "img", "elder.png");
-                Directory.CreateDirectory(Path.GetDirectoryName(f));
-                b.Save(f, ImageFormat.Png);
-            }
+            Blank(@"univ\scen\quests\img\elder.png");
 
             // Tip 0 runs at the start (run_when 1) and pauses the game until its Next label is
             // clicked; tip 1 follows it.
