@@ -133,7 +133,7 @@ namespace RPGView
                 LanguageRows();
                 AddRow("", Brushes.Gray, null);
                 AddRow("New game", Brushes.LightGreen, () => StartGame(-1));
-                AddRow("Load game", Brushes.LightGreen, () => StartGame(sel_slot));
+                AddRow("Load game", Brushes.LightGreen, () => StartGame(Math.Max(sel_slot, 0)));   // slot 0, never saved, when none is picked
                 for (int i = 1; i <= 6; i++) if (File.Exists(SaveFile(i)))
                     {
                         int n = i;

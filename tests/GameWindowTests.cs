@@ -29,12 +29,17 @@ namespace RPGView.Tests
         }
 
         [Fact]
-        public void MenuRefusesToStartWithoutAStartPoint()
+        public void MenuRefusesToStartWithoutAStartPointOrToLoadWithoutASlot()
         {
             PickScenario();
             ClickRow("New game");
             Assert.Null(w.scene);
             Assert.Contains(w.rows, r => r.text.Contains("start point first"));
+
+            ClickRow(w.gi.ascen.start[0].name);
+            ClickRow("Load game");
+            Assert.Null(w.scene);
+            Assert.Contains(w.rows, r => r.text.Contains("saved slot first"));
         }
 
         [Fact]
