@@ -10,6 +10,7 @@ namespace RPGView
         // point less this offset, at 12.4 pixels a map unit (map x = pixel x / 12.4 + 2.3).
         public Vector3 map_offset = new Vector3(0, 0, 0);
         public const int WAIT_MIN = 60;
+        private string map_text = "";     // the map panel's lines last put in the status line
 
         // The mouse over the open map: the site under it is named in the map's panel.
         bool MapMouseMove(int x, int y)
@@ -39,7 +40,8 @@ namespace RPGView
             BeginInvoke(new MethodInvoker(() => { Activate(); Focus(); }));
         }
 
-        // The map panel's lines in the status line while the map is open.
+        // The map panel's lines in the status line while the map is open, when they change: a message
+        // given meanwhile (the refusal of Esc) stays until then.
         void MapStatus()
         {
             if (scene.gm.global_ind == -1)
@@ -48,7 +50,8 @@ namespace RPGView
             for (int i = 0; i < scene.gm.disp.td.Count; i++)
                 if (scene.gm.disp.td[i].text != "")
                     s += (s == "" ? "" : "  ") + scene.gm.disp.td[i].text;
-            last_message = s;
+            if (s != map_text)
+                last_message = map_text = s;
         }
 
         // While the map is open it takes the keys: Esc leaves it when it may be closed. Else F2..F4

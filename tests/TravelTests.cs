@@ -154,6 +154,7 @@ namespace RPGView.Tests
             // "map show_gm" with val 1
             w.scene.p.ac_dummy.ApplyScripts(new System.Collections.Generic.List<ScriptInfo> { new ScriptInfo("map", "show_gm", 0, 1, 0) }, -1);
             w.KeyAt(Keys.Escape);
+            Frames(3);
             Assert.Equal(0, Gm.global_ind);
             Assert.NotNull(w.scene);
             Assert.Contains("cannot be closed", w.last_message);
