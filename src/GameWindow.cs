@@ -252,6 +252,10 @@ namespace RPGView
         {
             timer.Stop();
             HideNotes();
+            // an open job offer goes too, taken by no one
+            if (job_offer != null)
+                job_offer.Dispose();
+            job_offer = null;
             scene = null;
             if (device != null)
                 device.Dispose();

@@ -269,7 +269,7 @@ namespace RPGView.Tests
         }
 
         [Fact]
-        public void AJobOfferTurnedDownRunsNothing()
+        public void AJobOfferTurnedDownOrLeftForTheMenuRunsNothing()
         {
             NewGame();
             Reply("Any work for me?");
@@ -278,6 +278,17 @@ namespace RPGView.Tests
             Assert.False(w.JobOfferOpen());
             Assert.False(Effect.active);
             Assert.Empty(S.p.job.disabled);
+
+            // Esc to the menu closes an open offer, and the next game's clock runs
+            Reply("Any work for me?");
+            QuestionForm offer = w.job_offer;
+            w.KeyAt(Keys.Escape);
+            Assert.False(offer.Visible);
+            NewGame();
+            int clock = S.time.GetMinutes() * 200 + S.time.s;
+            Frames(10);
+            Assert.NotEqual(clock, S.time.GetMinutes() * 200 + S.time.s);
+            Assert.False(Effect.active);
         }
 
         [Fact]
