@@ -37,6 +37,7 @@ namespace DataGen
             StatInfo vit = new StatInfo("vitality", 10, 0, 50) { disp_name = "Vitality", cat = (int)StatType.RUN };
             vit.si_effect.Add((int)StatWhich.HP_MOD);
             vit.si_eff_descr.Add("Health +2 a point in combat");
+            item_cats[IC_GOODS].it[IT_BREAD].escript.Add(new ScriptInfo("pstat", "+", player_stats.Count, 1, 0));
             player_stats.Add(vit);
 
             // The bandit waits at the post (pdef1 20) of the Outskirts and attacks once the player is within 10,

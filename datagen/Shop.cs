@@ -30,7 +30,8 @@ namespace DataGen
             };
             List<ItemData> goods = new List<ItemData>
             {
-                new ItemData { name = "Bread", desc = "A loaf of bread.", img = "bread.png", price = 10, type = 0, sellm = 50 },
+                // type 1: used up by a double click in the inventory; its script (Combat.cs) gives a point of Vitality
+                new ItemData { name = "Bread", desc = "A loaf of bread.", img = "bread.png", price = 10, type = 1, sellm = 50 },
             };
             ShopInventory stall = new ShopInventory { name = "Tomas's stall" };
             stall.inv.Add(new InventoryItem(IC_CLOTHES, IT_HAT, 1));

@@ -146,11 +146,19 @@ namespace RPGView.Tests
         }
 
         [Fact]
-        public void AnItemIsEquippedAndUnequippedFromTheInventory()
+        public void AnItemIsUsedEquippedAndUnequippedFromTheInventory()
         {
             w.KeyAt(Keys.I);
             Assert.True(w.ItemsOpen());
             Assert.Equal(0, Item.mode);
+
+            // a loaf is eaten: a point of Vitality
+            StatInfo vit = w.scene.p.si.Find(s => s.name == "vitality");
+            double v = vit.Val;
+            ClickCategory(GOODS);
+            ClickItem(GOODS, BREAD, 2);
+            Assert.Equal(2, Held(w.scene.p.inv, GOODS, BREAD));
+            Assert.Equal(v + 1, vit.Val);
             SlotItem body = w.scene.p.slot.Find(s => s.ic_ind == CLOTHES && s.slot_ind == BODY);
 
             ClickCategory(CLOTHES);
