@@ -75,6 +75,7 @@ namespace RPGView
             this.comp_target = -1;
             this.ac_targ = -1;
             this.name = name;
+            this.ac_ind = ac_ind;
         }
 
 
@@ -382,7 +383,7 @@ namespace RPGView
         public void EnterComponent(int ctarg, int src)  // actor is abpve baricade's transformation
         {
             comp_target = ctarg;
-            // The src argument is unused, and the field ac_ind is passed instead of ctarg's owner.
+            // The src argument is unused; the component is reserved for this actor (field ac_ind).
             EnterComponent(ac_ind);
         }
 

@@ -199,6 +199,7 @@ namespace RPGView.Tests
             Assert.Equal(30, w.scene.time.m);
             Assert.Equal(1, Carter.asch);
             Assert.Equal(51, w.scene.so.bc[Carter.amc.comp_act].pdef1);     // his place in the hall
+            Assert.Equal(Carter.index, w.scene.so.bc[Carter.amc.comp_act].ac_res);    // and kept for him
             Assert.True(Carter.amc.Trans.X > 20, "the carter is at " + Carter.amc.Trans + ", not in the hall");
         }
 
