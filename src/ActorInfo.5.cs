@@ -327,7 +327,7 @@ namespace RPGView {
 		}
 
 		public string FormatText(string txt, int source) {
-			int aind, aind2;
+			int aind, aind2, len, cnt;
 			string sexp, stemp;
 			//First check entire text using trans_from and trans_to
 			for (int i=0; i<p.tfilter.tfrom.Count; i++) {
@@ -361,6 +361,10 @@ namespace RPGView {
 					}
 					if(i < txt.Length && txt[i]=='>')
 						sexp += txt[i];
+					// Each occurrence of the tag changes the length alike; i is moved by one
+					// occurrence's change so the scan goes on right after the replacement.
+					len = txt.Length;
+					cnt = (len - txt.Replace(sexp, "").Length) / sexp.Length;
 					if (sexp.Contains("<stat")) {
 						// "<stat12>" is replaced by the integer part of stat 12; the Substring
 						// drops "<stat" and ">".
@@ -412,6 +416,7 @@ namespace RPGView {
 						else
 							txt = txt.Replace(sexp, ac[aind].pers.com_title);
 					}
+					i += (txt.Length - len) / cnt;
 				}
 
 			return txt;

@@ -61,10 +61,13 @@ namespace RPGView.Tests
         public void AReplyGoesOnWithTheTalkAndAnotherRunsItsScriptAndEndsIt()
         {
             ActorInfo mira = Actor("Mira");
+            // tags in a line: her trust (stat 0) and her name
+            ComText herbs = mira.aai.con.Find(c => c.name == "Herbs").ct[0];
+            herbs.text = "<stat0> <acname>: " + herbs.text;
             StartTalk();
             ClickScreen(Reply("What herbs do you sell?"));
             Frames(10);
-            Assert.True(Shows("Sage, mint and thyme, picked in the forest clearing."));
+            Assert.Contains(w.scene.com_disp.ld, l => l.text.StartsWith("50 Mira: Sage, mint and thyme"));
             Assert.False(Shows("What herbs do you sell?"));
             ClickScreen(Reply("Goodbye."));
             Frames(20);
