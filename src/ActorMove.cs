@@ -217,10 +217,9 @@ namespace RPGView
                         // connects.
                         for (int d = 0; d < so.room[so.door[a1].con[c]].con.Count; d++) if (a > so.door[so.room[so.door[a1].con[c]].con[d]].dist + 1) a = so.door[so.room[so.door[a1].con[c]].con[d]].dist + 1;
                     }
+                    // The loop repeats while a pass still lowers a distance.
+                    if (a < so.door[a1].dist) modif = true;
                     so.door[a1].dist = a;
-                    // The loop repeats while any door is still unreached; doors that can never be
-                    // reached keep it running until the 10000 pass limit.
-                    if (a >= 1000) modif = true;
                 }
                 safe++;
             }

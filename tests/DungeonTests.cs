@@ -91,6 +91,19 @@ namespace RPGView.Tests
             for (int i = 0; i < 5000 && s.p.amc.InRoom() != far; i++)
                 s.Tick(1);
             Assert.Equal(far, s.p.amc.InRoom());
+
+            // A ring of rooms in a row: from room 1 to room 0 the path takes the three doors of the
+            // short side (3, 4, 5), not the four of the long one.
+            s.so.room = Enumerable.Range(0, 7).Select(k => new ERectangle(10 * k, 0, 10 * k + 8, 8)).ToList();
+            int[][] doors = { new[] { 5, 6 }, new[] { 4, 5 }, new[] { 1, 4 }, new[] { 1, 2 }, new[] { 2, 3 }, new[] { 3, 0 }, new[] { 6, 0 } };
+            s.so.door = doors.Select(d => new ECircle(0, 0, 1) { con = d.ToList() }).ToList();
+            for (int d = 0; d < doors.Length; d++)
+                foreach (int r in doors[d])
+                    s.so.room[r].con.Add(d);
+            s.p.amc.Trans = s.so.room[1].middle;
+            s.p.amc.fin_targ = s.so.room[0].middle;
+            s.p.amc.FindPath();
+            Assert.Equal(new List<int> { 3, 4, 5 }, s.p.amc.path);
         }
 
         [Fact]
