@@ -278,7 +278,7 @@ namespace RPGView {
 		}
 
 		public void Dispose() {
-			mod.Dispose();
+			if (mod != null) mod.Dispose();
 			aai.Dispose();
 			pers.af.Clear();
 			pers.si.Clear();
