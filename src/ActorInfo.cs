@@ -247,9 +247,7 @@ namespace RPGView
 					{
 						aai.con.Add(new ConversationInfo());
 						aai.sch[i].conv_ind.Add(new ProbListItem(aai.con.Count-1));
-						// This indexes from 0 rather than the newly added entry, so it flags only
-						// the first 50 conversations in aai.con.
-						aai.con[a].noshow = true;
+						aai.con[aai.con.Count-1].noshow = true;
 					}
 
 				}
