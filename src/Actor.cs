@@ -94,10 +94,14 @@ namespace RPGView
                 {
                     if (!this.moving)
                     {
-                        if ((comp_act != -1) && (comp_act < so.bc.Count)) Trans = so.bc[comp_act].acc_point[0];
+                        if ((comp_act != -1) && (comp_act < so.bc.Count))
+                        {
+                            Trans = so.bc[comp_act].acc_point[0];
+                            if (so.bc[comp_act].ac_res == ac_ind) so.bc[comp_act].ac_res = -1;
+                        }
                         SetTargetAccessP(comp_target);
                         // Clearing comp_act marks the actor as outside any component while it
-                        // walks to comp_target.
+                        // walks to comp_target; its own reservation of the one it left is freed.
                         comp_act = -1;
                     }
                 }
