@@ -188,13 +188,13 @@ namespace RPGView
 
             dmin = 10000000;
 
-            // An unknown goal room falls back to the room nearest the actor, not the goal.
+            // An unknown goal room falls back to the room nearest the goal.
             if (be == -1)
             {
-                for (int d = 0; d < so.room.Count; d++) if ((Trans - so.room[d].middle).Length() < dmin)
+                for (int d = 0; d < so.room.Count; d++) if ((fin_targ - so.room[d].middle).Length() < dmin)
                 {
                     be = d;
-                    dmin = (Trans - so.room[d].middle).Length();
+                    dmin = (fin_targ - so.room[d].middle).Length();
                 }
             }
 
