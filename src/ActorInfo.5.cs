@@ -131,12 +131,14 @@ namespace RPGView {
 				MeshSet temp_ms = new MeshSet(0, "");
 				pom = r.ReadInt32();
 				for (int i = 0; i < pom; i++) {
+					temp_ms.Dispose();
 					temp_ms = new MeshSet(r);
 					// A saved mesh set is copied only when its change_type count matches the live
 					// one, so data saved against a different model layout is ignored.
 					if (i < mod.ms.Count && temp_ms.change_type.Count == mod.ms[i].change_type.Count)
 						mod.ms[i].Copy(temp_ms);
 				}
+				temp_ms.Dispose();
 				temp_ms = new MeshSet(r);
 				if (temp_ms.change_type.Count == mod.temp_ms.change_type.Count)
 					mod.temp_ms.Copy(temp_ms);
