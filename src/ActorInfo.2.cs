@@ -220,8 +220,9 @@ namespace RPGView
 			if (time.per_active)
 			{
 				dasch = adsch;
-				// adsch is used only when a period is active, the time lies within the dlim..ulim
-				// hours, and the schedule has trigger 2. A full day rebuild always writes to dsch.
+				// While a period is active, adsch (which SelectSchedule reads then) takes the entry,
+				// except a trigger 2 entry whose own start lies outside the dlim..ulim hours. A full
+				// day rebuild always writes to dsch.
 				if (!((GetMinutes(time_hour, time_minute) >= time.dlim * 60 && GetMinutes(time_hour, time_minute) < time.ulim*60) || asi.trigger!=2) || to_dsch) dasch = dsch;
 			}
 			
