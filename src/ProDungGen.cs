@@ -40,8 +40,8 @@ namespace RPGView
 
   /// <summary>
   /// Grows the map from one start connection. It always expands the open connection with the
-  /// largest remaining depth, so a branch is built out before shallower ones. Connections of depth
-  /// 0 are never picked, and none are ever added.
+  /// largest remaining depth, so a branch is built out before shallower ones. Only the start can
+  /// have a depth of 0 or less, and it is still picked, so the map gets at least one building.
   /// </summary>
   public void Generate(int depth, int branching, int seed)
   {
@@ -58,7 +58,7 @@ namespace RPGView
    while(loop)
    {
     //Search free Connection
-    depth_gcd = 0;  dgci = (-1);
+    depth_gcd = int.MinValue;  dgci = (-1);
     for(int i = 0;i < dgc.Count;i++)
      if((!dgc[i].filled)&&(dgc[i].depth > depth_gcd))
      {dgci = i; depth_gcd = dgc[i].depth;}

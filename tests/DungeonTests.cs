@@ -109,6 +109,12 @@ namespace RPGView.Tests
                 // Nothing blocks the cell the player stands on.
                 Assert.Equal(0, s.so.be[(int)s.p.amc.Trans.X][(int)s.p.amc.Trans.Y].obst);
             }
+            // A cellar of size 0 is one room with the player in it.
+            script = script.Select(x => new ScriptInfo(x)).ToList();
+            script[0].val = 0;
+            s.InitMap(-1, -1, script, false, true, -1);
+            Assert.Single(s.so.room);
+            Assert.Equal(0, s.p.amc.InRoom());
         }
 
         [Fact]
