@@ -218,7 +218,7 @@ namespace RPGView
    }
    
    //move to 0,0
-   off_x = 1000;  off_y = 1000;
+   off_x = 0;  off_y = 0;
    for(int i = 0;i < mb.Count;i++)
    {
     // Only negative coordinates lower the offset.

@@ -115,6 +115,12 @@ namespace RPGView.Tests
             s.InitMap(-1, -1, script, false, true, -1);
             Assert.Single(s.so.room);
             Assert.Equal(0, s.p.amc.InRoom());
+            // A piece that lies east and north of its only door is not moved off the grid.
+            DungGen g = new DungGen("");
+            g.bui.Add(new DGBuild { x2 = 20, y2 = 20, con = { new Vector3(0, 0, 3.14159265f) } });
+            g.Generate(1, 50, 1);
+            Assert.Equal(0, g.mb[0].x1);
+            Assert.Equal(0, g.mb[0].y1);
         }
 
         [Fact]
