@@ -963,8 +963,8 @@ namespace RPGView
                         {
                             gd.Add(new GroundData(uresp_data));
                             gdc = gd.Count - 1;
-                            // ry is passed twice here, as the code stands.
-                            gd[gdc].Load(device, r, offx, offy, ry, ry, offrz);
+                            // Placed about the building's pivot, as its components are.
+                            gd[gdc].Load(device, r, offx, offy, rx, ry, offrz);
                             gd[gdc].tex_ind.Clear();
                             // Ground textures are shared through gtex/gtex_name: each name is
                             // loaded once and the surface keeps only indices, after which its name

@@ -98,10 +98,26 @@ namespace RPGView.Tests
         {
             Scene s = SampleData.NewGame();
             List<ScriptInfo> script = Hatch(s).aai.ite[0].script;
+            // The corridor gets a floor over its whole box, in place of its count of 0 floors.
+            using (BinaryWriter w = new BinaryWriter(File.Open(Path.Combine("univ", "builds", "cellar", "corridor.bui"), FileMode.Open)))
+            {
+                w.BaseStream.SetLength(w.BaseStream.Length - 4);
+                w.Seek(0, SeekOrigin.End);
+                w.Write(1);
+                foreach (Vector3 c in new[] { new Vector3(0, 0, 0), new Vector3(30, 0, 0), new Vector3(30, 12, 0), new Vector3(0, 12, 0) })
+                {
+                    w.Write(c.X); w.Write(c.Y); w.Write(c.Z); w.Write(0); w.Write(0); w.Write(0);
+                }
+                w.Write(10f); w.Write(10f);
+                for (int i = 0; i < 8; i++)
+                    w.Write(0);     // seed, textures, improvement, roughness, four spare
+            }
             for (int seed = 1; seed <= 40; seed++)
             {
                 s.so.gen_seed = seed;
                 s.InitMap(-1, -1, script, false, true, -1);
+                // Each floor lies under the room of its corridor.
+                Assert.All(s.so.gd, f => Assert.Contains(s.so.room, r => System.Math.Abs(r.x1 - f.px) < 0.1 && System.Math.Abs(r.y1 - f.py) < 0.1));
                 Assert.All(s.so.door, d => Assert.Equal(2, d.con.Count));
                 int start = s.p.amc.InRoom();
                 Assert.NotEqual(-1, start);
