@@ -77,8 +77,8 @@ namespace DataGen
         // each side named (W, E, S, N), one room over the whole box and, in rooms, an enemy slot in the
         // middle. A door is a connection (rem_wall) whose rotation points into the building: Generate
         // turns the first piece to face connection 0 (angle 0), so the piece lies west of it and the
-        // stairway CompleteDG puts 8 west of connection 0 stands inside. Doors are passable: CompleteDG
-        // takes the doors of joined buildings away, but their marks in the blueprint grid stay.
+        // stairway CompleteDG puts 8 west of connection 0 stands inside. Doors are passable; CompleteDG
+        // takes the doors of joined buildings away, off the blueprint grid too.
         static void Piece(string file, string name, int role, int w, int h, string doors, bool slot)
         {
             List<DGComponent> c = new List<DGComponent>();

@@ -554,9 +554,20 @@ namespace RPGView
                  if (pass)
                  {
                      bc.RemoveAt(i);
+                     // The default entry follows its component, and is lost with it.
+                     if (def_entry == i) def_entry = -1;
+                     else if (def_entry > i) def_entry--;
                      i--;
                  }
             }
+            // The buildings were put on the grid before the removals, so it is filled again from
+            // the components left: each cell names its own component and removed ones block nothing.
+            for (int x = 0; x < be.Count; x++)
+                for (int y = 0; y < be[x].Count; y++)
+                    be[x][y] = new BlueprintElement(-1, 0, 0);
+            for (int i = 0; i < bc.Count; i++)
+                if (bc[i].visible)
+                    PutOnBE(i);
 
             // Starts at 1, so the first generator connection never becomes a door.
             for (int i = 1; i < dg.dgc.Count; i++)

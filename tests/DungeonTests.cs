@@ -118,6 +118,9 @@ namespace RPGView.Tests
                 s.InitMap(-1, -1, script, false, true, -1);
                 // Each floor lies under the room of its corridor.
                 Assert.All(s.so.gd, f => Assert.Contains(s.so.room, r => System.Math.Abs(r.x1 - f.px) < 0.1 && System.Math.Abs(r.y1 - f.py) < 0.1));
+                // Each marked cell of the grid names a component of its own type, and the entry is a door.
+                Assert.All(s.so.be.SelectMany(c => c).Where(e => e.cind != -1), e => Assert.Equal(e.cind, s.so.bc[e.bcind].ci_ind));
+                Assert.True(s.so.def_entry == -1 || s.so.bc[s.so.def_entry].rem_wall);
                 Assert.All(s.so.door, d => Assert.Equal(2, d.con.Count));
                 int start = s.p.amc.InRoom();
                 Assert.NotEqual(-1, start);
