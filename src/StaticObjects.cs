@@ -148,6 +148,8 @@ namespace RPGView
                     room_type.Clear();
                     room_reserv.Clear();
                     build.Clear();
+                    bc.Clear();
+                    last_bc_ind = 0;
 
                     be.Clear();
                     size_y = r.ReadInt32();
@@ -503,6 +505,9 @@ namespace RPGView
             room_reserv.Clear();
             build.Clear();
             be.Clear();
+            bc.Clear();
+            last_bc_ind = 0;
+            def_entry = -1;
 
             sbox.ground_vis = false;
             if (sbox.ground != null)
