@@ -47,6 +47,7 @@ namespace RPGView
   {
    bool loop = true, b1;
    int dgci, bui_ind, ad_ind, depth_gcd, corr_level, sai, dgc_sel;
+   float far;
    List<int> cand = new List<int>();
    List<int> cand2 = new List<int>();
    Random rx = new Random(seed);
@@ -177,14 +178,14 @@ namespace RPGView
    // Find longest that is available
    for(int i = 0;i < mb.Count;i++)
    {
-    sai = (-1); dgc_sel = -1;
+    far = (-1); dgc_sel = -1;
     // A repeated pick of the farthest unpicked standard room by its centre's distance from the
     // origin. cand ends up ordered from far to near.
     for(int j = 0;j < mb.Count;j++) 
      if((bui[mb[j].ind].role_info == 0)&&(!cand.Contains(j))&&
-      (((new Vector3(mb[j].MX, mb[j].MY, 0))).Length() > sai))
+      (((new Vector3(mb[j].MX, mb[j].MY, 0))).Length() > far))
      {
-      sai = (int)((new Vector3(mb[j].MX, mb[j].MY, 0)).Length());
+      far = (new Vector3(mb[j].MX, mb[j].MY, 0)).Length();
       dgc_sel = j;
      }
     if(dgc_sel != (-1)) cand.Add(dgc_sel);
@@ -437,12 +438,12 @@ namespace RPGView
      con[i] = new Vector3(con[i].X - x1, con[i].Y - y1, con[i].Z);
     }
     
-    // This uses x2 and y2 after they became sizes, so mx and my are not the original centre.
-    mx = (x2+x1)/2;
-    my = (y2+y1)/2;
+    // x2 and y2 are sizes now, so the centre is taken in the moved bounds, as the connections.
+    mx = x2/2;
+    my = y2/2;
     
-    mx = (x2+x1)/2;
-    my = (y2+y1)/2;
+    mx = x2/2;
+    my = y2/2;
     
    }
   }
