@@ -712,12 +712,15 @@ namespace RPGView
                         device.Transform.World = Matrix.RotationZ(rz) * Matrix.Translation(new Vector3(sbox.offx + x, sbox.offy + y, 0));
                         pom = sbox.GetClutter();
                         // After drawing a random variation the shared mesh is reset to variation
-                        // 0, so ci[].variation is not updated here.
+                        // 0, and ci[].variation records it.
                         if (ci[sbox.clutter_set[pom]].var_max != 0) 
                             ci[sbox.clutter_set[pom]].mod.InitMeshSet(sbox.ra1.Next(ci[sbox.clutter_set[pom]].var_max + 1), 3);
                         ci[sbox.clutter_set[pom]].mod.Draw(-1);
                         if (ci[sbox.clutter_set[pom]].var_max != 0) 
+                        {
                             ci[sbox.clutter_set[pom]].mod.InitMeshSet(0, 18);
+                            ci[sbox.clutter_set[pom]].variation = 0;
+                        }
                     }
                 }
             }
@@ -1025,8 +1028,7 @@ namespace RPGView
 
         /// <summary>
         /// A new component is added only if bc_ind is past the end; otherwise the existing slot is
-        /// just made visible. acc_point is cleared inside the loop, so only the last access point
-        /// remains.
+        /// just made visible. Its access points are those of its model, placed with it.
         /// </summary>
         public void AddBComponent(int ci_ind, int bc_ind, Vector3 trans, Vector3 rot)
         {
@@ -1038,6 +1040,7 @@ namespace RPGView
             
             Vector3 ppos;
             
+            bc[bc_ind].acc_point.Clear();
             for (int ap = 0; ap < ci[ci_ind].acc_point.Count; ap++)
             {
                 ppos = ci[ci_ind].acc_point[ap];
@@ -1046,7 +1049,6 @@ namespace RPGView
                 Matrix.Translation(trans));
                 ppos.Z = 0;
                 
-                bc[bc_ind].acc_point.Clear();
                 bc[bc_ind].acc_point.Add(ppos);
             }
         }
