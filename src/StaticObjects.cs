@@ -332,6 +332,9 @@ namespace RPGView
             sbox.ground_vis = false;
             if (sbox.ground != null)
                 sbox.ground.Dispose();
+            // No scenery clutter is kept from an old-format map.
+            sbox.tile_prefix = "";
+            sbox.clutter_set.Clear();
 
             if (File.Exists(fname))
             {
@@ -512,6 +515,9 @@ namespace RPGView
             sbox.ground_vis = false;
             if (sbox.ground != null)
                 sbox.ground.Dispose();
+            // No scenery clutter is kept from an old-format map.
+            sbox.tile_prefix = "";
+            sbox.clutter_set.Clear();
 
             dg.GetBuilds(bset);
             dg.Generate(depth, 50, gen_seed);
