@@ -148,6 +148,8 @@ namespace RPGView
                     room_type.Clear();
                     room_reserv.Clear();
                     build.Clear();
+                    bc.Clear();
+                    last_bc_ind = 0;
 
                     be.Clear();
                     size_y = r.ReadInt32();
@@ -330,6 +332,9 @@ namespace RPGView
             sbox.ground_vis = false;
             if (sbox.ground != null)
                 sbox.ground.Dispose();
+            // No scenery clutter is kept from an old-format map.
+            sbox.tile_prefix = "";
+            sbox.clutter_set.Clear();
 
             if (File.Exists(fname))
             {
@@ -503,10 +508,16 @@ namespace RPGView
             room_reserv.Clear();
             build.Clear();
             be.Clear();
+            bc.Clear();
+            last_bc_ind = 0;
+            def_entry = -1;
 
             sbox.ground_vis = false;
             if (sbox.ground != null)
                 sbox.ground.Dispose();
+            // No scenery clutter is kept from an old-format map.
+            sbox.tile_prefix = "";
+            sbox.clutter_set.Clear();
 
             dg.GetBuilds(bset);
             dg.Generate(depth, 50, gen_seed);
@@ -554,9 +565,20 @@ namespace RPGView
                  if (pass)
                  {
                      bc.RemoveAt(i);
+                     // The default entry follows its component, and is lost with it.
+                     if (def_entry == i) def_entry = -1;
+                     else if (def_entry > i) def_entry--;
                      i--;
                  }
             }
+            // The buildings were put on the grid before the removals, so it is filled again from
+            // the components left: each cell names its own component and removed ones block nothing.
+            for (int x = 0; x < be.Count; x++)
+                for (int y = 0; y < be[x].Count; y++)
+                    be[x][y] = new BlueprintElement(-1, 0, 0);
+            for (int i = 0; i < bc.Count; i++)
+                if (bc[i].visible)
+                    PutOnBE(i);
 
             // Starts at 1, so the first generator connection never becomes a door.
             for (int i = 1; i < dg.dgc.Count; i++)
@@ -696,12 +718,15 @@ namespace RPGView
                         device.Transform.World = Matrix.RotationZ(rz) * Matrix.Translation(new Vector3(sbox.offx + x, sbox.offy + y, 0));
                         pom = sbox.GetClutter();
                         // After drawing a random variation the shared mesh is reset to variation
-                        // 0, so ci[].variation is not updated here.
+                        // 0, and ci[].variation records it.
                         if (ci[sbox.clutter_set[pom]].var_max != 0) 
                             ci[sbox.clutter_set[pom]].mod.InitMeshSet(sbox.ra1.Next(ci[sbox.clutter_set[pom]].var_max + 1), 3);
                         ci[sbox.clutter_set[pom]].mod.Draw(-1);
                         if (ci[sbox.clutter_set[pom]].var_max != 0) 
+                        {
                             ci[sbox.clutter_set[pom]].mod.InitMeshSet(0, 18);
+                            ci[sbox.clutter_set[pom]].variation = 0;
+                        }
                     }
                 }
             }
@@ -963,8 +988,8 @@ namespace RPGView
                         {
                             gd.Add(new GroundData(uresp_data));
                             gdc = gd.Count - 1;
-                            // ry is passed twice here, as the code stands.
-                            gd[gdc].Load(device, r, offx, offy, ry, ry, offrz);
+                            // Placed about the building's pivot, as its components are.
+                            gd[gdc].Load(device, r, offx, offy, rx, ry, offrz);
                             gd[gdc].tex_ind.Clear();
                             // Ground textures are shared through gtex/gtex_name: each name is
                             // loaded once and the surface keeps only indices, after which its name
@@ -1009,8 +1034,7 @@ namespace RPGView
 
         /// <summary>
         /// A new component is added only if bc_ind is past the end; otherwise the existing slot is
-        /// just made visible. acc_point is cleared inside the loop, so only the last access point
-        /// remains.
+        /// just made visible. Its access points are those of its model, placed with it.
         /// </summary>
         public void AddBComponent(int ci_ind, int bc_ind, Vector3 trans, Vector3 rot)
         {
@@ -1022,6 +1046,7 @@ namespace RPGView
             
             Vector3 ppos;
             
+            bc[bc_ind].acc_point.Clear();
             for (int ap = 0; ap < ci[ci_ind].acc_point.Count; ap++)
             {
                 ppos = ci[ci_ind].acc_point[ap];
@@ -1030,7 +1055,6 @@ namespace RPGView
                 Matrix.Translation(trans));
                 ppos.Z = 0;
                 
-                bc[bc_ind].acc_point.Clear();
                 bc[bc_ind].acc_point.Add(ppos);
             }
         }

@@ -111,10 +111,29 @@ namespace RPGView.Tests
         {
             Scene s = SampleData.NewGame();
             List<ScriptInfo> script = Hatch(s).aai.ite[0].script;
+            // The corridor gets a floor over its whole box, in place of its count of 0 floors.
+            using (BinaryWriter w = new BinaryWriter(File.Open(Path.Combine("univ", "builds", "cellar", "corridor.bui"), FileMode.Open)))
+            {
+                w.BaseStream.SetLength(w.BaseStream.Length - 4);
+                w.Seek(0, SeekOrigin.End);
+                w.Write(1);
+                foreach (Vector3 c in new[] { new Vector3(0, 0, 0), new Vector3(30, 0, 0), new Vector3(30, 12, 0), new Vector3(0, 12, 0) })
+                {
+                    w.Write(c.X); w.Write(c.Y); w.Write(c.Z); w.Write(0); w.Write(0); w.Write(0);
+                }
+                w.Write(10f); w.Write(10f);
+                for (int i = 0; i < 8; i++)
+                    w.Write(0);     // seed, textures, improvement, roughness, four spare
+            }
             for (int seed = 1; seed <= 40; seed++)
             {
                 s.so.gen_seed = seed;
                 s.InitMap(-1, -1, script, false, true, -1);
+                // Each floor lies under the room of its corridor.
+                Assert.All(s.so.gd, f => Assert.Contains(s.so.room, r => System.Math.Abs(r.x1 - f.px) < 0.1 && System.Math.Abs(r.y1 - f.py) < 0.1));
+                // Each marked cell of the grid names a component of its own type, and the entry is a door.
+                Assert.All(s.so.be.SelectMany(c => c).Where(e => e.cind != -1), e => Assert.Equal(e.cind, s.so.bc[e.bcind].ci_ind));
+                Assert.True(s.so.def_entry == -1 || s.so.bc[s.so.def_entry].rem_wall);
                 Assert.All(s.so.door, d => Assert.Equal(2, d.con.Count));
                 int start = s.p.amc.InRoom();
                 Assert.NotEqual(-1, start);
@@ -122,6 +141,18 @@ namespace RPGView.Tests
                 // Nothing blocks the cell the player stands on.
                 Assert.Equal(0, s.so.be[(int)s.p.amc.Trans.X][(int)s.p.amc.Trans.Y].obst);
             }
+            // A cellar of size 0 is one room with the player in it.
+            script = script.Select(x => new ScriptInfo(x)).ToList();
+            script[0].val = 0;
+            s.InitMap(-1, -1, script, false, true, -1);
+            Assert.Single(s.so.room);
+            Assert.Equal(0, s.p.amc.InRoom());
+            // A piece that lies east and north of its only door is not moved off the grid.
+            DungGen g = new DungGen("");
+            g.bui.Add(new DGBuild { x2 = 20, y2 = 20, con = { new Vector3(0, 0, 3.14159265f) } });
+            g.Generate(1, 50, 1);
+            Assert.Equal(0, g.mb[0].x1);
+            Assert.Equal(0, g.mb[0].y1);
         }
 
         [Fact]
