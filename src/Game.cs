@@ -442,11 +442,12 @@ namespace RPGView
             int nn = r.ReadInt32();
             for (int i = 0; i < nn; i++)
             {
-                // Entries beyond the preallocated iname/itext lists are still read into a
-                // throwaway TransText so the reader stays aligned; with empty lists every entry is
-                // parsed and discarded.
-                if (i < iname.Count) iname[i].Load(r); else new TransText().Load(r);
-                if (i < itext.Count) itext[i].Load(r); else new TransText().Load(r);
+                // Entries beyond the preallocated iname/itext lists are added, so a fresh
+                // TransItems keeps every item's name and description.
+                if (i >= iname.Count) iname.Add(new TransText());
+                iname[i].Load(r);
+                if (i >= itext.Count) itext.Add(new TransText());
+                itext[i].Load(r);
             }
             // An item counts as untranslated only when its original text is non-empty and the
             // translation is empty; an empty original never blocks the flag.

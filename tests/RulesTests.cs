@@ -282,6 +282,9 @@ namespace RPGView.Tests
                 case "DuelingVals":
                     return R(new DuelingVals { armor = new[] { 1, 2, 3 }, damage = 9, blocking_eff = 50, att_delay = 200, rec_delay = 70, move_speed = 0.5f, difficulty = 0.6f, range = 5, health = 40, health_max = 90, anim = 2, combat_stat = 1, is_dead = true },
                         new DuelingVals(), (x, w) => x.SaveProgress(w), (x, r) => x.LoadProgress(r));
+                case "TransItems":
+                    return R(new TransItems { iname = { new TransText { loaded = "Bread", trans = "Brot" } }, itext = { new TransText { trans = "Ein Laib." } } },
+                        new TransItems(), (x, w) => x.Save(w), (x, r) => x.Load(r));
                 default:
                     TimeClock t = new TimeClock { per_active = true };
                     t.d = 3; t.h = 13; t.m = 45; t.s = 17; t.p = 2;
@@ -301,6 +304,7 @@ namespace RPGView.Tests
         [InlineData("ScriptInfo progress")]
         [InlineData("StatInfo")]
         [InlineData("DuelingVals")]
+        [InlineData("TransItems")]
         [InlineData("TimeClock")]
         public void ARecordReadsBackWhatItsWriterWroteAndStopsAtItsEnd(string kind)
         {
