@@ -188,7 +188,8 @@ namespace RPGView {
 			for (int i = 0; i < tmap.Count; i++) {
 				w.Write(tmap[i].Count);
 				for (int j = 0; j < tmap[i].Count; j++) {
-					w.Write(tmap[i][j]);
+					// The patch's own texture slot of the shared index, -1 for an untextured cell.
+					w.Write(tex_ind.IndexOf(tmap[i][j]));
 					w.Write(toffs[i][j]);
 					w.Write((int)0);
 					w.Write((int)0);
@@ -314,8 +315,8 @@ namespace RPGView {
 				for (int j = 0; j < rt; j++) {
 					int indx = r.ReadInt32();
 					// Stored values are local texture slots and are turned into indices into the
-					// shared gtex list here, so an index of txc or more throws.
-					tmap[i].Add(tex_ind[indx]);
+					// shared gtex list here; -1 marks an untextured cell.
+					tmap[i].Add(indx == -1 ? -1 : tex_ind[indx]);
 					toffs[i].Add(r.ReadInt32());
 					r.ReadInt32();
 					r.ReadInt32();

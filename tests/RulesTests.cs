@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
 using Xunit;
 
 namespace RPGView.Tests
@@ -285,6 +287,12 @@ namespace RPGView.Tests
                 case "TransItems":
                     return R(new TransItems { iname = { new TransText { loaded = "Bread", trans = "Brot" } }, itext = { new TransText { trans = "Ein Laib." } } },
                         new TransItems(), (x, w) => x.Save(w), (x, r) => x.Load(r));
+                case "GroundData2":
+                    // 10 by 20: an untextured cell and one on the second shared texture, the patch's only one
+                    Func<float, List<List<Vector3>>> grid = z => new List<List<Vector3>> { new List<Vector3> { new Vector3(0, 0, z), new Vector3(0, 10, z), new Vector3(0, 20, z) }, new List<Vector3> { new Vector3(10, 0, z), new Vector3(10, 10, z), new Vector3(10, 20, z) } };
+                    return R(new GroundData2 { x = new float[] { 0, 0, 10, 10 }, y = new float[] { 0, 20, 20, 0 }, tile_size_x = 10, tile_size_y = 10, tex_type = { 0 }, tex_file = { "b.dds" }, tex_sx = { 64 }, tex_sy = { 64 }, tex_ind = { 1 }, hmap = grid(2), nmap = grid(1), tmap = { new List<int> { -1, 1 } }, toffs = { new List<int> { -1, -1 } } },
+                        new GroundData2(new Device(0, DeviceType.Hardware, new System.Windows.Forms.Control(), CreateFlags.SoftwareVertexProcessing), @"univ\", new List<Texture> { new Texture(), new Texture() }),
+                        (x, w) => x.Save(w), (x, r) => x.Load(r, new List<string> { "a.dds", "b.dds" }));
                 default:
                     TimeClock t = new TimeClock { per_active = true };
                     t.d = 3; t.h = 13; t.m = 45; t.s = 17; t.p = 2;
@@ -305,6 +313,7 @@ namespace RPGView.Tests
         [InlineData("StatInfo")]
         [InlineData("DuelingVals")]
         [InlineData("TransItems")]
+        [InlineData("GroundData2")]
         [InlineData("TimeClock")]
         public void ARecordReadsBackWhatItsWriterWroteAndStopsAtItsEnd(string kind)
         {
