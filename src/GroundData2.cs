@@ -529,20 +529,20 @@ namespace RPGView {
 			List<int> cprob = new List<int>();
 			clut_pos.Clear();
 			clut_ci.Clear();
+			csum = 0;
 
 			for (int i = 0; i < ci.Count; i++) {
 				for (int j = 0; j < ci[i].cset.Count; j++)
 					if (ci[i].cset[j] == (clut_type - 1)) {
 						cset.Add(i);
 						cprob.Add(ci[i].cprob[j]);
-						// csum is not reset, so calling this again keeps adding to it. If it stays
-						// zero while points are placed, Next(0) returns 0 and cset[0] is read from
-						// an empty list.
 						csum += ci[i].cprob[j];
 					}
 			}
 			// About clut_dense items per 100 by 100 area. Example: 200 by 50 at density 3 gives 3.
+			// None when no component is of the clutter set.
 			cl_cnt = (int)((sx * sy / 10000d) * clut_dense);
+			if (cset.Count == 0) cl_cnt = 0;
 
 			for (int i = 0; i < cl_cnt; i++) {
 				rx = px + ra1.Next((int)sx);

@@ -334,6 +334,18 @@ namespace RPGView.Tests
             Assert.Equal(first, bytes(rec.Item2));
             if (rec.Item2 is TimeClock t)
                 Assert.Equal(2, t.p);           // the period is kept while periods are on
+            if (rec.Item2 is GroundData2 g)
+            {
+                // clutter of the patch's set, picked by weight each time (weight 0 never); none of an empty set
+                List<ComponentInfo> ci = new List<ComponentInfo> { new ComponentInfo { cset = { 0 }, cprob = { 0 } }, new ComponentInfo { cset = { 0 }, cprob = { 1 } } };
+                g.clut_type = 1;
+                g.clut_dense = 500;
+                g.CreateClutter(ci);
+                g.CreateClutter(ci);
+                Assert.Equal(10, g.clut_ci.FindAll(c => c == 1).Count);
+                g.CreateClutter(new List<ComponentInfo>());
+                Assert.Empty(g.clut_pos);
+            }
         }
     }
 }
