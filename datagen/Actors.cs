@@ -192,7 +192,7 @@ namespace DataGen
             for (int i = 0; i < order.Count; i++)
             {
                 order[i].Value.index = i;
-                // CloneActor opens act<index>.dat, so characters are numbered by their index.
+                // Characters are numbered by their index, so a file's number is its place in the list.
                 if (Kind(order[i].Key) == 0)
                     order[i] = new KeyValuePair<string, ActorSpec>(string.Format(@"univ\scen\actors\act{0:000}.dat", i), order[i].Value);
             }

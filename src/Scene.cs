@@ -1834,14 +1834,14 @@ namespace RPGView
         }
 
         /// <summary>
-        /// Appends a new instance of character file i, wired like InitData's actors. clone_rank
+        /// Appends a new instance of actor i's character file, wired like InitData's actors. clone_rank
         /// counts earlier actors with the same source. A src other than 0 marks a clone created at
         /// runtime: it runs start scripts and gets expiration 11.
         /// </summary>
         public void CloneActor(int i, int src, int variant)
         {
             int nind = ac.Count;
-            ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"actors\act{0:000}.dat", i), scn, so.bp_sampling, ra1.Next(10000), nind, 0, variant, true)); 
+            ac.Add(new ActorInfo(device, ac[i].fname, scn, so.bp_sampling, ra1.Next(10000), nind, 0, variant, true)); 
             ac[nind].p = p;
             ac[nind].cai.p = p;
             ac[nind].cai.ac = ac;

@@ -201,6 +201,9 @@ namespace RPGView.Tests
         [Fact]
         public void TownsfolkAreCitizensAndCustomersAtTheJobSpots()
         {
+            // actor files numbered from 1, not 0: clones come from their actor's own file
+            for (int n = 12; n >= 0; n--)
+                File.Move(Path.Combine(dir, "univ", "scen", "actors", string.Format("act{0:000}.dat", n)), Path.Combine(dir, "univ", "scen", "actors", string.Format("act{0:000}.dat", n + 1)));
             NewGame();
             string[] names = File.ReadAllLines(Path.Combine(dir, "univ", "files", "names00.txt"));
             Assert.Equal(4, S.p.job.cit.Count);
