@@ -316,6 +316,8 @@ namespace RPGView
             CheckQuests();
             loading = 100;
             sphere = Mesh.Sphere(device, 1, 5, 5);
+            // made before the start scripts and the start map's clones, which may play sounds
+            snd = new SoundControl();
 
             // Start scripts run in this order: scenario start, active options, then each actor's
             // start script. Only after that do the first day, actor reset and first map load
@@ -334,7 +336,6 @@ namespace RPGView
             // The start map loads last, after every actor is wired, because InitMap places actors
             // and the player against the new map's components.
             InitMap(scn.astart.map, -2, null, false, true, -1);
-            snd = new SoundControl();
             ShowTip(1, false);
         }
 

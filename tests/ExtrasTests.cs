@@ -84,8 +84,11 @@ namespace RPGView.Tests
         [Fact]
         public void TheTownsMusicTheLuteAndTheBardsSpokenLineReachTheSoundControl()
         {
+            // a sound of the start's scripts, played while the game loads
+            w.gi.astart.script.Add(new ScriptInfo("sound", "play", 0, 0, 0) { spom = "horn.wav" });
             NewGame();
             SoundControl snd = w.scene.snd;
+            Assert.Contains("horn.wav", snd.played);
             Assert.Equal(@".\univ\sounds\town_theme.wav", snd.music_string);
             Assert.Equal(@".\univ\scen\sounds\lute.wav", snd.bck_string);
 
