@@ -493,12 +493,13 @@ namespace RPGView
         public void LoadProgress(BinaryReader r)
         {
             int cnt = r.ReadInt32();
-            // A save with more maps than are currently loaded is not read past its real map data.
-            // The loop skips the extra records without consuming their bytes, which misaligns
-            // every read that follows.
+            // The records of a save with more maps than are currently loaded are read into
+            // throwaway maps, so the reads that follow stay aligned.
             for (int i = 0; i < cnt; i++)
                 if (i < gmi.Count)
                     gmi[i].LoadProgress(r);
+                else
+                    new GlobalMapInfo().LoadProgress(r);
             r.ReadInt32();
             r.ReadInt32();
             r.ReadInt32();

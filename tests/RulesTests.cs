@@ -293,6 +293,9 @@ namespace RPGView.Tests
                     return R(new GroundData2 { x = new float[] { 0, 0, 10, 10 }, y = new float[] { 0, 20, 20, 0 }, tile_size_x = 10, tile_size_y = 10, tex_type = { 0 }, tex_file = { "b.dds" }, tex_sx = { 64 }, tex_sy = { 64 }, tex_ind = { 1 }, hmap = grid(2), nmap = grid(1), tmap = { new List<int> { -1, 1 } }, toffs = { new List<int> { -1, -1 } } },
                         new GroundData2(new Device(0, DeviceType.Hardware, new System.Windows.Forms.Control(), CreateFlags.SoftwareVertexProcessing), @"univ\", new List<Texture> { new Texture(), new Texture() }),
                         (x, w) => x.Save(w), (x, r) => x.Load(r, new List<string> { "a.dds", "b.dds" }));
+                case "GlobalMapControl":
+                    return R(new GlobalMapControl { gmi = { new GlobalMapInfo { ppos = new Vector3(3, 4, 0), site = { new GMSite { available = true } }, ren = { new RandomEncounter { counter = 2 } } } } },
+                        new GlobalMapControl { gmi = { new GlobalMapInfo { site = { new GMSite() }, ren = { new RandomEncounter() } } } }, (x, w) => x.SaveProgress(w), (x, r) => x.LoadProgress(r));
                 default:
                     TimeClock t = new TimeClock { per_active = true };
                     t.d = 3; t.h = 13; t.m = 45; t.s = 17; t.p = 2;
@@ -314,6 +317,7 @@ namespace RPGView.Tests
         [InlineData("DuelingVals")]
         [InlineData("TransItems")]
         [InlineData("GroundData2")]
+        [InlineData("GlobalMapControl")]
         [InlineData("TimeClock")]
         public void ARecordReadsBackWhatItsWriterWroteAndStopsAtItsEnd(string kind)
         {
@@ -334,6 +338,14 @@ namespace RPGView.Tests
             Assert.Equal(first, bytes(rec.Item2));
             if (rec.Item2 is TimeClock t)
                 Assert.Equal(2, t.p);           // the period is kept while periods are on
+            if (rec.Item2 is GlobalMapControl gm)
+            {
+                // a save with more maps than are loaded is read to its end too
+                gm.gmi.Clear();
+                r = new BinaryReader(new MemoryStream(first));
+                gm.LoadProgress(r);
+                Assert.Equal(-12345, r.ReadInt32());
+            }
             if (rec.Item2 is GroundData2 g)
             {
                 // clutter of the patch's set, picked by weight each time (weight 0 never); none of an empty set
