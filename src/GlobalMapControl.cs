@@ -99,10 +99,10 @@ namespace RPGView
 
             sel_ren = -1;
             ren_list.Clear();
-            // Each encounter passes its roll when prob >= Next(100), and Next(100) returns 0..99.
-            // So prob 0 still passes one roll in a hundred, and prob 100 or more always passes.
+            // Each encounter passes its roll when prob > Next(100), and Next(100) returns 0..99.
+            // So prob 0 never passes, and prob 100 or more always passes.
             for (int i = 0; i < Act_Gmi.ren.Count; i++) // Look for random encounters, which can interrupt travel
-                if (Act_Gmi.ren[i].available && Act_Gmi.ren[i].prob >= ra1.Next(100) && p.ac_dummy.CheckScripts(Act_Gmi.ren[i].script, false, 11))
+                if (Act_Gmi.ren[i].available && Act_Gmi.ren[i].prob > ra1.Next(100) && p.ac_dummy.CheckScripts(Act_Gmi.ren[i].script, false, 11))
                     ren_list.Add(i);
             // Priority starts at 0, so when every candidate has a negative priority none is
             // removed by the filter below.
