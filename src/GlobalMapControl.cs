@@ -716,8 +716,8 @@ namespace RPGView
         public void SaveProgress(BinaryWriter w)
         {
             w.Write(available);
-            // Scripts are saved only once a script change has happened. A count of 0 means "keep
-            // the scripts from the map file" when loading.
+            // Scripts are saved only once a script change has happened. A count of 0 keeps the
+            // scripts from the map file when loading, unless the first spare int marks the change.
             if (script_change)
             {
                 w.Write(script.Count);
@@ -729,7 +729,7 @@ namespace RPGView
             w.Write(p.X);
             w.Write(p.Y);
 
-            w.Write(0);
+            w.Write(script_change ? 1 : 0);
             w.Write(0);
             w.Write(0);
         }
@@ -738,8 +738,8 @@ namespace RPGView
         {
             available = r.ReadBoolean();
             int cnt = r.ReadInt32();
-            // An empty saved list cannot clear a site's scripts, because a count of 0 leaves the
-            // scripts from the map file in place.
+            // A count of 0 leaves the scripts from the map file in place, unless the first spare
+            // int below says they were changed to an empty list.
             if (cnt > 0)
             {
                 script.Clear();
@@ -750,8 +750,12 @@ namespace RPGView
             p.X = r.ReadSingle();
             p.Y = r.ReadSingle();
 
+            if (r.ReadInt32() == 1 && cnt == 0)
+            {
+                script.Clear();
+                script_change = true;
+            }
             int dummy = r.ReadInt32();
-            dummy = r.ReadInt32();
             dummy = r.ReadInt32();
         }
 
