@@ -107,6 +107,7 @@ namespace RPGView
         {
             int a;
             int icnt = 0;
+            int ic = 0;
             int mcnt = 0;
 
             if (File.Exists(scn.ascen.dir + @"files\spells.dat"))
@@ -155,7 +156,7 @@ namespace RPGView
             // The files are counted first so the progress bars below can divide by the totals. For
             // example, 40 of 80 actor files gives 10 + 0.5 × 70 = 45.
             for (int a3 = 0; a3 <= 200; a3++) if (File.Exists(string.Format(scn.ascen.dir + @"actors\act{0:000}.dat", a3))) mcnt++;
-            for (int a3 = 0; a3 <= 300; a3++) if (File.Exists(string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3))) icnt++;
+            for (int a3 = 0; a3 <= 400; a3++) if (File.Exists(string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3))) icnt++;
 
             // Slots 0–200 are probed and gaps are skipped, so an actor's position in ac is not its
             // file number.
@@ -199,7 +200,7 @@ namespace RPGView
                             a++;
                         }
                     }
-                    loading = 80 + (int)(((double)(a) / icnt) * 10);
+                    loading = 80 + (int)(((double)(++ic) / icnt) * 10);
                 }
             // AddAutoComp appends actors itself, so its return value advances "a" and keeps the
             // index equal to the list position.
