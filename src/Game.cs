@@ -56,8 +56,7 @@ namespace RPGView
         }
     }
     /// <summary>
-    /// A character type stored in a binary layout that Save and Load must keep in step; note that
-    /// Save writes the si_* lists as empty.
+    /// A character type stored in a binary layout that Save and Load must keep in step.
     /// </summary>
     public class PublicType
     {
@@ -116,10 +115,15 @@ namespace RPGView
                 w.Write(imp_ind[i]);
                 w.Write(imp_prob[i]);
             }
-            // The trailing zero is read back by Load as the si_* count, so a saved type always
-            // reloads with empty si_ind, si_type, si_val1 and si_val2 lists even if they held
-            // values.
-            w.Write(0);
+            // Each si entry holds four ints in the order index, type, val1, val2, as Load reads them.
+            w.Write(si_ind.Count);
+            for (int i = 0; i < si_ind.Count; i++)
+            {
+                w.Write(si_ind[i]);
+                w.Write(si_type[i]);
+                w.Write(si_val1[i]);
+                w.Write(si_val2[i]);
+            }
         }
         public void Load(BinaryReader r)
         {
@@ -168,8 +172,7 @@ namespace RPGView
             si_type.Clear();
             si_val1.Clear();
             si_val2.Clear();
-            // Each si entry holds four ints in the order index, type, val1, val2; Save writes none
-            // of them, only a zero count.
+            // Each si entry holds four ints in the order index, type, val1, val2.
             nn = r.ReadInt32();
             for (int i = 0; i < nn; i++)
             {

@@ -284,6 +284,9 @@ namespace RPGView.Tests
                 case "DuelingVals":
                     return R(new DuelingVals { armor = new[] { 1, 2, 3 }, damage = 9, blocking_eff = 50, att_delay = 200, rec_delay = 70, move_speed = 0.5f, difficulty = 0.6f, range = 5, health = 40, health_max = 90, anim = 2, combat_stat = 1, is_dead = true },
                         new DuelingVals(), (x, w) => x.SaveProgress(w), (x, r) => x.LoadProgress(r));
+                case "PublicType":
+                    return R(new PublicType { name = "Folk", si_ind = { 2 }, si_type = { 1 }, si_val1 = { 5 }, si_val2 = { 9 } },
+                        new PublicType(), (x, w) => x.Save(w), (x, r) => x.Load(r));
                 case "TransItems":
                     return R(new TransItems { iname = { new TransText { loaded = "Bread", trans = "Brot" } }, itext = { new TransText { trans = "Ein Laib." } } },
                         new TransItems(), (x, w) => x.Save(w), (x, r) => x.Load(r));
@@ -315,6 +318,7 @@ namespace RPGView.Tests
         [InlineData("ScriptInfo progress")]
         [InlineData("StatInfo")]
         [InlineData("DuelingVals")]
+        [InlineData("PublicType")]
         [InlineData("TransItems")]
         [InlineData("GroundData2")]
         [InlineData("GlobalMapControl")]
@@ -338,6 +342,8 @@ namespace RPGView.Tests
             Assert.Equal(first, bytes(rec.Item2));
             if (rec.Item2 is TimeClock t)
                 Assert.Equal(2, t.p);           // the period is kept while periods are on
+            if (rec.Item2 is PublicType pt)
+                Assert.Equal(new List<int> { 9 }, pt.si_val2);  // the stats a citizen of the type gets
             if (rec.Item2 is GlobalMapControl gm)
             {
                 // a save with more maps than are loaded is read to its end too
