@@ -99,10 +99,10 @@ namespace RPGView
 
             sel_ren = -1;
             ren_list.Clear();
-            // Each encounter passes its roll when prob >= Next(100), and Next(100) returns 0..99.
-            // So prob 0 still passes one roll in a hundred, and prob 100 or more always passes.
+            // Each encounter passes its roll when prob > Next(100), and Next(100) returns 0..99.
+            // So prob 0 never passes, and prob 100 or more always passes.
             for (int i = 0; i < Act_Gmi.ren.Count; i++) // Look for random encounters, which can interrupt travel
-                if (Act_Gmi.ren[i].available && Act_Gmi.ren[i].prob >= ra1.Next(100) && p.ac_dummy.CheckScripts(Act_Gmi.ren[i].script, false, 11))
+                if (Act_Gmi.ren[i].available && Act_Gmi.ren[i].prob > ra1.Next(100) && p.ac_dummy.CheckScripts(Act_Gmi.ren[i].script, false, 11))
                     ren_list.Add(i);
             // Priority starts at 0, so when every candidate has a negative priority none is
             // removed by the filter below.
@@ -493,12 +493,13 @@ namespace RPGView
         public void LoadProgress(BinaryReader r)
         {
             int cnt = r.ReadInt32();
-            // A save with more maps than are currently loaded is not read past its real map data.
-            // The loop skips the extra records without consuming their bytes, which misaligns
-            // every read that follows.
+            // The records of a save with more maps than are currently loaded are read into
+            // throwaway maps, so the reads that follow stay aligned.
             for (int i = 0; i < cnt; i++)
                 if (i < gmi.Count)
                     gmi[i].LoadProgress(r);
+                else
+                    new GlobalMapInfo().LoadProgress(r);
             r.ReadInt32();
             r.ReadInt32();
             r.ReadInt32();
@@ -715,8 +716,8 @@ namespace RPGView
         public void SaveProgress(BinaryWriter w)
         {
             w.Write(available);
-            // Scripts are saved only once a script change has happened. A count of 0 means "keep
-            // the scripts from the map file" when loading.
+            // Scripts are saved only once a script change has happened. A count of 0 keeps the
+            // scripts from the map file when loading, unless the first spare int marks the change.
             if (script_change)
             {
                 w.Write(script.Count);
@@ -728,7 +729,7 @@ namespace RPGView
             w.Write(p.X);
             w.Write(p.Y);
 
-            w.Write(0);
+            w.Write(script_change ? 1 : 0);
             w.Write(0);
             w.Write(0);
         }
@@ -737,8 +738,8 @@ namespace RPGView
         {
             available = r.ReadBoolean();
             int cnt = r.ReadInt32();
-            // An empty saved list cannot clear a site's scripts, because a count of 0 leaves the
-            // scripts from the map file in place.
+            // A count of 0 leaves the scripts from the map file in place, unless the first spare
+            // int below says they were changed to an empty list.
             if (cnt > 0)
             {
                 script.Clear();
@@ -749,8 +750,12 @@ namespace RPGView
             p.X = r.ReadSingle();
             p.Y = r.ReadSingle();
 
+            if (r.ReadInt32() == 1 && cnt == 0)
+            {
+                script.Clear();
+                script_change = true;
+            }
             int dummy = r.ReadInt32();
-            dummy = r.ReadInt32();
             dummy = r.ReadInt32();
         }
 

@@ -188,7 +188,8 @@ namespace RPGView {
 			for (int i = 0; i < tmap.Count; i++) {
 				w.Write(tmap[i].Count);
 				for (int j = 0; j < tmap[i].Count; j++) {
-					w.Write(tmap[i][j]);
+					// The patch's own texture slot of the shared index, -1 for an untextured cell.
+					w.Write(tex_ind.IndexOf(tmap[i][j]));
 					w.Write(toffs[i][j]);
 					w.Write((int)0);
 					w.Write((int)0);
@@ -314,8 +315,8 @@ namespace RPGView {
 				for (int j = 0; j < rt; j++) {
 					int indx = r.ReadInt32();
 					// Stored values are local texture slots and are turned into indices into the
-					// shared gtex list here, so an index of txc or more throws.
-					tmap[i].Add(tex_ind[indx]);
+					// shared gtex list here; -1 marks an untextured cell.
+					tmap[i].Add(indx == -1 ? -1 : tex_ind[indx]);
 					toffs[i].Add(r.ReadInt32());
 					r.ReadInt32();
 					r.ReadInt32();
@@ -528,20 +529,20 @@ namespace RPGView {
 			List<int> cprob = new List<int>();
 			clut_pos.Clear();
 			clut_ci.Clear();
+			csum = 0;
 
 			for (int i = 0; i < ci.Count; i++) {
 				for (int j = 0; j < ci[i].cset.Count; j++)
 					if (ci[i].cset[j] == (clut_type - 1)) {
 						cset.Add(i);
 						cprob.Add(ci[i].cprob[j]);
-						// csum is not reset, so calling this again keeps adding to it. If it stays
-						// zero while points are placed, Next(0) returns 0 and cset[0] is read from
-						// an empty list.
 						csum += ci[i].cprob[j];
 					}
 			}
 			// About clut_dense items per 100 by 100 area. Example: 200 by 50 at density 3 gives 3.
+			// None when no component is of the clutter set.
 			cl_cnt = (int)((sx * sy / 10000d) * clut_dense);
+			if (cset.Count == 0) cl_cnt = 0;
 
 			for (int i = 0; i < cl_cnt; i++) {
 				rx = px + ra1.Next((int)sx);

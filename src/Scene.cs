@@ -107,6 +107,7 @@ namespace RPGView
         {
             int a;
             int icnt = 0;
+            int ic = 0;
             int mcnt = 0;
 
             if (File.Exists(scn.ascen.dir + @"files\spells.dat"))
@@ -155,7 +156,7 @@ namespace RPGView
             // The files are counted first so the progress bars below can divide by the totals. For
             // example, 40 of 80 actor files gives 10 + 0.5 × 70 = 45.
             for (int a3 = 0; a3 <= 200; a3++) if (File.Exists(string.Format(scn.ascen.dir + @"actors\act{0:000}.dat", a3))) mcnt++;
-            for (int a3 = 0; a3 <= 300; a3++) if (File.Exists(string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3))) icnt++;
+            for (int a3 = 0; a3 <= 400; a3++) if (File.Exists(string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3))) icnt++;
 
             // Slots 0–200 are probed and gaps are skipped, so an actor's position in ac is not its
             // file number.
@@ -199,7 +200,7 @@ namespace RPGView
                             a++;
                         }
                     }
-                    loading = 80 + (int)(((double)(a) / icnt) * 10);
+                    loading = 80 + (int)(((double)(++ic) / icnt) * 10);
                 }
             // AddAutoComp appends actors itself, so its return value advances "a" and keeps the
             // index equal to the list position.
@@ -316,6 +317,8 @@ namespace RPGView
             CheckQuests();
             loading = 100;
             sphere = Mesh.Sphere(device, 1, 5, 5);
+            // made before the start scripts and the start map's clones, which may play sounds
+            snd = new SoundControl();
 
             // Start scripts run in this order: scenario start, active options, then each actor's
             // start script. Only after that do the first day, actor reset and first map load
@@ -334,7 +337,6 @@ namespace RPGView
             // The start map loads last, after every actor is wired, because InitMap places actors
             // and the player against the new map's components.
             InitMap(scn.astart.map, -2, null, false, true, -1);
-            snd = new SoundControl();
             ShowTip(1, false);
         }
 
@@ -1834,14 +1836,14 @@ namespace RPGView
         }
 
         /// <summary>
-        /// Appends a new instance of character file i, wired like InitData's actors. clone_rank
+        /// Appends a new instance of actor i's character file, wired like InitData's actors. clone_rank
         /// counts earlier actors with the same source. A src other than 0 marks a clone created at
         /// runtime: it runs start scripts and gets expiration 11.
         /// </summary>
         public void CloneActor(int i, int src, int variant)
         {
             int nind = ac.Count;
-            ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"actors\act{0:000}.dat", i), scn, so.bp_sampling, ra1.Next(10000), nind, 0, variant, true)); 
+            ac.Add(new ActorInfo(device, ac[i].fname, scn, so.bp_sampling, ra1.Next(10000), nind, 0, variant, true)); 
             ac[nind].p = p;
             ac[nind].cai.p = p;
             ac[nind].cai.ac = ac;

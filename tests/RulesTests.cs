@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
 using Xunit;
 
 namespace RPGView.Tests
@@ -282,6 +284,21 @@ namespace RPGView.Tests
                 case "DuelingVals":
                     return R(new DuelingVals { armor = new[] { 1, 2, 3 }, damage = 9, blocking_eff = 50, att_delay = 200, rec_delay = 70, move_speed = 0.5f, difficulty = 0.6f, range = 5, health = 40, health_max = 90, anim = 2, combat_stat = 1, is_dead = true },
                         new DuelingVals(), (x, w) => x.SaveProgress(w), (x, r) => x.LoadProgress(r));
+                case "PublicType":
+                    return R(new PublicType { name = "Folk", si_ind = { 2 }, si_type = { 1 }, si_val1 = { 5 }, si_val2 = { 9 } },
+                        new PublicType(), (x, w) => x.Save(w), (x, r) => x.Load(r));
+                case "TransItems":
+                    return R(new TransItems { iname = { new TransText { loaded = "Bread", trans = "Brot" } }, itext = { new TransText { trans = "Ein Laib." } } },
+                        new TransItems(), (x, w) => x.Save(w), (x, r) => x.Load(r));
+                case "GroundData2":
+                    // 10 by 20: an untextured cell and one on the second shared texture, the patch's only one
+                    Func<float, List<List<Vector3>>> grid = z => new List<List<Vector3>> { new List<Vector3> { new Vector3(0, 0, z), new Vector3(0, 10, z), new Vector3(0, 20, z) }, new List<Vector3> { new Vector3(10, 0, z), new Vector3(10, 10, z), new Vector3(10, 20, z) } };
+                    return R(new GroundData2 { x = new float[] { 0, 0, 10, 10 }, y = new float[] { 0, 20, 20, 0 }, tile_size_x = 10, tile_size_y = 10, tex_type = { 0 }, tex_file = { "b.dds" }, tex_sx = { 64 }, tex_sy = { 64 }, tex_ind = { 1 }, hmap = grid(2), nmap = grid(1), tmap = { new List<int> { -1, 1 } }, toffs = { new List<int> { -1, -1 } } },
+                        new GroundData2(new Device(0, DeviceType.Hardware, new System.Windows.Forms.Control(), CreateFlags.SoftwareVertexProcessing), @"univ\", new List<Texture> { new Texture(), new Texture() }),
+                        (x, w) => x.Save(w), (x, r) => x.Load(r, new List<string> { "a.dds", "b.dds" }));
+                case "GlobalMapControl":
+                    return R(new GlobalMapControl { gmi = { new GlobalMapInfo { ppos = new Vector3(3, 4, 0), site = { new GMSite { available = true } }, ren = { new RandomEncounter { counter = 2 } } } } },
+                        new GlobalMapControl { gmi = { new GlobalMapInfo { site = { new GMSite() }, ren = { new RandomEncounter() } } } }, (x, w) => x.SaveProgress(w), (x, r) => x.LoadProgress(r));
                 default:
                     TimeClock t = new TimeClock { per_active = true };
                     t.d = 3; t.h = 13; t.m = 45; t.s = 17; t.p = 2;
@@ -301,6 +318,10 @@ namespace RPGView.Tests
         [InlineData("ScriptInfo progress")]
         [InlineData("StatInfo")]
         [InlineData("DuelingVals")]
+        [InlineData("PublicType")]
+        [InlineData("TransItems")]
+        [InlineData("GroundData2")]
+        [InlineData("GlobalMapControl")]
         [InlineData("TimeClock")]
         public void ARecordReadsBackWhatItsWriterWroteAndStopsAtItsEnd(string kind)
         {
@@ -321,6 +342,28 @@ namespace RPGView.Tests
             Assert.Equal(first, bytes(rec.Item2));
             if (rec.Item2 is TimeClock t)
                 Assert.Equal(2, t.p);           // the period is kept while periods are on
+            if (rec.Item2 is PublicType pt)
+                Assert.Equal(new List<int> { 9 }, pt.si_val2);  // the stats a citizen of the type gets
+            if (rec.Item2 is GlobalMapControl gm)
+            {
+                // a save with more maps than are loaded is read to its end too
+                gm.gmi.Clear();
+                r = new BinaryReader(new MemoryStream(first));
+                gm.LoadProgress(r);
+                Assert.Equal(-12345, r.ReadInt32());
+            }
+            if (rec.Item2 is GroundData2 g)
+            {
+                // clutter of the patch's set, picked by weight each time (weight 0 never); none of an empty set
+                List<ComponentInfo> ci = new List<ComponentInfo> { new ComponentInfo { cset = { 0 }, cprob = { 0 } }, new ComponentInfo { cset = { 0 }, cprob = { 1 } } };
+                g.clut_type = 1;
+                g.clut_dense = 500;
+                g.CreateClutter(ci);
+                g.CreateClutter(ci);
+                Assert.Equal(10, g.clut_ci.FindAll(c => c == 1).Count);
+                g.CreateClutter(new List<ComponentInfo>());
+                Assert.Empty(g.clut_pos);
+            }
         }
     }
 }
