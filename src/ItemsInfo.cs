@@ -550,7 +550,7 @@ namespace RPGView {
                 Redraw();
                 // UnequipSlot is called after Redraw. SlotInfo has just updated slot_hover for
                 // this point.
-                if (slot_hover != -1 && l_butt == 2 && !slot[slot_hover].locked) UnequipSlot(ic_sel, slot[slot_hover].slot_ind);
+                if (slot_hover != -1 && l_butt == 2 && !slot[slot_hover].locked) UnequipSlot(slot[slot_hover].ic_ind, slot[slot_hover].slot_ind);
             }
             
             // && binds tighter than ||, so this runs in mode 0 always, and in mode 2 only when
@@ -771,9 +771,7 @@ namespace RPGView {
                 ItemData _it = ic[ic_ind].it[eind];
                 if (mode == 0) {
                     p.ac_dummy.ApplyScripts(_it.uscript,-1);
-                    // RecomputeMS receives ic_sel, not ic_ind, so it works on the currently
-                    // selected category.
-                    RecomputeMS(ic_sel, true, eind);
+                    RecomputeMS(ic_ind, true, eind);
 
                     int sp_ind = _it.IsScript("combat", "equip_spell");
                     if (sp_ind != -1) {
@@ -784,7 +782,7 @@ namespace RPGView {
                 }
                 if (mode == 2) {
                     aact.ApplyScripts(_it.uscript, -1);
-                    RecomputeMS(ic_sel, false, eind);
+                    RecomputeMS(ic_ind, false, eind);
                     AddToInventory(ic_ind, eind, aact.inv, 0, 1, false);
                 }
             }
@@ -804,7 +802,7 @@ namespace RPGView {
                 ItemData _it = ic[ic_ind].it[eind];
                 if (mode == 0) {
                     p.ac_dummy.ApplyScripts(_it.uscript, -1);
-                    RecomputeMS(ic_sel, true, eind);
+                    RecomputeMS(ic_ind, true, eind);
 
                     int sp_ind = _it.IsScript("combat", "equip_spell");
                     if (sp_ind != -1) {
@@ -815,7 +813,7 @@ namespace RPGView {
                 }
                 if (mode == 2) {
                     aact.ApplyScripts(_it.uscript, -1);
-                    RecomputeMS(ic_sel, false, eind);
+                    RecomputeMS(ic_ind, false, eind);
                     AddToInventory(ic_ind, eind, aact.inv, 0, 1, false);
                 }
             }

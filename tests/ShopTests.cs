@@ -170,6 +170,14 @@ namespace RPGView.Tests
             ClickAt(sd.px + 37, sd.py + 37, 2);
             Assert.Equal(-1, body.eq_it);
             Assert.Equal(1, Held(w.scene.p.inv, CLOTHES, COAT));
+
+            // a script takes the coat off after the Goods view was the last one picked
+            ClickItem(CLOTHES, COAT, 2);
+            ClickCategory(GOODS);
+            w.items.Close();
+            w.scene.p.ac_dummy.ApplyScripts(new System.Collections.Generic.List<ScriptInfo> { new ScriptInfo("item", "unequip", -2, CLOTHES, COAT) }, -1);
+            Assert.Equal(-1, body.eq_it);
+            Assert.Equal(1, Held(w.scene.p.inv, CLOTHES, COAT));
         }
 
         [Fact]
