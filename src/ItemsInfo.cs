@@ -286,8 +286,8 @@ namespace RPGView {
                     item_avail = p.ac_dummy.CheckScripts(it.escript, false, 12);
 
                     // item_avail gates the BUY click. It needs the escript requirement check to
-                    // pass, and no existing copy for single-copy types.
-                    if ((amount > 0) && (it.type > 1)) item_avail = false;
+                    // pass, and no existing copy, held or worn, for single-copy types.
+                    if (ItemCheck(ic_sel, it_sel, 1, true, true) && (it.type > 1)) item_avail = false;
 
                     if (!item_avail) {
                         g.FillRectangle(sbDark, 60, 147, 80, 30);
@@ -549,8 +549,8 @@ namespace RPGView {
                 SlotInfo(x, y);
                 Redraw();
                 // UnequipSlot is called after Redraw. SlotInfo has just updated slot_hover for
-                // this point.
-                if (slot_hover != -1 && l_butt == 2 && !slot[slot_hover].locked) UnequipSlot(slot[slot_hover].ic_ind, slot[slot_hover].slot_ind);
+                // this point. Only the views that draw the slots (modes 0 and 2) unequip.
+                if (slot_hover != -1 && l_butt == 2 && (mode == 0 || mode == 2) && !slot[slot_hover].locked) UnequipSlot(slot[slot_hover].ic_ind, slot[slot_hover].slot_ind);
             }
             
             // && binds tighter than ||, so this runs in mode 0 always, and in mode 2 only when

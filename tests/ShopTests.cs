@@ -116,11 +116,24 @@ namespace RPGView.Tests
         [Fact]
         public void BuyingTakesThePriceFromTheMoneyAndPutsTheItemInTheInventory()
         {
+            w.KeyAt(Keys.I);
+            ClickCategory(CLOTHES);
+            ClickItem(CLOTHES, COAT, 2);
+            w.items.Close();
             OpenShop();
             ClickItem(CLOTHES, HAT);
             ClickButton();
             Assert.Equal(100 - 30, Money);
             Assert.Equal(1, Held(w.scene.p.inv, CLOTHES, HAT));
+
+            // the worn coat is not sold twice, and a double click on BUY (over the body slot) leaves it on
+            ClickCategory(CLOTHES);
+            ClickItem(CLOTHES, COAT);
+            ClickButton();
+            Assert.Equal(100 - 30, Money);
+            Assert.Equal(0, Held(w.scene.p.inv, CLOTHES, COAT));
+            ClickAt(100, 160, 2);
+            Assert.Equal(COAT, w.scene.p.slot.Find(s => s.ic_ind == CLOTHES && s.slot_ind == BODY).eq_it);
         }
 
         [Fact]
