@@ -96,8 +96,9 @@ namespace RPGView
             set
             {
                 // Setting applies bonus_gain as a percent, then clamps; e.g. value 50 with
-                // bonus_gain 20 gives 50/100*120 = 60, capped at max_val.
-                val = value / 100 * (bonus_gain+100);
+                // bonus_gain 20 gives 50*120/100 = 60, capped at max_val. Multiplying first keeps
+                // whole values whole (29/100*100 is 28.999...).
+                val = value * (bonus_gain+100) / 100;
                 if (val > max_val) val = max_val;
                 if (val < min_val) val = min_val;                
             }
