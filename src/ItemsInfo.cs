@@ -642,9 +642,9 @@ namespace RPGView {
             if (ind == -1 || ic[ic_sel].it[it_sel].type<2 || amount<0) {
 
                 p.si[money_si].Val -= iprice;
-                // Skill effect 3 is a percent chance to get half of iprice back. When selling,
-                // iprice is negative, so this subtracts half the sale value instead.
-                if (p.skill.GetEffectVal(3) != -1 && ra1.Next(100) < p.skill.GetEffectVal(3)) p.si[money_si].Val += (int)(iprice * 0.5);
+                // Skill effect 3 is a percent chance to get half of a paid iprice back; a sale
+                // (negative iprice) is left as it is.
+                if (iprice > 0 && p.skill.GetEffectVal(3) != -1 && ra1.Next(100) < p.skill.GetEffectVal(3)) p.si[money_si].Val += (int)(iprice * 0.5);
 
                 if (ind == -1) { 
                     // A new entry is added only for a positive amount, so removing an item that is

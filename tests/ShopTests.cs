@@ -146,6 +146,11 @@ namespace RPGView.Tests
             // price 10 / batch 1 × sellm 50%
             Assert.Equal(100 + 5, Money);
             Assert.Equal(2, Held(w.scene.p.inv, GOODS, BREAD));
+
+            // the money-back skill (effect 3, here always) does not cut a sale
+            w.scene.p.skill.AddEffect(3, 100);
+            ClickButton();
+            Assert.Equal(100 + 10, Money);
         }
 
         [Fact]
