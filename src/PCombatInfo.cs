@@ -48,7 +48,7 @@ namespace RPGView
         public int[] spell_cooldown = new int[3]; //time until spell can be used again
 
         private float hp = 300;
-        private float mp = 300;
+        private float mp = 150;
 
         public PCombatInfo() {
             for (int i = 0; i < spell_slot.Length; i++) {
