@@ -77,6 +77,7 @@ namespace RPGView
             this.cat = src.cat;
             this.pval1 = src.pval1;
             this.pval2 = src.pval2;
+            this.bonus_gain = src.bonus_gain;
             this.start_val = src.start_val;
             this.val = src.val;
             this.bar_r = src.bar_r;
