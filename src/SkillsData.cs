@@ -459,10 +459,12 @@ namespace RPGView
             if (conv.Length > slength)
             {
                 j = slength;
-                // Walks back to the last space at or before slength; text with no space there
-                // would index below 0.
-                while (conv[j] != ' ')
+                // Walks back to the last space at or before slength; with no space there, the
+                // cut is at slength.
+                while (j > 0 && conv[j] != ' ')
                     j--;
+                if (j == 0 && conv[0] != ' ')
+                    j = slength - 1;
                 j++;
                 conv_rest = conv.Substring(j);
                 conv = conv.Substring(0, j);
