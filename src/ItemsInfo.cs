@@ -230,7 +230,7 @@ namespace RPGView {
                         ind++;
                     }
                 }
-                g.DrawLine(new Pen(Color.Black, 1.0f), 0, 427 + ind * 15, 200, 427 + ind * 15);
+                g.DrawLine(pBlack1, 0, 427 + ind * 15, 200, 427 + ind * 15);
                 for (int i = 0; i < p.si.Count; i++) {
                     if (p.si[i].cat == 4) {
                         g.DrawString(p.si[i].disp_name, fCalibry10, sbLight, 10, 426 + ind * 15);
@@ -268,7 +268,7 @@ namespace RPGView {
                     if (price <= p.si[money_si].Val) g.DrawString("BUY", fCalibry13, sbLight, 83, 151);
                     g.DrawString("Price:   " + FormatPrice(price), fCalibry13r, sbLight, 15, 220);
 
-                    if (p.si[money_si].Val > price) g.DrawString("Your " + p.si[money_si].disp_name.ToLower() + ":   " + FormatPrice((int)p.si[money_si].Val), fCalibry13r, sbLight, 15, 240);
+                    if (p.si[money_si].Val >= price) g.DrawString("Your " + p.si[money_si].disp_name.ToLower() + ":   " + FormatPrice((int)p.si[money_si].Val), fCalibry13r, sbLight, 15, 240);
                     else g.DrawString("Your " + p.si[money_si].disp_name.ToLower() + ":   " + FormatPrice((int)p.si[money_si].Val), fCalibry13r, sbRed, 15, 240);
 
                     int amount = 0;
@@ -440,7 +440,7 @@ namespace RPGView {
                     ic[i].set_ok = false;
                 }
 
-                g.DrawString(ic[i].name, fCalibry14b, new SolidBrush(clr), 210, 50 + i * 30);
+                using (SolidBrush sb = new SolidBrush(clr)) g.DrawString(ic[i].name, fCalibry14b, sb, 210, 50 + i * 30);
             }
 
             for (int i = 0; i < 6; i++) {
@@ -665,12 +665,11 @@ namespace RPGView {
                     if (!player) aact.ApplyScripts(ic[ic_sel].it[it_sel].escript, -1);
                 }
                 // For type 3, every other catalogue item with the same name is also added if it is
-                // not already held or equipped. Because of the j != it_sel test, an item in
-                // another category at the same index is skipped.
+                // not already held or equipped. Only the item itself is skipped.
                 if ((ic[ic_sel].it[it_sel].type == 3) && amount > 0 && player) { // add in all existing variants
                     for(int i=0;i<ic.Count;i++)
                     for (int j = 0; j < ic[i].it.Count; j++) {
-                        if (i!=ic_sel && j!=it_sel && ic[i].it[j].name == ic[ic_sel].it[it_sel].name && !ItemCheck(i,j,1,true,true)) tinv.Add(new InventoryItem(i,j,amount));
+                        if ((i!=ic_sel || j!=it_sel) && ic[i].it[j].name == ic[ic_sel].it[it_sel].name && !ItemCheck(i,j,1,true,true)) tinv.Add(new InventoryItem(i,j,amount));
                     }
                 }
                 // Removing a type 3 item also lowers every same-named variant in tinv. i-- keeps
@@ -1113,12 +1112,12 @@ namespace RPGView {
             if (max_val!=0) brend=(int)(width * (val / max_val) + x);
             int br, bg, bb;
             for (int h = 0; h < thick; h++) {
-                g.DrawLine(new Pen(Color.FromArgb(10 + h * 8, 10 + h * 8, 10 + h * 8), 1), brend, y + h, x + width, y + h); // fill background grey
+                using (Pen pn = new Pen(Color.FromArgb(10 + h * 8, 10 + h * 8, 10 + h * 8), 1)) g.DrawLine(pn, brend, y + h, x + width, y + h); // fill background grey
 
                 br = c.R; bg = c.G; bb = c.B;
                 br -= h * 5; bg -= h * 5; bb -= h * 5;
                 if (br < 0) br = 0; if (bg < 0) bg = 0; if (bb < 0) bb = 0; // create smooth colour gradient
-                g.DrawLine(new Pen(Color.FromArgb(br, bg, bb), 1), x, y + h, brend, y + h); // fill bar
+                using (Pen pn = new Pen(Color.FromArgb(br, bg, bb), 1)) g.DrawLine(pn, x, y + h, brend, y + h); // fill bar
             }
         }
 
