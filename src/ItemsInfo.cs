@@ -573,6 +573,8 @@ namespace RPGView {
             if (mode == 3 && old_mode == 1) { // sell
                 if (l_butt == 1 && x > 63 && y > 150 && x < 138 && y < 175 && it_sel != -1 && item_avail) {
                     AddToInventory(ic_sel, it_sel, p.inv, -price, -1, true);
+                    // The selection is cleared once the last unit is sold, so Sell pays no more.
+                    if (ItemCheck(ic_sel, it_sel, 0, false, true)) it_sel = -1;
                     Redraw();
                 }
             }

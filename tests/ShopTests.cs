@@ -151,6 +151,10 @@ namespace RPGView.Tests
             w.scene.p.skill.AddEffect(3, 100);
             ClickButton();
             Assert.Equal(100 + 10, Money);
+            // the last loaf sold, Sell pays no more
+            ClickButton();
+            ClickButton();
+            Assert.Equal(100 + 15, Money);
         }
 
         [Fact]
