@@ -230,7 +230,7 @@ namespace RPGView {
                         ind++;
                     }
                 }
-                g.DrawLine(new Pen(Color.Black, 1.0f), 0, 427 + ind * 15, 200, 427 + ind * 15);
+                g.DrawLine(pBlack1, 0, 427 + ind * 15, 200, 427 + ind * 15);
                 for (int i = 0; i < p.si.Count; i++) {
                     if (p.si[i].cat == 4) {
                         g.DrawString(p.si[i].disp_name, fCalibry10, sbLight, 10, 426 + ind * 15);
@@ -268,7 +268,7 @@ namespace RPGView {
                     if (price <= p.si[money_si].Val) g.DrawString("BUY", fCalibry13, sbLight, 83, 151);
                     g.DrawString("Price:   " + FormatPrice(price), fCalibry13r, sbLight, 15, 220);
 
-                    if (p.si[money_si].Val > price) g.DrawString("Your " + p.si[money_si].disp_name.ToLower() + ":   " + FormatPrice((int)p.si[money_si].Val), fCalibry13r, sbLight, 15, 240);
+                    if (p.si[money_si].Val >= price) g.DrawString("Your " + p.si[money_si].disp_name.ToLower() + ":   " + FormatPrice((int)p.si[money_si].Val), fCalibry13r, sbLight, 15, 240);
                     else g.DrawString("Your " + p.si[money_si].disp_name.ToLower() + ":   " + FormatPrice((int)p.si[money_si].Val), fCalibry13r, sbRed, 15, 240);
 
                     int amount = 0;
@@ -286,8 +286,8 @@ namespace RPGView {
                     item_avail = p.ac_dummy.CheckScripts(it.escript, false, 12);
 
                     // item_avail gates the BUY click. It needs the escript requirement check to
-                    // pass, and no existing copy for single-copy types.
-                    if ((amount > 0) && (it.type > 1)) item_avail = false;
+                    // pass, and no existing copy, held or worn, for single-copy types.
+                    if (ItemCheck(ic_sel, it_sel, 1, true, true) && (it.type > 1)) item_avail = false;
 
                     if (!item_avail) {
                         g.FillRectangle(sbDark, 60, 147, 80, 30);
@@ -440,7 +440,7 @@ namespace RPGView {
                     ic[i].set_ok = false;
                 }
 
-                g.DrawString(ic[i].name, fCalibry14b, new SolidBrush(clr), 210, 50 + i * 30);
+                using (SolidBrush sb = new SolidBrush(clr)) g.DrawString(ic[i].name, fCalibry14b, sb, 210, 50 + i * 30);
             }
 
             for (int i = 0; i < 6; i++) {
@@ -549,8 +549,8 @@ namespace RPGView {
                 SlotInfo(x, y);
                 Redraw();
                 // UnequipSlot is called after Redraw. SlotInfo has just updated slot_hover for
-                // this point.
-                if (slot_hover != -1 && l_butt == 2 && !slot[slot_hover].locked) UnequipSlot(ic_sel, slot[slot_hover].slot_ind);
+                // this point. Only the views that draw the slots (modes 0 and 2) unequip.
+                if (slot_hover != -1 && l_butt == 2 && (mode == 0 || mode == 2) && !slot[slot_hover].locked) UnequipSlot(slot[slot_hover].ic_ind, slot[slot_hover].slot_ind);
             }
             
             // && binds tighter than ||, so this runs in mode 0 always, and in mode 2 only when
@@ -573,6 +573,8 @@ namespace RPGView {
             if (mode == 3 && old_mode == 1) { // sell
                 if (l_butt == 1 && x > 63 && y > 150 && x < 138 && y < 175 && it_sel != -1 && item_avail) {
                     AddToInventory(ic_sel, it_sel, p.inv, -price, -1, true);
+                    // The selection is cleared once the last unit is sold, so Sell pays no more.
+                    if (ItemCheck(ic_sel, it_sel, 0, false, true)) it_sel = -1;
                     Redraw();
                 }
             }
@@ -642,9 +644,9 @@ namespace RPGView {
             if (ind == -1 || ic[ic_sel].it[it_sel].type<2 || amount<0) {
 
                 p.si[money_si].Val -= iprice;
-                // Skill effect 3 is a percent chance to get half of iprice back. When selling,
-                // iprice is negative, so this subtracts half the sale value instead.
-                if (p.skill.GetEffectVal(3) != -1 && ra1.Next(100) < p.skill.GetEffectVal(3)) p.si[money_si].Val += (int)(iprice * 0.5);
+                // Skill effect 3 is a percent chance to get half of a paid iprice back; a sale
+                // (negative iprice) is left as it is.
+                if (iprice > 0 && p.skill.GetEffectVal(3) != -1 && ra1.Next(100) < p.skill.GetEffectVal(3)) p.si[money_si].Val += (int)(iprice * 0.5);
 
                 if (ind == -1) { 
                     // A new entry is added only for a positive amount, so removing an item that is
@@ -665,12 +667,11 @@ namespace RPGView {
                     if (!player) aact.ApplyScripts(ic[ic_sel].it[it_sel].escript, -1);
                 }
                 // For type 3, every other catalogue item with the same name is also added if it is
-                // not already held or equipped. Because of the j != it_sel test, an item in
-                // another category at the same index is skipped.
+                // not already held or equipped. Only the item itself is skipped.
                 if ((ic[ic_sel].it[it_sel].type == 3) && amount > 0 && player) { // add in all existing variants
                     for(int i=0;i<ic.Count;i++)
                     for (int j = 0; j < ic[i].it.Count; j++) {
-                        if (i!=ic_sel && j!=it_sel && ic[i].it[j].name == ic[ic_sel].it[it_sel].name && !ItemCheck(i,j,1,true,true)) tinv.Add(new InventoryItem(i,j,amount));
+                        if ((i!=ic_sel || j!=it_sel) && ic[i].it[j].name == ic[ic_sel].it[it_sel].name && !ItemCheck(i,j,1,true,true)) tinv.Add(new InventoryItem(i,j,amount));
                     }
                 }
                 // Removing a type 3 item also lowers every same-named variant in tinv. i-- keeps
@@ -771,9 +772,7 @@ namespace RPGView {
                 ItemData _it = ic[ic_ind].it[eind];
                 if (mode == 0) {
                     p.ac_dummy.ApplyScripts(_it.uscript,-1);
-                    // RecomputeMS receives ic_sel, not ic_ind, so it works on the currently
-                    // selected category.
-                    RecomputeMS(ic_sel, true, eind);
+                    RecomputeMS(ic_ind, true, eind);
 
                     int sp_ind = _it.IsScript("combat", "equip_spell");
                     if (sp_ind != -1) {
@@ -784,7 +783,7 @@ namespace RPGView {
                 }
                 if (mode == 2) {
                     aact.ApplyScripts(_it.uscript, -1);
-                    RecomputeMS(ic_sel, false, eind);
+                    RecomputeMS(ic_ind, false, eind);
                     AddToInventory(ic_ind, eind, aact.inv, 0, 1, false);
                 }
             }
@@ -804,7 +803,7 @@ namespace RPGView {
                 ItemData _it = ic[ic_ind].it[eind];
                 if (mode == 0) {
                     p.ac_dummy.ApplyScripts(_it.uscript, -1);
-                    RecomputeMS(ic_sel, true, eind);
+                    RecomputeMS(ic_ind, true, eind);
 
                     int sp_ind = _it.IsScript("combat", "equip_spell");
                     if (sp_ind != -1) {
@@ -815,7 +814,7 @@ namespace RPGView {
                 }
                 if (mode == 2) {
                     aact.ApplyScripts(_it.uscript, -1);
-                    RecomputeMS(ic_sel, false, eind);
+                    RecomputeMS(ic_ind, false, eind);
                     AddToInventory(ic_ind, eind, aact.inv, 0, 1, false);
                 }
             }
@@ -1115,12 +1114,12 @@ namespace RPGView {
             if (max_val!=0) brend=(int)(width * (val / max_val) + x);
             int br, bg, bb;
             for (int h = 0; h < thick; h++) {
-                g.DrawLine(new Pen(Color.FromArgb(10 + h * 8, 10 + h * 8, 10 + h * 8), 1), brend, y + h, x + width, y + h); // fill background grey
+                using (Pen pn = new Pen(Color.FromArgb(10 + h * 8, 10 + h * 8, 10 + h * 8), 1)) g.DrawLine(pn, brend, y + h, x + width, y + h); // fill background grey
 
                 br = c.R; bg = c.G; bb = c.B;
                 br -= h * 5; bg -= h * 5; bb -= h * 5;
                 if (br < 0) br = 0; if (bg < 0) bg = 0; if (bb < 0) bb = 0; // create smooth colour gradient
-                g.DrawLine(new Pen(Color.FromArgb(br, bg, bb), 1), x, y + h, brend, y + h); // fill bar
+                using (Pen pn = new Pen(Color.FromArgb(br, bg, bb), 1)) g.DrawLine(pn, x, y + h, brend, y + h); // fill bar
             }
         }
 

@@ -77,6 +77,7 @@ namespace RPGView
             this.cat = src.cat;
             this.pval1 = src.pval1;
             this.pval2 = src.pval2;
+            this.bonus_gain = src.bonus_gain;
             this.start_val = src.start_val;
             this.val = src.val;
             this.bar_r = src.bar_r;
@@ -96,8 +97,9 @@ namespace RPGView
             set
             {
                 // Setting applies bonus_gain as a percent, then clamps; e.g. value 50 with
-                // bonus_gain 20 gives 50/100*120 = 60, capped at max_val.
-                val = value / 100 * (bonus_gain+100);
+                // bonus_gain 20 gives 50*120/100 = 60, capped at max_val. Multiplying first keeps
+                // whole values whole (29/100*100 is 28.999...).
+                val = value * (bonus_gain+100) / 100;
                 if (val > max_val) val = max_val;
                 if (val < min_val) val = min_val;                
             }

@@ -116,11 +116,24 @@ namespace RPGView.Tests
         [Fact]
         public void BuyingTakesThePriceFromTheMoneyAndPutsTheItemInTheInventory()
         {
+            w.KeyAt(Keys.I);
+            ClickCategory(CLOTHES);
+            ClickItem(CLOTHES, COAT, 2);
+            w.items.Close();
             OpenShop();
             ClickItem(CLOTHES, HAT);
             ClickButton();
             Assert.Equal(100 - 30, Money);
             Assert.Equal(1, Held(w.scene.p.inv, CLOTHES, HAT));
+
+            // the worn coat is not sold twice, and a double click on BUY (over the body slot) leaves it on
+            ClickCategory(CLOTHES);
+            ClickItem(CLOTHES, COAT);
+            ClickButton();
+            Assert.Equal(100 - 30, Money);
+            Assert.Equal(0, Held(w.scene.p.inv, CLOTHES, COAT));
+            ClickAt(100, 160, 2);
+            Assert.Equal(COAT, w.scene.p.slot.Find(s => s.ic_ind == CLOTHES && s.slot_ind == BODY).eq_it);
         }
 
         [Fact]
@@ -133,6 +146,15 @@ namespace RPGView.Tests
             // price 10 / batch 1 × sellm 50%
             Assert.Equal(100 + 5, Money);
             Assert.Equal(2, Held(w.scene.p.inv, GOODS, BREAD));
+
+            // the money-back skill (effect 3, here always) does not cut a sale
+            w.scene.p.skill.AddEffect(3, 100);
+            ClickButton();
+            Assert.Equal(100 + 10, Money);
+            // the last loaf sold, Sell pays no more
+            ClickButton();
+            ClickButton();
+            Assert.Equal(100 + 15, Money);
         }
 
         [Fact]
@@ -168,6 +190,14 @@ namespace RPGView.Tests
 
             SlotData sd = Item.ic[CLOTHES].sd[BODY];
             ClickAt(sd.px + 37, sd.py + 37, 2);
+            Assert.Equal(-1, body.eq_it);
+            Assert.Equal(1, Held(w.scene.p.inv, CLOTHES, COAT));
+
+            // a script takes the coat off after the Goods view was the last one picked
+            ClickItem(CLOTHES, COAT, 2);
+            ClickCategory(GOODS);
+            w.items.Close();
+            w.scene.p.ac_dummy.ApplyScripts(new System.Collections.Generic.List<ScriptInfo> { new ScriptInfo("item", "unequip", -2, CLOTHES, COAT) }, -1);
             Assert.Equal(-1, body.eq_it);
             Assert.Equal(1, Held(w.scene.p.inv, CLOTHES, COAT));
         }
