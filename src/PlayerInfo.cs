@@ -383,6 +383,7 @@ namespace RPGView
 			p[1].dval.health = p[1].dval.health_max;
 
 			duel_phase = 0;
+			execute = -1;
 		}
 
 		public void Tick (int step)
@@ -413,13 +414,15 @@ namespace RPGView
 
 			if (duel_phase == 1)
 			{
-				// During the last 300 ticks of the finishing phase, execute defaults to 0 (spare).
-				// If p[1] is the winner, it decides for itself.
+				// When 300 ticks of the finishing phase are left, execute defaults to 0 (spare).
+				// If p[1] is the winner, it decides for itself, once.
 				if (p [0].timer <= 300)
 				{
-					if (execute == -1) execute = 0;
-
-					if (p [1].phase == 15) MakeExecuteDecision ();
+					if (execute == -1)
+					{
+						execute = 0;
+						if (p [1].phase == 15) MakeExecuteDecision ();
+					}
 				}
 
 				if (p [0].timer <= 0)
@@ -455,9 +458,9 @@ namespace RPGView
 
 		public void MakeExecuteDecision ()
 		{
-			// The chance of execution equals p[0]'s remaining health in percent. At 40 of 100
-			// health, Next(100) < 40 hits 40% of the time.
-			float pr = ((float)p[0].dval.health / (float)p[0].dval.health_max) * 100.0f;
+			// The chance of execution equals the winner p[1]'s remaining health in percent. At 40
+			// of 100 health, Next(100) < 40 hits 40% of the time.
+			float pr = ((float)p[1].dval.health / (float)p[1].dval.health_max) * 100.0f;
 			if (ra1.Next (100) < (int) pr) execute = 1;
 		}
 

@@ -10,10 +10,11 @@ namespace RPGView.Tests
     {
         DuelingAI d;
 
-        // new game in the town square, a click on Dorn, a click on his reply
+        // new game in the town square (unless one runs), a click on Dorn, a click on his reply
         void StartDuel()
         {
-            NewGameOnTheMenu();
+            if (w.scene == null)
+                NewGameOnTheMenu();
             d = w.scene.p.duel;
             Frames(20);
             ClickWorld(Actor("Dorn").amc.Trans + new Vector3(0, 0, 1));
@@ -82,7 +83,8 @@ namespace RPGView.Tests
             Assert.Equal(won ? 1 : 0, Actor("Wren").pers.si[0].Val);
         }
 
-        // X while Wren stands as the winner executes Dorn: her spot 66 binds both; the win scripts still run.
+        // X while Wren stands as the winner executes Dorn: her spot 66 binds both; the win scripts still run. Dorn
+        // as the winner decides himself.
         [Fact]
         public void XAfterAWinExecutesTheLoser()
         {
@@ -97,6 +99,14 @@ namespace RPGView.Tests
             EndWithAKey();
             Assert.True(Actor("Dorn").dval.is_dead);
             Assert.Equal("Wren beat Dorn. Dorn: Well fought!", w.last_message);
+
+            // Dorn, unhurt as the winner, decides for himself and executes Wren, who stands still
+            StartDuel();
+            for (int i = 0; i < 30000 && d.duel_phase == 0; i++)
+                Frames(1);
+            Assert.Equal(15, d.p[1].phase);
+            EndWithAKey();
+            Assert.True(Actor("Wren").dval.is_dead);
         }
 
         string Status()
