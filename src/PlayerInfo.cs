@@ -626,8 +626,13 @@ namespace RPGView
 				max_weight += da [i].weight;
 			}
 
-			//punish repeatition
-			if (you.last_act > -1 && you.last_act < da.Count) da [you.last_act].weight += 5;
+			//punish repeatition: the last action loses up to 5 of its weight, and max_weight with it
+			if (you.last_act > -1 && you.last_act < da.Count)
+			{
+				int cut = Math.Min (5, da [you.last_act].weight);
+				da [you.last_act].weight -= cut;
+				max_weight -= cut;
+			}
 
 			//generate probabilities
 			for (int i = 0; i < da.Count; i ++)
