@@ -560,9 +560,9 @@ namespace RPGView
             {
                 for (int i = 0; i < spell_ind.Count; i++)
                 {
-                    // Entries pointing past the spell list are skipped. Every spell that qualifies
-                    // overwrites aspell and focus, so the last one in the loop wins.
-                    if (spell_ind[i] < spell.Count && spell_cooldown[i] == 0)
+                    // Entries pointing past the spell list are skipped. The first spell that finds
+                    // a target starts the cast; the later ones wait while it runs.
+                    if (!casting && spell_ind[i] < spell.Count && spell_cooldown[i] == 0)
                     {
                         aspell = spell[spell_ind[i]];
                         starg.Clear();

@@ -99,6 +99,15 @@ namespace RPGView.Tests
                 "wisp state " + wisp.cai.state + " focus " + wisp.cai.focus);
             Assert.True(bandit.cai.is_attacked);
             Assert.True(bandit.cai.hp < bandit.cai.hp_max);
+
+            // two of its spell slots ready in one tick cast once, and that cast's effect goes when it lands
+            SpellInfo bolt = new SpellInfo(p.cai.spell.Count) { range = 30, model = @"other\firearrow01.vel" };
+            p.cai.spell.Add(bolt);
+            wisp.cai.spell_ind = new System.Collections.Generic.List<int> { bolt.sindex, bolt.sindex };
+            wisp.cai.spell_cooldown = new System.Collections.Generic.List<int> { 0, 0 };
+            wisp.cai.CastSpells(1);
+            Assert.Contains(p.proj, x => x.type == 1);
+            Assert.DoesNotContain(p.proj, x => x.type == 1 && x.used);
         }
 
         [Fact]
