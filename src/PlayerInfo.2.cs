@@ -1312,7 +1312,7 @@ namespace RPGView
         }
         /// <summary>
         /// Adds random nearby NPCs (same room or within 40 units, with a schedule) until the party
-        /// is full or none are left.
+        /// is full, no free ticket for period per is left or no NPCs are left.
         /// </summary>
         public void FillClose(int ind, int per, string subs)
         // Fill the party with companions nearby
@@ -1331,9 +1331,9 @@ namespace RPGView
                         ac_dummy.plist.Add(cnt);
                 }
 
-                // We could fill the party with some people
+                // We could fill the party with some people, while a free ticket for this period is left
                 if (ac_dummy.plist.Count > 0)
-                    CheckParty(ind, per, ac_dummy.plist[ra1.Next(ac_dummy.plist.Count)], true, subs);
+                    ok = CheckParty(ind, per, ac_dummy.plist[ra1.Next(ac_dummy.plist.Count)], true, subs);
                 else // no more people
                     ok = false;
 
@@ -1404,9 +1404,8 @@ namespace RPGView
                         if ((party[cnt].ticket[cnt2].type == 0 && party[cnt].ticket[cnt2].fill[0] == asel)
                             || (party[cnt].ticket[cnt2].type >= 1 && party[cnt].ticket[cnt2].fill[per] == asel))
                         {
-                            // Only types 0 and 1 are cleared; type 2 entries stay filled.
                             if (party[cnt].ticket[cnt2].type == 0) party[cnt].ticket[cnt2].fill[0] = -1;
-                            if (party[cnt].ticket[cnt2].type == 1) party[cnt].ticket[cnt2].fill[per] = -1;
+                            if (party[cnt].ticket[cnt2].type >= 1) party[cnt].ticket[cnt2].fill[per] = -1;
                         }
                 }
 

@@ -216,6 +216,17 @@ namespace RPGView.Tests
             }
             // three townsfolk at work: the type's actor and two clones of it
             Assert.Equal(3, S.ac.FindAll(a => a.pers.name == "Townsperson").Count);
+
+            // a party of one hour ticket: "fill_close" takes one of the folk near the player for this hour and
+            // stops, "unsub" lets him go
+            S.p.party.Add(new PartyInfo { ticket = { new PartyTicketInfo { type = 2 } } });
+            int party = S.p.party.Count - 1, h = S.time.h;
+            Action<string, int> run = (op, who) => S.p.ac_dummy.ApplyScripts(new List<ScriptInfo> { new ScriptInfo("party", op, party, h, who) }, -1);
+            Assert.True(System.Threading.Tasks.Task.Run(() => run("fill_close", 0)).Wait(10000), "fill_close never ends");
+            int joined = S.p.party[party].ticket[0].fill[h];
+            Assert.NotEqual(-1, joined);
+            run("unsub", joined);
+            Assert.Equal(-1, S.p.party[party].ticket[0].fill[h]);
         }
 
         [Fact]
