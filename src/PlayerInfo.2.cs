@@ -1930,20 +1930,21 @@ namespace RPGView
                 // Every saved mesh set is read to keep the stream aligned; it is copied only when
                 // its index exists and its change_type count matches, so a model with a different
                 // layout keeps its current sets.
+                tem_ms.Dispose();
                 tem_ms = new DirXObjects.MeshSet(r);
                 
                 // Mesh-set must match the one that was saved...
                 if (cnt < mod.ms.Count && tem_ms.change_type.Count == mod.ms[cnt].change_type.Count)
                     mod.ms[cnt].Copy(tem_ms);
             }
+            tem_ms.Dispose();
             tem_ms = new DirXObjects.MeshSet(r);
             if (tem_ms.change_type.Count == mod.temp_ms.change_type.Count)
                 mod.temp_ms.Copy(tem_ms);
 
 
 
-            // Only the last temporary mesh set is disposed here; the ones created in the loop are
-            // not.
+            // Each temporary mesh set is disposed before the next is read, the last one here.
             tem_ms.Dispose();
 
             Act_Anim.Load(r);
@@ -2071,6 +2072,7 @@ namespace RPGView
             for (int cnt = 0; cnt < script.Count; cnt++)
                 if (script[cnt].str == "status" && script[cnt].op == "light")
                 {
+                    got = -1; // each entry looks for its own light
                     for (int cnt2 = 0; cnt2 < lgs.Count; cnt2++)
                         if (bc_pdef != -1 && lgs[cnt2].bc_pdef == bc_pdef && script[cnt].ind == lgs[cnt2].lig_ind) got = cnt2;
 
