@@ -1312,7 +1312,7 @@ namespace RPGView
         }
         /// <summary>
         /// Adds random nearby NPCs (same room or within 40 units, with a schedule) until the party
-        /// is full or none are left.
+        /// is full, no free ticket for period per is left or no NPCs are left.
         /// </summary>
         public void FillClose(int ind, int per, string subs)
         // Fill the party with companions nearby
@@ -1331,9 +1331,9 @@ namespace RPGView
                         ac_dummy.plist.Add(cnt);
                 }
 
-                // We could fill the party with some people
+                // We could fill the party with some people, while a free ticket for this period is left
                 if (ac_dummy.plist.Count > 0)
-                    CheckParty(ind, per, ac_dummy.plist[ra1.Next(ac_dummy.plist.Count)], true, subs);
+                    ok = CheckParty(ind, per, ac_dummy.plist[ra1.Next(ac_dummy.plist.Count)], true, subs);
                 else // no more people
                     ok = false;
 
@@ -1404,9 +1404,8 @@ namespace RPGView
                         if ((party[cnt].ticket[cnt2].type == 0 && party[cnt].ticket[cnt2].fill[0] == asel)
                             || (party[cnt].ticket[cnt2].type >= 1 && party[cnt].ticket[cnt2].fill[per] == asel))
                         {
-                            // Only types 0 and 1 are cleared; type 2 entries stay filled.
                             if (party[cnt].ticket[cnt2].type == 0) party[cnt].ticket[cnt2].fill[0] = -1;
-                            if (party[cnt].ticket[cnt2].type == 1) party[cnt].ticket[cnt2].fill[per] = -1;
+                            if (party[cnt].ticket[cnt2].type >= 1) party[cnt].ticket[cnt2].fill[per] = -1;
                         }
                 }
 
@@ -1931,20 +1930,21 @@ namespace RPGView
                 // Every saved mesh set is read to keep the stream aligned; it is copied only when
                 // its index exists and its change_type count matches, so a model with a different
                 // layout keeps its current sets.
+                tem_ms.Dispose();
                 tem_ms = new DirXObjects.MeshSet(r);
                 
                 // Mesh-set must match the one that was saved...
                 if (cnt < mod.ms.Count && tem_ms.change_type.Count == mod.ms[cnt].change_type.Count)
                     mod.ms[cnt].Copy(tem_ms);
             }
+            tem_ms.Dispose();
             tem_ms = new DirXObjects.MeshSet(r);
             if (tem_ms.change_type.Count == mod.temp_ms.change_type.Count)
                 mod.temp_ms.Copy(tem_ms);
 
 
 
-            // Only the last temporary mesh set is disposed here; the ones created in the loop are
-            // not.
+            // Each temporary mesh set is disposed before the next is read, the last one here.
             tem_ms.Dispose();
 
             Act_Anim.Load(r);
@@ -2072,6 +2072,7 @@ namespace RPGView
             for (int cnt = 0; cnt < script.Count; cnt++)
                 if (script[cnt].str == "status" && script[cnt].op == "light")
                 {
+                    got = -1; // each entry looks for its own light
                     for (int cnt2 = 0; cnt2 < lgs.Count; cnt2++)
                         if (bc_pdef != -1 && lgs[cnt2].bc_pdef == bc_pdef && script[cnt].ind == lgs[cnt2].lig_ind) got = cnt2;
 
