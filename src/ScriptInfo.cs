@@ -58,12 +58,12 @@ namespace RPGView
 			w.Write(val2);
 			w.Write(sipom);
 			w.Write(show);
-			// The three zero ints and two false bools are placeholders that Load reads and
-			// discards.
+			// The three zero ints and the last false bool are placeholders that Load reads and
+			// discards; neg goes between them.
 			w.Write(0);
 			w.Write(0);
 			w.Write(0);
-			w.Write(false);
+			w.Write(neg);
 			w.Write(false);
 			w.Write(spom);
         }
@@ -80,8 +80,6 @@ namespace RPGView
 			r.ReadInt32();
 			r.ReadInt32();
 			r.ReadInt32();
-			// The first reserved bool is read back into neg, but Save always writes false there,
-			// so neg does not survive a Save/Load round trip.
 			neg = r.ReadBoolean();
 			r.ReadBoolean();
 			spom = r.ReadString();

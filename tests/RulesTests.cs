@@ -246,7 +246,7 @@ namespace RPGView.Tests
         // writer and its reader.
         static Tuple<object, object, Action<object, BinaryWriter>, Action<object, BinaryReader>> Record(string kind)
         {
-            ScriptInfo sc = new ScriptInfo("stat", ">=", 2, 7, 3) { spom = "x", sipom = 4, show = true };
+            ScriptInfo sc = new ScriptInfo("stat", ">=", 2, 7, 3) { spom = "x", sipom = 4, show = true, neg = true };
             switch (kind)
             {
                 case "StartInfo":
@@ -321,6 +321,8 @@ namespace RPGView.Tests
             Assert.Equal(first, bytes(rec.Item2));
             if (rec.Item2 is TimeClock t)
                 Assert.Equal(2, t.p);           // the period is kept while periods are on
+            if (rec.Item2 is StartInfo st)
+                Assert.True(st.script[0].neg);  // a script's negation is kept
         }
     }
 }
