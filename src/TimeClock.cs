@@ -185,7 +185,7 @@ namespace RPGView {
 				second = value;
 				// Rolling over goes through m, so a carry can continue into the hour and then the
 				// day.
-				if (second > 198)
+				if (second > 199)
 				{
 					m++;
 					second = second-200;
