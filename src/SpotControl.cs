@@ -137,19 +137,13 @@ namespace RPGView
             score = r.ReadInt32();
             opt_cnt = r.ReadInt32();
             int len = r.ReadInt32();
-            // Only slots that already exist in param are overwritten. Extra stored entries are
-            // still read so that the stream stays aligned for the fields that follow.
+            param.Clear();
+            par_name.Clear();
             for (int a = 0; a < len; a++)
-                if (a < param.Count)
-                {
-                    param[a] = r.ReadInt32();
-                    par_name[a] = r.ReadString();
-                }
-                else
-                {
-                    r.ReadInt32();
-                    r.ReadString();
-                }
+            {
+                param.Add(r.ReadInt32());
+                par_name.Add(r.ReadString());
+            }
             len = r.ReadInt32();
             ite_selected.Clear();
             for (int a = 0; a < len; a++)
@@ -204,7 +198,7 @@ namespace RPGView
             for (int a = 0; a < s.actor.Count; a++) if (s.actor[a].ac_ind == -2) player = true;
             // If the first actor is a clone of the performer but not the performer itself, and the
             // performer is not already cast, the performer takes that first slot.
-            if (s.actor[0].ac_ind != ac_id && ac[s.actor[0].ac_ind].clone_org == ac[ac_id].clone_org) // check if player actor is actually copy of performer
+            if (s.actor[0].ac_ind >= 0 && s.actor[0].ac_ind != ac_id && ac[s.actor[0].ac_ind].clone_org == ac[ac_id].clone_org) // check if player actor is actually copy of performer
             {
                 pom = true;
                 for (int b = 0; b < s.actor.Count; b++) if (s.actor[b].ac_ind == ac_id) pom = false;
@@ -443,7 +437,7 @@ namespace RPGView
             // Maps the mouse y to a row. For example, y = 160 gives (160 - 100) / 25 = 2, which is
             // the third option.
             isel = (y - 100) / 25;
-            if (isel < 0 || isel > il.Count - 1) isel = -1;
+            if (y < 100 || isel < 0 || isel > il.Count - 1) isel = -1;
             if (!in_box) isel = -1;
             for (int a = 0; a < 8; a++)
             {
@@ -511,7 +505,7 @@ namespace RPGView
                     }
                     else if (il[isel].start == -3) // back
                         GetOptions(-1); // simple back to options again
-                    else if (il[isel].start >= -4) // options are rebuilt depending on conv value
+                    else if (il[isel].start <= -4) // options are rebuilt depending on conv value
                         GetOptions(il[isel].start);
                     // Start values of -4 or below select a conversation branch, which is keyed by
                     // that same value in req_sitem.

@@ -96,6 +96,13 @@ namespace RPGView.Tests
         public void TheWorkbenchMenuTakesAChoiceAndEndsWithItsScore()
         {
             ActorInfo bench = Actor("Workbench");
+            ActorInfo tom = Actor("Tom");
+            ScheduleInfo work = tom.aai.sch.Find(x => x.name == "Bench work");
+            work.but_info[0].script.Add(new ScriptInfo("scene", "param_def", -2, 0, 0) { spom = "Wood" });
+            work.but_info.Add(new ButtonInfo("Ask Tom", 0, -5));        // a branch of its own
+            work.but_info.Add(new ButtonInfo("Tom's tip", -5, -3));
+            tom.spot2[2].actor[0].ac_ind = -2;                          // the player in the first slot
+            tom.spot2[2].actor[1].ac_ind = tom.index;
             System.Drawing.Point pt = Screen(w.scene.so.bc[bench.bc_ind_sel].trans + new Vector3(0, 0, -2.5f));
             w.MouseMoveAt(pt.X, pt.Y);
             Assert.True(bench.highlight);
@@ -110,17 +117,29 @@ namespace RPGView.Tests
             Assert.True(w.scene.aspot.disp_visible);
             Assert.Equal("Saw the planks", w.scene.aspot.spot_disp.td[0].text);
             Assert.Equal("Carve a spoon", w.scene.aspot.spot_disp.td[1].text);
+            ClickScreen(Option(2));
+            Frames(12);
+            Assert.Equal("Tom's tip", w.scene.aspot.spot_disp.td[0].text);
+            ClickScreen(Option(0));
+            Frames(12);
 
             ClickScreen(Option(0));
             Frames(12);
             Assert.Equal(10, w.scene.aspot.score);
             Assert.Equal("Finish", w.scene.aspot.spot_disp.td[0].text);
+            w.KeyAt(System.Windows.Forms.Keys.F5);
             ClickScreen(Option(0));
             Frames(2);
             Assert.False(w.scene.aspot.disp_visible);
             Assert.Equal("Tom: score 10", w.last_message);
             Frames(20);
             Assert.Equal(-1, w.scene.p.occupied);
+
+            // the menu saved with its parameter comes back in a game loaded from the start menu
+            w.KeyAt(System.Windows.Forms.Keys.Escape);
+            ClickRow("Slot 1");
+            ClickRow("Load game");
+            Assert.Equal("Wood", w.scene.aspot.spot_disp.td[12].text);
         }
 
         [Fact]
