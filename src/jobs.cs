@@ -462,11 +462,11 @@ namespace RPGView
             if (uj[j].pdef == so.bc[i].pdef3 && this.time.GetTimeStamp() >= uj[j].hstart * 60 && !(this.time.GetTimeStamp() > uj[j].hend * 60))
               xnmr = j;
 
-          // A citizen already holding this spot is released when no job is active now. Setting
-          // map_id to -1 rather than -2 keeps them out of the free pool that later lookups search.
+          // A citizen already holding this spot is released to the free pool when no job is
+          // active now.
           if (xnmr == -1 && ind_nmr > -1)
           {
-            cit[ind_nmr].map_id = -1;
+            cit[ind_nmr].map_id = -2;
             cit[ind_nmr].bc_pdef1 = -1;
             ind_nmr = -1;
           }
@@ -892,10 +892,9 @@ namespace RPGView
         if (ax <= nmr && dp == -1)
           dp = i;
       }
-      // With no weight reached, the fallback uses the value of imp_prob[0] as an index into
-      // imp_ind, not its position.
+      // With no weight reached, the first entry is used.
       if (dp == -1 && aut.imp_prob.Count > 0)
-        dp = aut.imp_prob[0];
+        dp = 0;
 
       if (aut.focus_si != -1)
       {

@@ -216,6 +216,25 @@ namespace RPGView.Tests
             }
             // three townsfolk at work: the type's actor and two clones of it
             Assert.Equal(3, S.ac.FindAll(a => a.pers.name == "Townsperson").Count);
+
+            // spots kept for good are given up while the jobs are closed, and taken again next morning
+            foreach (PublicJob j in S.p.job.uj)
+                j.change = 3;
+            S.time.d = 2; S.time.h = 7; S.ResetCustomers();
+            S.time.h = 21; S.ResetCustomers();
+            S.time.d = 3; S.time.h = 7; S.ResetCustomers();
+            Frames(101);
+            foreach (int spot in new[] { SHOP1, SHOP2, VISIT })
+                Assert.Single(CustomersAt(spot));
+
+            // a roll past the weights of the type's focus values takes the first value
+            PublicType t = S.p.job.ut[0];
+            ActorInfo a0 = CustomersAt(SHOP1)[0];
+            a0.pers.si.Add(new StatInfo("Focus", 0, 0, 100));
+            t.focus_si = a0.pers.si.Count - 1; t.imp_prob.Add(1); t.imp_ind.Add(5);
+            S.p.job.ra1 = new Random(1);
+            S.p.job.GenerateCitizen(t, a0.index, 10);
+            Assert.Equal(5, a0.pers.si[t.focus_si].Val);
         }
 
         [Fact]
