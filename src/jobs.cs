@@ -448,6 +448,8 @@ namespace RPGView
         if (so.bc[i].pdef3 > 0 && so.bc[i].visible && !disabled.Contains(so.bc[i].pdef3))
         {
           ind_nmr = -1;
+          ind_customer = -1;
+          sch_customer = -1;
           for (int j = 0; j < cit.Count; j++)
             if (cit[j].map_id == map_ind && cit[j].bc_pdef1 == so.bc[i].pdef1)
             {
@@ -606,8 +608,7 @@ namespace RPGView
               cit[ind_nmr].sch_ind = sch_customer;
             }
 
-            // sch_customer is not reset for each spot, so a value chosen for an earlier spot can
-            // carry over here when lpom ends up empty.
+            // sch_customer stays -1 when lpom ends up empty.
             if (sch_customer != -1 && ind_customer != -1)
             {
               cit[ind_nmr].force_hidden = false;

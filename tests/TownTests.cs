@@ -257,6 +257,17 @@ namespace RPGView.Tests
             Assert.True(GoThroughTheArchiveDoor());
             Assert.True(GoThroughTheArchiveDoor());
             Assert.Single(CustomersAt(VISIT));
+
+            // a visitor whose schedule fails its scripts is not hidden by the shoppers' schedule
+            foreach (ActorInfo a in S.ac.FindAll(x => x.aai.sch.Exists(y => y.name == "Shopping")))
+            {
+                Array.Clear(a.aai.sch.Find(y => y.name == "Shopping").day_prob, 0, 7);
+                a.aai.sch.Find(y => y.name == "Visiting the hall").insert_script.Add(new ScriptInfo("pstat", "==", 0, -1, 0));
+            }
+            S.time.d++;
+            S.ResetCustomers();
+            Frames(101);
+            Assert.False(Assert.Single(CustomersAt(VISIT)).force_hidden);
         }
 
         [Fact]
