@@ -43,6 +43,8 @@ namespace RPGView
             pictureBox1.Image = new Bitmap(pictureBox1.Width, pictureBox1.Height);
             // g draws into a bitmap fixed at the picture box's size when the form is built.
             g = Graphics.FromImage(pictureBox1.Image);
+            Image bmp = pictureBox1.Image;
+            Disposed += (s, e) => { g.Dispose(); myFont.Dispose(); sb.Dispose(); bmp.Dispose(); };
         }
 
         // show window, read in text, make buttons visible
@@ -78,9 +80,10 @@ namespace RPGView
                 char x = q_txt[i];
 
                 if (x == '<') {
-                    // Text gathered before the tag is drawn on the current line. Tag characters
+                    // Text gathered before the tag is drawn on the next line. Tag characters
                     // are then collected in ostr.
                     in_tag = true;
+                    if (ostr.Trim() != "") cline++;
                     g.DrawString(ostr, myFont, sb, new PointF(120, cline * hstep));
                     ostr = "";
                 }

@@ -121,6 +121,13 @@ namespace RPGView.Tests
             Assert.Equal(3, w.scene.p.quest[0].phase);
             Frames(1);
             Assert.Equal("The elder gives you his blessing.", w.last_message);
+
+            // words between a line break and a picture go on a line of their own
+            QuestionForm q = new QuestionForm(w.gi.ascen.dir) { q_txt = "The howling\nListen:<elder.png>", b1_txt = "OK" };
+            q.Show(w);
+            System.Drawing.Bitmap b = (System.Drawing.Bitmap)q.Controls.OfType<PictureBox>().First().Image;
+            Assert.Contains(Enumerable.Range(120, 200), x => Enumerable.Range(66, 20).Any(y => b.GetPixel(x, y).R > 200));
+            q.Dispose();
         }
 
         [Fact]
