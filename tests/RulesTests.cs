@@ -248,7 +248,7 @@ namespace RPGView.Tests
         // writer and its reader.
         static Tuple<object, object, Action<object, BinaryWriter>, Action<object, BinaryReader>> Record(string kind)
         {
-            ScriptInfo sc = new ScriptInfo("stat", ">=", 2, 7, 3) { spom = "x", sipom = 4, show = true };
+            ScriptInfo sc = new ScriptInfo("stat", ">=", 2, 7, 3) { spom = "x", sipom = 4, show = true, neg = true };
             switch (kind)
             {
                 case "StartInfo":
@@ -364,6 +364,8 @@ namespace RPGView.Tests
                 g.CreateClutter(new List<ComponentInfo>());
                 Assert.Empty(g.clut_pos);
             }
+            if (rec.Item2 is StartInfo st)
+                Assert.True(st.script[0].neg);  // a script's negation is kept
         }
     }
 }

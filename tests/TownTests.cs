@@ -230,6 +230,24 @@ namespace RPGView.Tests
             Assert.NotEqual(-1, joined);
             run("unsub", joined);
             Assert.Equal(-1, S.p.party[party].ticket[0].fill[h]);
+            // spots kept for good are given up while the jobs are closed, and taken again next morning
+            foreach (PublicJob j in S.p.job.uj)
+                j.change = 3;
+            S.time.d = 2; S.time.h = 7; S.ResetCustomers();
+            S.time.h = 21; S.ResetCustomers();
+            S.time.d = 3; S.time.h = 7; S.ResetCustomers();
+            Frames(101);
+            foreach (int spot in new[] { SHOP1, SHOP2, VISIT })
+                Assert.Single(CustomersAt(spot));
+
+            // a roll past the weights of the type's focus values takes the first value
+            PublicType t = S.p.job.ut[0];
+            ActorInfo a0 = CustomersAt(SHOP1)[0];
+            a0.pers.si.Add(new StatInfo("Focus", 0, 0, 100));
+            t.focus_si = a0.pers.si.Count - 1; t.imp_prob.Add(1); t.imp_ind.Add(5);
+            S.p.job.ra1 = new Random(1);
+            S.p.job.GenerateCitizen(t, a0.index, 10);
+            Assert.Equal(5, a0.pers.si[t.focus_si].Val);
         }
 
         [Fact]
@@ -252,6 +270,17 @@ namespace RPGView.Tests
             Assert.True(GoThroughTheArchiveDoor());
             Assert.True(GoThroughTheArchiveDoor());
             Assert.Single(CustomersAt(VISIT));
+
+            // a visitor whose schedule fails its scripts is not hidden by the shoppers' schedule
+            foreach (ActorInfo a in S.ac.FindAll(x => x.aai.sch.Exists(y => y.name == "Shopping")))
+            {
+                Array.Clear(a.aai.sch.Find(y => y.name == "Shopping").day_prob, 0, 7);
+                a.aai.sch.Find(y => y.name == "Visiting the hall").insert_script.Add(new ScriptInfo("pstat", "==", 0, -1, 0));
+            }
+            S.time.d++;
+            S.ResetCustomers();
+            Frames(101);
+            Assert.False(Assert.Single(CustomersAt(VISIT)).force_hidden);
         }
 
         [Fact]
