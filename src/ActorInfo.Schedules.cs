@@ -119,7 +119,7 @@ namespace RPGView
 
 		public int SchOK(int sind)
 		{
-			bool mod=true;  //Modulo for days
+			bool passes=true;  //Modulo for days
 			int ins=sind;
 			
 			//Only one prior schedule
@@ -132,12 +132,12 @@ namespace RPGView
                 {
 					if (aai.sch[j].trigger == 0 && aai.sch[j].time_hour == aai.sch[sind].time_hour && aai.sch[j].time_min == aai.sch[sind].time_min && aai.sch[j].insert_order == aai.sch[sind].insert_order)
 					{
-						mod = true;
+						passes = true;
 						// The roll is 1..100 against the percentage for the day. A day_prob of 100
 						// always passes and 0 never does. Day 1 maps to index 0.
-						if (ra1.Next(100) + 1 > aai.sch[j].day_prob[(time.d-1) % 7]) mod = false;
-						if (mod) mod = CheckScripts(aai.sch[j].insert_script, false, 2);
-                        if (mod)
+						if (ra1.Next(100) + 1 > aai.sch[j].day_prob[(time.d-1) % 7]) passes = false;
+						if (passes) passes = CheckScripts(aai.sch[j].insert_script, false, 2);
+                        if (passes)
 						{
 							plist3.Add(j);
 						}
