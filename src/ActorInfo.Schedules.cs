@@ -575,37 +575,37 @@ namespace RPGView
             com_disp.ClearDescrText();
             ret = CheckScripts(aai.ite[ind].script, false, 8);    //If show script for interaction is not satisfied
 			slist.Clear();
-			string s4;
+			string sign;
 			for (int j = 0; j < aai.ite[ind].script.Count; j++)
 			{
 				ScriptInfo asc = aai.ite[ind].script[j];
 				if (asc.str == "pstat" && asc.show && p.si[asc.ind].disp_name != "")
 				{
-					s4 = "";
-					if (asc.op == "+") s4 = "+";
-					if (asc.op == "-") s4 = "-";
-					if (asc.op == ">=" && aai.ite[ind].IsScript("pstat", "-", asc.ind, asc.val)) s4 = "-";
+					sign = "";
+					if (asc.op == "+") sign = "+";
+					if (asc.op == "-") sign = "-";
+					if (asc.op == ">=" && aai.ite[ind].IsScript("pstat", "-", asc.ind, asc.val)) sign = "-";
 					if (s2 != "") s2 += ", ";
-					if (!asc.op.Contains("astat")) s2 = s2 + p.si[asc.ind].disp_name + " " + s4 + asc.val;
+					if (!asc.op.Contains("astat")) s2 = s2 + p.si[asc.ind].disp_name + " " + sign + asc.val;
 					else s2 = s2 + p.si[asc.ind].disp_name + " " + asc.op.Replace("astat", "") + " " + (int)pers.si[asc.val].Val;
 				}
 				if (asc.str == "astat" && asc.show && asc.val2 == -1 && pers.si[asc.ind].disp_name != "")
 				{
-					s4 = "";
-					if (asc.op == "+") s4 = "+";
-					if (asc.op == "-") s4 = "-";
-					if (asc.op == ">=" && aai.ite[ind].IsScript("astat", "-", asc.ind, asc.val)) s4 = "-";
+					sign = "";
+					if (asc.op == "+") sign = "+";
+					if (asc.op == "-") sign = "-";
+					if (asc.op == ">=" && aai.ite[ind].IsScript("astat", "-", asc.ind, asc.val)) sign = "-";
 					if (s2 != "") s2 += ", ";
-					s2 = s2 + pers.si[asc.ind].disp_name + " " + s4 + asc.val;
+					s2 = s2 + pers.si[asc.ind].disp_name + " " + sign + asc.val;
 				}
 				if (asc.str == "astat" && asc.show && asc.val2 > -1 && ac[asc.val2].pers.si[asc.ind].disp_name != "")
 				{
-					s4 = "";
-					if (asc.op == "+") s4 = "+";
-					if (asc.op == "-") s4 = "-";
-					if (asc.op == ">=" && aai.ite[ind].IsScript("astat", "-", asc.ind, asc.val)) s4 = "-";
+					sign = "";
+					if (asc.op == "+") sign = "+";
+					if (asc.op == "-") sign = "-";
+					if (asc.op == ">=" && aai.ite[ind].IsScript("astat", "-", asc.ind, asc.val)) sign = "-";
 					if (s2 != "") s2 += ", ";
-					s2 = s2 + ac[asc.val2].pers.si[asc.ind].disp_name + " " + s4 + asc.val;
+					s2 = s2 + ac[asc.val2].pers.si[asc.ind].disp_name + " " + sign + asc.val;
 				}
 				if (asc.str == "skill" && asc.op == "unlocked")
 				{
