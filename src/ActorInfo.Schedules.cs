@@ -183,11 +183,9 @@ namespace RPGView
 			// pom is a running sum of the per-mille shares from this point on.
 			pom=sc.SelectFromProbList(plist);
 			plist.Clear();
-			int sin1;
 			if (pom > -1 && pom < aai.sch[org_sch].next_item.Count)
 			{
-				sin1 = aai.sch[org_sch].next_item[pom].ind;
-				InsertIntoSchedule(time_hour, time_minute, sin1, 1);
+				InsertIntoSchedule(time_hour, time_minute, aai.sch[org_sch].next_item[pom].ind, 1);
 			}
 		}
 
