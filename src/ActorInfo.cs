@@ -653,7 +653,7 @@ namespace RPGView
 
 			bool ss_yes = false;
 			
-			bool isat = ainserted; ;
+			bool isat = ainserted;
 			
 			if (time.per_active)
 			{
