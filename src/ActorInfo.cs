@@ -736,11 +736,11 @@ namespace RPGView
 			// per slot, so the next call can move on.
 			if (s_back != asch && s_back != -1 && aai.sch[s_back].next_type == 2 && !post_conv_ok)
 			{
-				int aba = SelectConvList(aai.sch[s_back].next_item);
-				if (aba != -1)
+				int next_conv = SelectConvList(aai.sch[s_back].next_item);
+				if (next_conv != -1)
 				{
 					asch = s_back;
-					StartConversation(aba, 1);
+					StartConversation(next_conv, 1);
 					post_conv_ok = true;
 				}
 				
