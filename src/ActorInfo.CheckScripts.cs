@@ -104,7 +104,7 @@ namespace RPGView
             bool is_or = false;
             // Set by "show/always_conv". It forces a true result at the end, but only when
             // always_show is also set.
-            bool b_now = false;
+            bool always_conv = false;
             // Block state: 0 means outside a block, 1 means inside a valid block, and -1 means the
             // block was not opened by "condition" and all entries are skipped until "end".
             int block_act = 0;
@@ -968,7 +968,7 @@ namespace RPGView
                     }
                     else if (script[a].str == "show")
                     {
-                        if(script[a].op == "always_conv") b_now = true;
+                        if(script[a].op == "always_conv") always_conv = true;
 
                     }
                     else if (script[a].str == "duel")
@@ -1104,7 +1104,7 @@ namespace RPGView
 
             // always_conv only forces a pass in always_show mode. The non-short-circuit & behaves
             // the same as && on bools.
-            if (always_show & b_now) ret = true;
+            if (always_show & always_conv) ret = true;
             
                return ret;
         }
