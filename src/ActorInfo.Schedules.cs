@@ -203,8 +203,8 @@ namespace RPGView
 		public void InsertIntoSchedule(int time_hour, int time_minute, int ind, int src)
 		{
 			int last = 0;
-			int inc = -1;
-			int backup = 0;
+			int resume_sch = -1;
+			int ins_pos = 0;
 			bool period = false;
 			ScheduleInfo asi = aai.sch[ind];
 			//Trigger presence
@@ -235,12 +235,12 @@ namespace RPGView
 
 			for (int i = 0; i < dasch.Count; i++)
 			{
-				// backup counts the entries that start before the new time, so it becomes the
+				// ins_pos counts the entries that start before the new time, so it becomes the
 				// sorted insert position.
-				if (GetMinutes(dasch[i].time_h,dasch[i].time_m) < GetMinutes(time_hour,time_minute)) backup = i+1;
-				// inc is the last schedule starting before the end time. It is re-inserted at the
+				if (GetMinutes(dasch[i].time_h,dasch[i].time_m) < GetMinutes(time_hour,time_minute)) ins_pos = i+1;
+				// resume_sch is the last schedule starting before the end time. It is re-inserted at the
 				// end, so the actor returns to it afterwards.
-				if (period && GetMinutes(dasch[i].time_h,dasch[i].time_m) < last) inc = dasch[i].ind;
+				if (period && GetMinutes(dasch[i].time_h,dasch[i].time_m) < last) resume_sch = dasch[i].ind;
 			}
 			//Delete shedules in the middle
 			if(period)
@@ -251,25 +251,25 @@ namespace RPGView
 			// Any entry at exactly the start minute is replaced by the new one.
 			for (int i = 0; i < dasch.Count; i++) if (GetMinutes(dasch[i].time_h, dasch[i].time_m) == GetMinutes(time_hour,  time_minute)) { dasch.RemoveAt(i); i--; }
 
-			dasch.Insert(backup, new DaySch());
-			dasch[backup].ind = ind;
-			dasch[backup].name = asi.name;
-			dasch[backup].time_h = time_hour;
-			dasch[backup].time_m = time_minute;
-			dasch[backup].inserted = true;		//to next check, checkschedule
+			dasch.Insert(ins_pos, new DaySch());
+			dasch[ins_pos].ind = ind;
+			dasch[ins_pos].name = asi.name;
+			dasch[ins_pos].time_h = time_hour;
+			dasch[ins_pos].time_m = time_minute;
+			dasch[ins_pos].inserted = true;		//to next check, checkschedule
 
 			if (period)
 			{
-				if (inc != -1)
+				if (resume_sch != -1)
 				{
-					backup++;
-					dasch.Insert(backup, new DaySch());
+					ins_pos++;
+					dasch.Insert(ins_pos, new DaySch());
 					int hour = last / 60;
 					int min = last % 60;
-					dasch[backup].ind = inc;
-					dasch[backup].name = aai.sch[inc].name;
-					dasch[backup].time_h = hour;
-					dasch[backup].time_m = min;
+					dasch[ins_pos].ind = resume_sch;
+					dasch[ins_pos].name = aai.sch[resume_sch].name;
+					dasch[ins_pos].time_h = hour;
+					dasch[ins_pos].time_m = min;
 				}
 
 				// For period+, the next schedule moves to the start of a later period, 480 minutes
