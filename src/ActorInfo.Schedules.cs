@@ -294,7 +294,7 @@ namespace RPGView
 		{
 			int pom;
 			int ret;
-			int inc=-1;
+			int ite_ind=-1;
 			bool show;
 			bool last;
 			string sspeaker = "";
@@ -352,12 +352,12 @@ namespace RPGView
 					ina_opt.Clear();
                     for (int i = 0; i < Act_Con.inter.Count; i++)
                     {
-						inc = Act_Con.inter[i];
-                        show = CheckScripts(aai.ite[inc].script, true, 5);
+						ite_ind = Act_Con.inter[i];
+                        show = CheckScripts(aai.ite[ite_ind].script, true, 5);
                         if (show)
                         {
-							ina_opt.Add(inc);
-                            com_disp.AddText(FormatText(aai.ite[inc].text,3), 2);
+							ina_opt.Add(ite_ind);
+                            com_disp.AddText(FormatText(aai.ite[ite_ind].text,3), 2);
                         }
                     }
 					// last means the conversation ends after this step. It is forced when no
