@@ -376,13 +376,13 @@ namespace RPGView
                     //Actor speaks
 					if (Act_Con.spot > -1 && type == 0)
                     {
-						int lantin=anim_ind;
-						int lantas=Act_Anim.act_set;
+						int prev_anim_ind=anim_ind;
+						int prev_set=Act_Anim.act_set;
 						aspot.RunSpot(index, Act_Con.spot, Act_Con.spot_item, -1, 1);
                         p.LockPlayer(1, index, last, true, 2); 
 						aspot.restart = true;
 						//If same animation
-						if (anim_ind == lantin) Act_Anim.old_set = lantas;
+						if (anim_ind == prev_anim_ind) Act_Anim.old_set = prev_set;
                     }
 					//Object speaks
 					if (Act_Con.spot > -1 && type == 1)
