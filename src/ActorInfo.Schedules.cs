@@ -785,7 +785,7 @@ namespace RPGView
 				bc_ind.Clear(); bc_ind_sel = -1;
 				active = false;
 				in_map = false;
-				int ltoi = 0;
+				int pdef_rank = 0;
 				for (int i = 0; i < amc.so.bc.Count; i++) if (amc.so.bc[i].pdef1 == bc_pdef)
 					{
 						bc_ind.Add(i);
@@ -793,13 +793,13 @@ namespace RPGView
 					}
 				if (bc_ind.Count > 0)
 				{
-					ltoi = 0;
-					// ltoi counts earlier building actors with the same bc_pdef. The nth such
+					pdef_rank = 0;
+					// pdef_rank counts earlier building actors with the same bc_pdef. The nth such
 					// actor takes the nth matching building instance.
-					for (int i = 0; i < index; i++) if (ac[i].type == 1 && ac[i].bc_pdef == bc_pdef) ltoi++;
-					if (ltoi < bc_ind.Count)
+					for (int i = 0; i < index; i++) if (ac[i].type == 1 && ac[i].bc_pdef == bc_pdef) pdef_rank++;
+					if (pdef_rank < bc_ind.Count)
 					{
-						bc_ind_sel = bc_ind[ltoi];
+						bc_ind_sel = bc_ind[pdef_rank];
 						amc.Trans = amc.so.bc[bc_ind_sel].trans;
 
 						// A clone is active only if its own instance is visible. A non-clone is
