@@ -342,10 +342,10 @@ namespace RPGView
 
 				// Combat starts once per engagement; the check against occupied 2 stops state from
 				// being reset every tick.
-				if ((active || cit_ind == -2) && cai.cmode != -1 && occupied != 2 && (cai.CombatStart() || cai.is_attacked))
+				if ((active || cit_ind == -2) && cai.cmode != -1 && occupied != (int)ChannelLocks.COMBAT && (cai.CombatStart() || cai.is_attacked))
 				{
 
-					occupied = 2; cai.state = 0;
+					occupied = (int)ChannelLocks.COMBAT; cai.state = 0;
 				}
 
 				if (newday_sch && occupied == -1) DaySchedule(1);
@@ -353,11 +353,11 @@ namespace RPGView
 				CheckLocked();
 
 
-				if (occupied == 2 && cai.cmode == 1 && cai.state < 3) cai.GetCloseToP();
+				if (occupied == (int)ChannelLocks.COMBAT && cai.cmode == 1 && cai.state < 3) cai.GetCloseToP();
 
 
 				// The combat AI runs only within half the visible distance of the player.
-				if (occupied == 2 && pdist < vis_distance * .5) cai.Tick(step);
+				if (occupied == (int)ChannelLocks.COMBAT && pdist < vis_distance * .5) cai.Tick(step);
 
 				if (following_p && occupied == -1)
 				{
@@ -405,7 +405,7 @@ namespace RPGView
 				// again when the player leaves combat.
 				if (following_p && p.in_combat && cai.damage1 > 0 && cai.cmode == -1)
 				{
-					cai.cmode = 1; occupied = 2;
+					cai.cmode = 1; occupied = (int)ChannelLocks.COMBAT;
 					cai.state = 0;
 					cai.GetCloseToP();
 				}
