@@ -1032,11 +1032,11 @@ namespace RPGView
 
 				if (control_val != -1)
 				{
-					int time_phase = mod.anim.phase.Count;
+					int phase_count = mod.anim.phase.Count;
 					// Scales the stat's share of its maximum onto the phase count, truncated; e.g.
 					// 8 phases, max_val 100, Val 60 gives phase 4. A max_val of 0 makes the double
 					// division infinite or NaN, so the cast gives no usable phase.
-					Act_Sch.sel_phase = (int)Math.Truncate((double)time_phase / (double)pers.si[control_val].max_val * pers.si[control_val].Val);
+					Act_Sch.sel_phase = (int)Math.Truncate((double)phase_count / (double)pers.si[control_val].max_val * pers.si[control_val].Val);
 				}
 			}
 		}
