@@ -653,7 +653,7 @@ namespace RPGView
 
 			bool ss_yes = false;
 			
-			bool isat = ainserted;
+			bool was_inserted = ainserted;
 			
 			if (time.per_active)
 			{
@@ -791,7 +791,7 @@ namespace RPGView
 					cai.cmode = -1;
 					// Flags of kind 2 are kept across an inserted slot, or when returning from
 					// one, so the interrupted routine keeps its state.
-					if(!ainserted && !isat)
+					if(!ainserted && !was_inserted)
 						ResetFlags(2);
 					ResetFlags(6);
 
