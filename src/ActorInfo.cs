@@ -651,7 +651,7 @@ namespace RPGView
 		
 			int s_back = asch, sel = -1;
 
-			bool ss_yes = false;
+			bool none_passed = false;
 			
 			bool was_inserted = ainserted;
 			
@@ -672,16 +672,16 @@ namespace RPGView
 			
 			if (!time.per_active)
 			{
-				ss_yes = true;
+				none_passed = true;
 				for (int a = 0; a < dsch.Count; a++)
 				{
 					// Same rule as above: the last passed entry in dsch wins. If none has passed,
-					// ss_yes stays true and the actor drops to no schedule.
+					// none_passed stays true and the actor drops to no schedule.
 					if (time.GetMinutes() >= GetMinutes(dsch[a].time_h,dsch[a].time_m))
 					{
 						asch = dsch[a].ind;
 						sel = a;
-						ss_yes = false;
+						none_passed = false;
 					}
 				}
 
@@ -694,17 +694,17 @@ namespace RPGView
 					{
 						asch = dsch[a].ind;
 						sel = a;
-						ss_yes = false;
+						none_passed = false;
 					}
 
 				}
-				if (ss_yes)
+				if (none_passed)
 				{
 					asch = -1;
 
 				}
 
-				if(!ss_yes)
+				if(!none_passed)
 					ainserted = dsch[sel].inserted;
 			}
 
