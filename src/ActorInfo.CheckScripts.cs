@@ -31,7 +31,6 @@ namespace RPGView
         /// </summary>
         public int ReverseScript(List<ScriptInfo> script)
         {
-            int ret = -1;
   
             
             for (int a = 0; a < script.Count; a++)
@@ -84,7 +83,7 @@ namespace RPGView
             }
 
 
-            return ret;
+            return -1;
         }
 
         /// <summary>
