@@ -1176,18 +1176,18 @@ namespace RPGView
 						if (ac[a].asch != -1 && ac[a].Act_Sch.comp > -1)
 						{
 
-							int com = -1;
+							int focus_job = -1;
 
 							// With a job focus, only clones in that job qualify; without one, any
 							// clone that has a component does.
 							if (Act_Sch.IsScript("job", "focus") != -1)	
 							{
-								com = Act_Sch.start_script[Act_Sch.IsScript("job", "focus")].ind;
+								focus_job = Act_Sch.start_script[Act_Sch.IsScript("job", "focus")].ind;
 
-								if(ac[a].pers.uj_ind == com) plist.Add(a);
+								if(ac[a].pers.uj_ind == focus_job) plist.Add(a);
 							}
 
-							if (com == -1) plist.Add(a);
+							if (focus_job == -1) plist.Add(a);
 
 
 						}
