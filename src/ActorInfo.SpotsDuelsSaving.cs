@@ -410,9 +410,9 @@ namespace RPGView
             fix_cit = -1;
         }
 
-        public void ShowGlobal(int v1, int v2, int v3)
+        public void ShowGlobal(int ind, int action, int val)
         {
-            OnShowGlobal(v1, v2, v3);
+            OnShowGlobal(ind, action, val);
          
         }
 
