@@ -582,7 +582,7 @@ namespace RPGView
         {
             BinaryReader sr;
             int pom;
-            int tmpname = -1;
+            int pdef = -1;
             List<AnimationInfo> ai = new List<AnimationInfo>();
             List<AnimationInfo> spt = new List<AnimationInfo>();
             if (File.Exists(fname))
@@ -601,7 +601,7 @@ namespace RPGView
 
                     type = sr.ReadInt32();              
 
-                    tmpname = sr.ReadInt32();// bc_pdef
+                    pdef = sr.ReadInt32();// bc_pdef
                     draw_last = sr.ReadBoolean();
                     inv_img = sr.ReadString();
 
@@ -744,10 +744,10 @@ namespace RPGView
                 }
             }
             if (type == 1)
-                bc_pdef = tmpname;
+                bc_pdef = pdef;
 
             if (type == 2)
-                bc_pdef = tmpname;
+                bc_pdef = pdef;
 
             if (type == 0)
             {
