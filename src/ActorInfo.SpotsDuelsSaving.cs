@@ -154,15 +154,15 @@ namespace RPGView
                 if (ov[j] > 100) ov[j] = 100;
             }
 
-            int arm_r, sel_i, sel_j, diff_i, lbnd2, hbnd2;
+            int ic_ind, sel_i, sel_j, it_ind, lbnd2, hbnd2;
       
             for (i = 0; i < 3; i++)
             {
-                arm_r = -1; diff_i = -1; tk = -1;
+                ic_ind = -1; it_ind = -1; tk = -1;
                 lbnd2 = 10000; hbnd2 = 10000; sel_i = -1; sel_j = -1;
 
                 // For role i+2 this tracks two items: the closest one at or below the target
-                // (arm_r/diff_i, distance lbnd2) and the closest one above it (sel_i/sel_j,
+                // (ic_ind/it_ind, distance lbnd2) and the closest one above it (sel_i/sel_j,
                 // distance hbnd2).
                 for (j = 0; j < p.item.ic.Count; j++)
                 {
@@ -173,8 +173,8 @@ namespace RPGView
                             if (p.item.ic[j].it[tk].duel_diff <= ov[i] && Math.Abs(p.item.ic[j].it[tk].duel_diff - ov[i]) < lbnd2)
                             {
                                 lbnd2 = Math.Abs(p.item.ic[j].it[tk].duel_diff - ov[i]);
-                                arm_r = j;
-                                diff_i = tk;
+                                ic_ind = j;
+                                it_ind = tk;
                             }
 
                             if (p.item.ic[j].it[tk].duel_diff > ov[i] && Math.Abs(p.item.ic[j].it[tk].duel_diff - ov[i]) < hbnd2)
@@ -188,20 +188,20 @@ namespace RPGView
 
                 // If there is no lower item, the lower distance becomes the target itself, so an
                 // upper item is still weighed against reaching down to zero.
-                if (arm_r == -1) lbnd2 = ov[i];
+                if (ic_ind == -1) lbnd2 = ov[i];
                 // The upper item replaces the lower one with probability of about
                 // lbnd2/(lbnd2+hbnd2), so the nearer side is favored. Example: lbnd2 = 2 and hbnd2
                 // = 8 give a 1-in-10 chance for the upper item. If both distances are 0, Next(0)
                 // returns 0 and the lower item is kept.
                 if (sel_i > -1 && ra1.Next(lbnd2 + hbnd2) > hbnd2)
                 {
-                    arm_r = sel_i;
-                    diff_i = sel_j;
+                    ic_ind = sel_i;
+                    it_ind = sel_j;
                 }
 
-                if (arm_r != -1)
+                if (ic_ind != -1)
                 {
-                    p.item.EquipItem(arm_r, diff_i);
+                    p.item.EquipItem(ic_ind, it_ind);
                 }
               }
             // The combat stat becomes the integer mean of the three targets. It is skipped when no
