@@ -177,7 +177,7 @@ namespace RPGView {
 			dval.LoadProgress(r);
 
 			pom = r.ReadInt32();
-			int e1,e2,e3;
+			int e1,e2;
 			// Each saved record holds six ints; only the first three are used, to set eq_it on
 			// every slot whose ic_ind and slot_ind match.
 			for(int i = 0;i<pom;i++) {
@@ -223,13 +223,13 @@ namespace RPGView {
 					t.LoadProgress(r);
 				}
 
-			e1 = r.ReadInt32();
-			e2 = r.ReadInt32();
+			r.ReadInt32();
+			r.ReadInt32();
 			string s1 = r.ReadString();
 			// An empty saved string leaves the current spot_id_txt unchanged.
 			if (s1!="")
 				spot_id_txt = s1;
-			string s2 = r.ReadString();
+			r.ReadString();
 			r.ReadString();
 			r.ReadBoolean();
 			r.ReadBoolean();
