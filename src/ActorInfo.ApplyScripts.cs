@@ -309,7 +309,7 @@ namespace RPGView
                         // person was chosen. The bounds check on ind skips actors whose stat list
                         // is shorter.
                         for (int ab = 0; ab < ac.Count; ab++)
-                            if (ac[ab].type == 0 && ac[ab].active && ac[ab].amc.InRoom() == p.amc.InRoom() && script[a].ind < ac[ab].pers.si.Count)
+                            if (ac[ab].type == (int)SystemPartType.NPC && ac[ab].active && ac[ab].amc.InRoom() == p.amc.InRoom() && script[a].ind < ac[ab].pers.si.Count)
                             {
                                 ac[ab].pers.si[script[a].ind].Val += script[a].val;
                                 ac[ab].SolveDepend(script[a].ind, 18);
@@ -332,7 +332,7 @@ namespace RPGView
                     if (script[a].val2 != -1)
                     {
                         for (int ab = 0; ab < ac.Count; ab++)
-                            if (ac[ab].type == 1 && ac[ab].bc_pdef == script[a].val2)
+                            if (ac[ab].type == (int)SystemPartType.SCN_OBJ && ac[ab].bc_pdef == script[a].val2)
                                 person = ab;                        
                     }
 
@@ -483,7 +483,7 @@ namespace RPGView
                         // Uses if, not else-if, but the op values are distinct, so at most one
                         // branch runs. Every type-1 actor with bc_pdef equal to ind is changed.
                         for (int b = 0; b < ac.Count; b++)
-                            if (ac[b].type == 1 && script[a].ind == ac[b].bc_pdef)
+                            if (ac[b].type == (int)SystemPartType.SCN_OBJ && script[a].ind == ac[b].bc_pdef)
                             {
                                 ac[b].pers.af[script[a].val].val = true;
                             }
@@ -491,7 +491,7 @@ namespace RPGView
                     if (script[a].op == "set0")
                     {
                         for (int b = 0; b < ac.Count; b++)
-                            if (ac[b].type == 1 && script[a].ind == ac[b].bc_pdef)
+                            if (ac[b].type == (int)SystemPartType.SCN_OBJ && script[a].ind == ac[b].bc_pdef)
                             {
                                 ac[b].pers.af[script[a].val].val = false;
                             }
@@ -499,7 +499,7 @@ namespace RPGView
                     if (script[a].op == "negate")
                     {
                         for (int b = 0; b < ac.Count; b++)
-                            if (ac[b].type == 1 && script[a].ind == ac[b].bc_pdef)
+                            if (ac[b].type == (int)SystemPartType.SCN_OBJ && script[a].ind == ac[b].bc_pdef)
                             {
                                 ac[b].pers.af[script[a].val].val = !ac[b].pers.af[script[a].val].val;
                             }
@@ -516,7 +516,7 @@ namespace RPGView
                     else if (script[a].op == "force_icomp")
                     {
                         for (int ab = 0; ab < ac.Count; ab++)
-                            if (ac[ab].type == 1 && script[a].ind == ac[ab].bc_pdef)
+                            if (ac[ab].type == (int)SystemPartType.SCN_OBJ && script[a].ind == ac[ab].bc_pdef)
                                 ac[ab].InsertIntoSchedule(time.h, time.m, script[a].val, 4);
                     }
                     else if (script[a].op == "reset_day" && script[a].ind >= 0)
@@ -760,7 +760,7 @@ namespace RPGView
                     {
                         Act_Sch.is_hidden = true;
                     }
-                    else if (script[a].op == "hidden" && type == 1)
+                    else if (script[a].op == "hidden" && type == (int)SystemPartType.SCN_OBJ)
                     {
                         amc.so.bc[bc_ind_sel].visible = false;
                     }
@@ -1157,7 +1157,7 @@ namespace RPGView
                     {
                         // Each type-2 actor matching bc_pdef gets its own copy of the same range.
                         for (int ab = 0; ab < ac.Count; ab++)
-                            if (ac[ab].type == 2 && ac[ab].bc_pdef == script[a].ind)
+                            if (ac[ab].type == (int)SystemPartType.PLCMT_OBJ && ac[ab].bc_pdef == script[a].ind)
                             {
                                 ac[ab].aai.sch[script[a].val].start_script.Clear();
                                 ac[ab].aai.sch[script[a].val].script_changed = true;
@@ -1220,7 +1220,7 @@ namespace RPGView
                         // building state, and customers are reset last so they see the new layout.
                         amc.so.ApplyMapMods();
                         for (int ab = 0; ab < ac.Count; ab++)
-                            if (ac[ab].type == 1)
+                            if (ac[ab].type == (int)SystemPartType.SCN_OBJ)
                                 ac[ab].PlayerInitBuilding();
                         onResetCustomers();
                     }
@@ -1229,7 +1229,7 @@ namespace RPGView
                         amc.so.imp[script[a].ind].active = false;
                         amc.so.ApplyMapMods();
                         for (int ab = 0; ab < ac.Count; ab++)
-                            if (ac[ab].type == 1)
+                            if (ac[ab].type == (int)SystemPartType.SCN_OBJ)
                                 ac[ab].PlayerInitBuilding();
                         onResetCustomers();
                     }

@@ -242,7 +242,7 @@ namespace RPGView {
 		public void LoadAnimProgress(BinaryReader r) {
 			if (mod!=null)
 				StartAnim(anim_ac, anim_ind, pers.def_clothes, -1, 5);
-			if (type==0)
+			if (type==(int)SystemPartType.NPC)
 				Act_Anim.Load(r);
 		}
 
@@ -486,7 +486,7 @@ namespace RPGView {
 			string snum2 = "";
 			pers_disp.Hide(true);
 			
-			if (type == 0) {
+			if (type == (int)SystemPartType.NPC) {
 				pers_disp.Show(-1);
 				for (int i=0; i<pers_disp.bd.Count; i++)
 					pers_disp.bd[i].visible = false;
@@ -622,7 +622,7 @@ namespace RPGView {
 			}
 			// Creatures get the panel only when they have a title; their description uses '|' as a
 			// line break.
-			if (type == 1 && pers.com_title != "") { //info with limited parameters (creature)
+			if (type == (int)SystemPartType.SCN_OBJ && pers.com_title != "") { //info with limited parameters (creature)
 				pers_disp.Show(-1);
 				for (int i=0; i<pers_disp.bd.Count; i++)
 					pers_disp.bd[i].visible = false;

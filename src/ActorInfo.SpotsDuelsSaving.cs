@@ -96,7 +96,7 @@ namespace RPGView
                     // (ac_org, not the current one) and be in the same room or within 40 units of
                     // the spot owner.
                     for (int j = 0; j < ac.Count; j++)
-                        if (j != index && ac[j].type == 0 && ac[j].active && ac[j].pers.body_type == ac[sd.actor[i].ac_org].pers.body_type &&
+                        if (j != index && ac[j].type == (int)SystemPartType.NPC && ac[j].active && ac[j].pers.body_type == ac[sd.actor[i].ac_org].pers.body_type &&
                            (ac[j].amc.InRoom() == ac[ac_ind].amc.InRoom() || (ac[j].amc.Trans - ac[ac_ind].amc.Trans).Length() < 40) && ac[j].asch != -1)
                         {
                             bool ok2 = true;
@@ -256,10 +256,10 @@ namespace RPGView
                 int ind = -1;
                 for (int j = 0; j < ac.Count; j++)
                 {
-                    if (temp.cm[i].ctype == 0 && ac[j].type == 1 && temp.cm[i].id == ac[j].bc_pdef)
+                    if (temp.cm[i].ctype == 0 && ac[j].type == (int)SystemPartType.SCN_OBJ && temp.cm[i].id == ac[j].bc_pdef)
                         ind = j;
 
-                    if (temp.cm[i].ctype == 1 && ac[j].type == 2 && temp.cm[i].id == ac[j].bc_pdef)
+                    if (temp.cm[i].ctype == 1 && ac[j].type == (int)SystemPartType.PLCMT_OBJ && temp.cm[i].id == ac[j].bc_pdef)
                         ind = j;
                 }
 
@@ -568,7 +568,7 @@ namespace RPGView
                 }
             }
 
-            if(type==0)
+            if(type==(int)SystemPartType.NPC)
                 mod.Tick((int)(step*aspeed_mod));
         }
 
@@ -743,13 +743,13 @@ namespace RPGView
                     clone_org = clone_of;
                 }
             }
-            if (type == 1)
+            if (type == (int)SystemPartType.SCN_OBJ)
                 bc_pdef = pdef;
 
-            if (type == 2)
+            if (type == (int)SystemPartType.PLCMT_OBJ)
                 bc_pdef = pdef;
 
-            if (type == 0)
+            if (type == (int)SystemPartType.NPC)
             {
                 if (File.Exists(scn.auniv.dir + "models\\" + va[variant].model_file))//PATH
                 {
@@ -800,7 +800,7 @@ namespace RPGView
         /// </summary>
         public void SolveRType()//should only be requested before any animation phase, not sure its working properly but seems ok
         {
-            if (type == 0)
+            if (type == (int)SystemPartType.NPC)
             {
                 int ind;
                 bool first;
@@ -999,7 +999,7 @@ namespace RPGView
 
         public void SaveAnimsProgress(BinaryWriter w)
         {
-            if (type == 0)
+            if (type == (int)SystemPartType.NPC)
                 Act_Anim.Save(w);
         }
     }
