@@ -997,33 +997,33 @@ namespace RPGView
                         {
                             // Ally-follow also sends the actor toward the player; "allys" and
                             // "neut" only set mode and occupancy.
-                            cai.cmode = 1; occupied = 2; cai.state = 0; cai.GetCloseToP();
+                            cai.cmode = 1; occupied = (int)ChannelLocks.COMBAT; cai.state = 0; cai.GetCloseToP();
                         }
                         else
                         {
-                            ac[script[a].ind].cai.cmode = 1; ac[script[a].ind].occupied = 2; ac[script[a].ind].cai.state = 0; ac[script[a].ind].cai.GetCloseToP();
+                            ac[script[a].ind].cai.cmode = 1; ac[script[a].ind].occupied = (int)ChannelLocks.COMBAT; ac[script[a].ind].cai.state = 0; ac[script[a].ind].cai.GetCloseToP();
                         }
                     }
                     else if (script[a].op == "allys")
                     {
                         if (script[a].ind == -1)
                         {
-                            cai.cmode = 2; occupied = 2; cai.state = 0;
+                            cai.cmode = 2; occupied = (int)ChannelLocks.COMBAT; cai.state = 0;
                         }
                         else
                         {
-                            ac[script[a].ind].cai.cmode = 2; ac[script[a].ind].occupied = 2; ac[script[a].ind].cai.state = 0;
+                            ac[script[a].ind].cai.cmode = 2; ac[script[a].ind].occupied = (int)ChannelLocks.COMBAT; ac[script[a].ind].cai.state = 0;
                         }
                     }
                     else if (script[a].op == "neut")
                     {
                         if (script[a].ind == -1)
                         {
-                            cai.cmode = 3; occupied = 2; cai.state = 0;
+                            cai.cmode = 3; occupied = (int)ChannelLocks.COMBAT; cai.state = 0;
                         }
                         else
                         {
-                            ac[script[a].ind].cai.cmode = 3; ac[script[a].ind].occupied = 2; ac[script[a].ind].cai.state = 0;
+                            ac[script[a].ind].cai.cmode = 3; ac[script[a].ind].occupied = (int)ChannelLocks.COMBAT; ac[script[a].ind].cai.state = 0;
                         }
                     }
                     else if (script[a].op == "cancel")

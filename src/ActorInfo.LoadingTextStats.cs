@@ -267,7 +267,7 @@ namespace RPGView {
 			bool vissc = pdist < vis_distance;
 			// Occupied actors (occupied == 2) are drawn only within 80% of the normal visibility
 			// distance, e.g. 80 when vis_distance is 100.
-			if (occupied == 2)
+			if (occupied == (int)ChannelLocks.COMBAT)
 				vissc = pdist < (vis_distance * 0.8);
 			if (active && mod_ok && vissc) {
 				device.Transform.World = Matrix.RotationZ(amc.Rot.Z) * Matrix.RotationY(amc.Rot.Y) * Matrix.RotationX(amc.Rot.X) * Matrix.Translation(amc.Trans);
