@@ -569,7 +569,7 @@ namespace RPGView
             }
 
             if(type==(int)SystemPartType.NPC)
-                mod.Tick((int)(step*aspeed_mod));
+                mod.Tick(step*aspeed_mod);
         }
 
         /// <summary>
