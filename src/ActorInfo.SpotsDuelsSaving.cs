@@ -89,7 +89,6 @@ namespace RPGView
                 else
                 {
                     plist.Clear();
-                    int orig_ac_ind = sd.actor[i].ac_ind;
                     sd.actor[i].flag1 = false;
                     // A substitute must be of type 0, active, not this actor and running a
                     // schedule. It must also match the body type of the slot's original actor
