@@ -177,7 +177,7 @@ namespace RPGView {
 			dval.LoadProgress(r);
 
 			pom = r.ReadInt32();
-			int e1,e2,e3;
+			int e1,e2;
 			// Each saved record holds six ints; only the first three are used, to set eq_it on
 			// every slot whose ic_ind and slot_ind match.
 			for(int i = 0;i<pom;i++) {
@@ -223,13 +223,13 @@ namespace RPGView {
 					t.LoadProgress(r);
 				}
 
-			e1 = r.ReadInt32();
-			e2 = r.ReadInt32();
+			r.ReadInt32();
+			r.ReadInt32();
 			string s1 = r.ReadString();
 			// An empty saved string leaves the current spot_id_txt unchanged.
 			if (s1!="")
 				spot_id_txt = s1;
-			string s2 = r.ReadString();
+			r.ReadString();
 			r.ReadString();
 			r.ReadBoolean();
 			r.ReadBoolean();
@@ -242,7 +242,7 @@ namespace RPGView {
 		public void LoadAnimProgress(BinaryReader r) {
 			if (mod!=null)
 				StartAnim(anim_ac, anim_ind, pers.def_clothes, -1, 5);
-			if (type==0)
+			if (type==(int)SystemPartType.NPC)
 				Act_Anim.Load(r);
 		}
 
@@ -267,7 +267,7 @@ namespace RPGView {
 			bool vissc = pdist < vis_distance;
 			// Occupied actors (occupied == 2) are drawn only within 80% of the normal visibility
 			// distance, e.g. 80 when vis_distance is 100.
-			if (occupied == 2)
+			if (occupied == (int)ChannelLocks.COMBAT)
 				vissc = pdist < (vis_distance * 0.8);
 			if (active && mod_ok && vissc) {
 				device.Transform.World = Matrix.RotationZ(amc.Rot.Z) * Matrix.RotationY(amc.Rot.Y) * Matrix.RotationX(amc.Rot.X) * Matrix.Translation(amc.Trans);
@@ -486,7 +486,7 @@ namespace RPGView {
 			string snum2 = "";
 			pers_disp.Hide(true);
 			
-			if (type == 0) {
+			if (type == (int)SystemPartType.NPC) {
 				pers_disp.Show(-1);
 				for (int i=0; i<pers_disp.bd.Count; i++)
 					pers_disp.bd[i].visible = false;
@@ -622,7 +622,7 @@ namespace RPGView {
 			}
 			// Creatures get the panel only when they have a title; their description uses '|' as a
 			// line break.
-			if (type == 1 && pers.com_title != "") { //info with limited parameters (creature)
+			if (type == (int)SystemPartType.SCN_OBJ && pers.com_title != "") { //info with limited parameters (creature)
 				pers_disp.Show(-1);
 				for (int i=0; i<pers_disp.bd.Count; i++)
 					pers_disp.bd[i].visible = false;

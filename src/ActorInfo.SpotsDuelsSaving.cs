@@ -89,14 +89,13 @@ namespace RPGView
                 else
                 {
                     plist.Clear();
-                    int orig_ac_ind = sd.actor[i].ac_ind;
                     sd.actor[i].flag1 = false;
                     // A substitute must be of type 0, active, not this actor and running a
                     // schedule. It must also match the body type of the slot's original actor
                     // (ac_org, not the current one) and be in the same room or within 40 units of
                     // the spot owner.
                     for (int j = 0; j < ac.Count; j++)
-                        if (j != index && ac[j].type == 0 && ac[j].active && ac[j].pers.body_type == ac[sd.actor[i].ac_org].pers.body_type &&
+                        if (j != index && ac[j].type == (int)SystemPartType.NPC && ac[j].active && ac[j].pers.body_type == ac[sd.actor[i].ac_org].pers.body_type &&
                            (ac[j].amc.InRoom() == ac[ac_ind].amc.InRoom() || (ac[j].amc.Trans - ac[ac_ind].amc.Trans).Length() < 40) && ac[j].asch != -1)
                         {
                             bool ok2 = true;
@@ -154,15 +153,15 @@ namespace RPGView
                 if (ov[j] > 100) ov[j] = 100;
             }
 
-            int arm_r, sel_i, sel_j, diff_i, lbnd2, hbnd2;
+            int ic_ind, sel_i, sel_j, it_ind, lbnd2, hbnd2;
       
             for (i = 0; i < 3; i++)
             {
-                arm_r = -1; diff_i = -1; tk = -1;
+                ic_ind = -1; it_ind = -1; tk = -1;
                 lbnd2 = 10000; hbnd2 = 10000; sel_i = -1; sel_j = -1;
 
                 // For role i+2 this tracks two items: the closest one at or below the target
-                // (arm_r/diff_i, distance lbnd2) and the closest one above it (sel_i/sel_j,
+                // (ic_ind/it_ind, distance lbnd2) and the closest one above it (sel_i/sel_j,
                 // distance hbnd2).
                 for (j = 0; j < p.item.ic.Count; j++)
                 {
@@ -173,8 +172,8 @@ namespace RPGView
                             if (p.item.ic[j].it[tk].duel_diff <= ov[i] && Math.Abs(p.item.ic[j].it[tk].duel_diff - ov[i]) < lbnd2)
                             {
                                 lbnd2 = Math.Abs(p.item.ic[j].it[tk].duel_diff - ov[i]);
-                                arm_r = j;
-                                diff_i = tk;
+                                ic_ind = j;
+                                it_ind = tk;
                             }
 
                             if (p.item.ic[j].it[tk].duel_diff > ov[i] && Math.Abs(p.item.ic[j].it[tk].duel_diff - ov[i]) < hbnd2)
@@ -188,20 +187,20 @@ namespace RPGView
 
                 // If there is no lower item, the lower distance becomes the target itself, so an
                 // upper item is still weighed against reaching down to zero.
-                if (arm_r == -1) lbnd2 = ov[i];
+                if (ic_ind == -1) lbnd2 = ov[i];
                 // The upper item replaces the lower one with probability of about
                 // lbnd2/(lbnd2+hbnd2), so the nearer side is favored. Example: lbnd2 = 2 and hbnd2
                 // = 8 give a 1-in-10 chance for the upper item. If both distances are 0, Next(0)
                 // returns 0 and the lower item is kept.
                 if (sel_i > -1 && ra1.Next(lbnd2 + hbnd2) > hbnd2)
                 {
-                    arm_r = sel_i;
-                    diff_i = sel_j;
+                    ic_ind = sel_i;
+                    it_ind = sel_j;
                 }
 
-                if (arm_r != -1)
+                if (ic_ind != -1)
                 {
-                    p.item.EquipItem(arm_r, diff_i);
+                    p.item.EquipItem(ic_ind, it_ind);
                 }
               }
             // The combat stat becomes the integer mean of the three targets. It is skipped when no
@@ -256,10 +255,10 @@ namespace RPGView
                 int ind = -1;
                 for (int j = 0; j < ac.Count; j++)
                 {
-                    if (temp.cm[i].ctype == 0 && ac[j].type == 1 && temp.cm[i].id == ac[j].bc_pdef)
+                    if (temp.cm[i].ctype == 0 && ac[j].type == (int)SystemPartType.SCN_OBJ && temp.cm[i].id == ac[j].bc_pdef)
                         ind = j;
 
-                    if (temp.cm[i].ctype == 1 && ac[j].type == 2 && temp.cm[i].id == ac[j].bc_pdef)
+                    if (temp.cm[i].ctype == 1 && ac[j].type == (int)SystemPartType.PLCMT_OBJ && temp.cm[i].id == ac[j].bc_pdef)
                         ind = j;
                 }
 
@@ -410,9 +409,9 @@ namespace RPGView
             fix_cit = -1;
         }
 
-        public void ShowGlobal(int v1, int v2, int v3)
+        public void ShowGlobal(int ind, int action, int val)
         {
-            OnShowGlobal(v1, v2, v3);
+            OnShowGlobal(ind, action, val);
          
         }
 
@@ -568,8 +567,8 @@ namespace RPGView
                 }
             }
 
-            if(type==0)
-                mod.Tick((int)(step*aspeed_mod));
+            if(type==(int)SystemPartType.NPC)
+                mod.Tick(step*aspeed_mod);
         }
 
         /// <summary>
@@ -582,7 +581,7 @@ namespace RPGView
         {
             BinaryReader sr;
             int pom;
-            int tmpname = -1;
+            int pdef = -1;
             List<AnimationInfo> ai = new List<AnimationInfo>();
             List<AnimationInfo> spt = new List<AnimationInfo>();
             if (File.Exists(fname))
@@ -601,7 +600,7 @@ namespace RPGView
 
                     type = sr.ReadInt32();              
 
-                    tmpname = sr.ReadInt32();// bc_pdef
+                    pdef = sr.ReadInt32();// bc_pdef
                     draw_last = sr.ReadBoolean();
                     inv_img = sr.ReadString();
 
@@ -743,13 +742,13 @@ namespace RPGView
                     clone_org = clone_of;
                 }
             }
-            if (type == 1)
-                bc_pdef = tmpname;
+            if (type == (int)SystemPartType.SCN_OBJ)
+                bc_pdef = pdef;
 
-            if (type == 2)
-                bc_pdef = tmpname;
+            if (type == (int)SystemPartType.PLCMT_OBJ)
+                bc_pdef = pdef;
 
-            if (type == 0)
+            if (type == (int)SystemPartType.NPC)
             {
                 if (File.Exists(scn.auniv.dir + "models\\" + va[variant].model_file))//PATH
                 {
@@ -800,7 +799,7 @@ namespace RPGView
         /// </summary>
         public void SolveRType()//should only be requested before any animation phase, not sure its working properly but seems ok
         {
-            if (type == 0)
+            if (type == (int)SystemPartType.NPC)
             {
                 int ind;
                 bool first;
@@ -999,7 +998,7 @@ namespace RPGView
 
         public void SaveAnimsProgress(BinaryWriter w)
         {
-            if (type == 0)
+            if (type == (int)SystemPartType.NPC)
                 Act_Anim.Save(w);
         }
     }
