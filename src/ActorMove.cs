@@ -69,12 +69,12 @@ namespace RPGView
             w.Write(Rot.X);
             w.Write(Rot.Y);
             w.Write(Rot.Z);
-            w.Write((float)speed);
-            w.Write((bool)(moving));
-            w.Write((int)(comp_target));
-            w.Write((int)(comp_act));
-            w.Write((bool)(stucked));
-            w.Write((int)(ac_targ));
+            w.Write(speed);
+            w.Write(moving);
+            w.Write(comp_target);
+            w.Write(comp_act);
+            w.Write(stucked);
+            w.Write(ac_targ);
             w.Write(path.Count);
             for (int a = 0; a < path.Count; a++) w.Write(path[a]);
             w.Write(fp.Count);
