@@ -86,7 +86,7 @@ namespace RPGView
                     w.Write(sch[a].name);
                     // A length of -1 means the scripts were not changed, so the loader keeps the
                     // ones from the data file.
-                    if (!sch[a].script_changed) w.Write((int)-1);
+                    if (!sch[a].script_changed) w.Write(-1);
                     else
                     {
                         w.Write(sch[a].start_script.Count);
@@ -99,7 +99,7 @@ namespace RPGView
                 for (int a = 0; a < sch.Count; a++)
                 {
                     w.Write(sch[a].name);
-                    if (!sch[a].script_changed) w.Write((int)-1);
+                    if (!sch[a].script_changed) w.Write(-1);
                     else
                     {
                         w.Write(sch[a].insert_script.Count);
@@ -110,7 +110,7 @@ namespace RPGView
                 for (int a = 0; a < con.Count; a++)
                 {
                     w.Write(con[a].name);
-                    if (!con[a].script_changed) w.Write((int)-1);
+                    if (!con[a].script_changed) w.Write(-1);
                     else
                     {
                         w.Write(con[a].script.Count);
@@ -121,7 +121,7 @@ namespace RPGView
                 for (int a = 0; a < ite.Count; a++)
                 {
                     w.Write(ite[a].name);
-                    if (!ite[a].script_changed) w.Write((int)-1);
+                    if (!ite[a].script_changed) w.Write(-1);
                     else
                     {
                         w.Write(ite[a].script.Count);
@@ -137,14 +137,14 @@ namespace RPGView
             for (int a = 0; a < con.Count; a++) w.Write(con[a].shown);
             // Reserved trailing fields: five zero ints and three false bools, read and ignored by
             // LoadProgress.
-            w.Write((int)0);
-            w.Write((int)0);
-            w.Write((int)0);
-            w.Write((int)0);
-            w.Write((int)0);
-            w.Write((bool)false);
-            w.Write((bool)false);
-            w.Write((bool)false);
+            w.Write(0);
+            w.Write(0);
+            w.Write(0);
+            w.Write(0);
+            w.Write(0);
+            w.Write(false);
+            w.Write(false);
+            w.Write(false);
         }
         /// <summary>
         /// The atype given here must match the one used when saving, or the optional script block

@@ -95,14 +95,14 @@ namespace RPGView
             w.Write((float)(0));
             w.Write((float)(0));
             w.Write((float)(0));
-            w.Write((int)(0));// act_time
-            w.Write((int)(0)); // cont_time
-            w.Write((int)(0));// peak_time
-            w.Write((int)(0)); // back_time
-            w.Write((int)(88888)); // act_seq
-            w.Write((bool)(false));//rand_seq
-            w.Write((bool)(false));//swimming
-            w.Write((bool)(false));//swimming
+            w.Write(0);// act_time
+            w.Write(0); // cont_time
+            w.Write(0);// peak_time
+            w.Write(0); // back_time
+            w.Write(88888); // act_seq
+            w.Write(false);//rand_seq
+            w.Write(false);//swimming
+            w.Write(false);//swimming
         }
 
         public void LoadProgress(BinaryReader r)
@@ -279,8 +279,8 @@ namespace RPGView
             w.Write(trans.Z);
             w.Write(map_ind);
             // Two zero ints pad each record; Load skips them after map_ind.
-            w.Write((int)(0));
-            w.Write((int)(0));
+            w.Write(0);
+            w.Write(0);
         }
 
         public void Load(BinaryReader r)

@@ -77,10 +77,10 @@ namespace RPGView
             // zero/false. Load skips the same five values, so adding a field means changing both
             // sides together.
             w.Write(prob);
-            w.Write((int)(0));
-            w.Write((int)(0));
-            w.Write((int)(0));
-            w.Write((bool)(false));
+            w.Write(0);
+            w.Write(0);
+            w.Write(0);
+            w.Write(false);
         }
 
         public void Load(BinaryReader r)
@@ -145,11 +145,11 @@ namespace RPGView
             }
             // Four zero ints and one false bool pad the record; Load discards the same values in
             // the same order.
-            w.Write((int)(0));
-            w.Write((int)(0));
-            w.Write((int)(0));
-            w.Write((int)(0));
-            w.Write((bool)(false));
+            w.Write(0);
+            w.Write(0);
+            w.Write(0);
+            w.Write(0);
+            w.Write(false);
         }
 
         public void Load(BinaryReader r)
@@ -189,8 +189,8 @@ namespace RPGView
                 w.Write(caller[a]);
             }
             w.Write(done);
-            w.Write((int)(0));
-            w.Write((int)(0));
+            w.Write(0);
+            w.Write(0);
         }
 
         public void LoadProgress(BinaryReader r)
