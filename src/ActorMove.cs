@@ -155,11 +155,8 @@ namespace RPGView
 
         public float DistToTarget()
         {
-            float ret = 0.0f;
-
             // Distance is measured in XY only, so height differences never keep an actor moving.
-            ret = (float)Math.Sqrt(Math.Pow(mov_targ.X - Trans.X, 2) + Math.Pow(mov_targ.Y - Trans.Y, 2));
-            return ret;
+            return (float)Math.Sqrt(Math.Pow(mov_targ.X - Trans.X, 2) + Math.Pow(mov_targ.Y - Trans.Y, 2));
         }
 
 
