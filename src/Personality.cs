@@ -137,7 +137,6 @@ namespace RPGView {
 		/// </summary>
 		public void LoadProgress(BinaryReader r) {
 			StatInfo a = new StatInfo("", 0, 0, 100);
-			ActorFlag b = new ActorFlag();
 			com_title = r.ReadString();
 			def_clothes = r.ReadInt32();
 			name = r.ReadString();
