@@ -136,7 +136,7 @@ namespace RPGView {
 		/// dropped, so a save with more entries still loads.
 		/// </summary>
 		public void LoadProgress(BinaryReader r) {
-			StatInfo a = new StatInfo("", 0, 0, 100);
+			StatInfo scratch = new StatInfo("", 0, 0, 100);
 			com_title = r.ReadString();
 			def_clothes = r.ReadInt32();
 			name = r.ReadString();
@@ -153,7 +153,7 @@ namespace RPGView {
 				if (i < si.Count)
 					si[i].Load(r,0);
 				else
-					a.Load(r,0);
+					scratch.Load(r,0);
 
 			pom = r.ReadInt32();
 			for (int i = 0; i < pom; i++)
