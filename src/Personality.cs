@@ -151,9 +151,9 @@ namespace RPGView {
 			int pom = r.ReadInt32();
 			for (int i = 0; i < pom; i++)
 				if (i < si.Count)
-					si[i].Load(r,0);
+					si[i].Load(r,(int)StatSource.ALL);
 				else
-					scratch.Load(r,0);
+					scratch.Load(r,(int)StatSource.ALL);
 
 			pom = r.ReadInt32();
 			for (int i = 0; i < pom; i++)
