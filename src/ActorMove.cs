@@ -69,12 +69,12 @@ namespace RPGView
             w.Write(Rot.X);
             w.Write(Rot.Y);
             w.Write(Rot.Z);
-            w.Write((float)speed);
-            w.Write((bool)(moving));
-            w.Write((int)(comp_target));
-            w.Write((int)(comp_act));
-            w.Write((bool)(stucked));
-            w.Write((int)(ac_targ));
+            w.Write(speed);
+            w.Write(moving);
+            w.Write(comp_target);
+            w.Write(comp_act);
+            w.Write(stucked);
+            w.Write(ac_targ);
             w.Write(path.Count);
             for (int a = 0; a < path.Count; a++) w.Write(path[a]);
             w.Write(fp.Count);
@@ -95,14 +95,14 @@ namespace RPGView
             w.Write((float)(0));
             w.Write((float)(0));
             w.Write((float)(0));
-            w.Write((int)(0));// act_time
-            w.Write((int)(0)); // cont_time
-            w.Write((int)(0));// peak_time
-            w.Write((int)(0)); // back_time
-            w.Write((int)(88888)); // act_seq
-            w.Write((bool)(false));//rand_seq
-            w.Write((bool)(false));//swimming
-            w.Write((bool)(false));//swimming
+            w.Write(0);// act_time
+            w.Write(0); // cont_time
+            w.Write(0);// peak_time
+            w.Write(0); // back_time
+            w.Write(88888); // act_seq
+            w.Write(false);//rand_seq
+            w.Write(false);//swimming
+            w.Write(false);//swimming
         }
 
         public void LoadProgress(BinaryReader r)
@@ -155,11 +155,8 @@ namespace RPGView
 
         public float DistToTarget()
         {
-            float ret = 0.0f;
-
             // Distance is measured in XY only, so height differences never keep an actor moving.
-            ret = (float)Math.Sqrt(Math.Pow(mov_targ.X - Trans.X, 2) + Math.Pow(mov_targ.Y - Trans.Y, 2));
-            return ret;
+            return (float)Math.Sqrt(Math.Pow(mov_targ.X - Trans.X, 2) + Math.Pow(mov_targ.Y - Trans.Y, 2));
         }
 
 
@@ -279,8 +276,8 @@ namespace RPGView
             w.Write(trans.Z);
             w.Write(map_ind);
             // Two zero ints pad each record; Load skips them after map_ind.
-            w.Write((int)(0));
-            w.Write((int)(0));
+            w.Write(0);
+            w.Write(0);
         }
 
         public void Load(BinaryReader r)

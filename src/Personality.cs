@@ -136,8 +136,7 @@ namespace RPGView {
 		/// dropped, so a save with more entries still loads.
 		/// </summary>
 		public void LoadProgress(BinaryReader r) {
-			StatInfo a = new StatInfo("", 0, 0, 100);
-			ActorFlag b = new ActorFlag();
+			StatInfo scratch = new StatInfo("", 0, 0, 100);
 			com_title = r.ReadString();
 			def_clothes = r.ReadInt32();
 			name = r.ReadString();
@@ -152,9 +151,9 @@ namespace RPGView {
 			int pom = r.ReadInt32();
 			for (int i = 0; i < pom; i++)
 				if (i < si.Count)
-					si[i].Load(r,0);
+					si[i].Load(r,(int)StatSource.ALL);
 				else
-					a.Load(r,0);
+					scratch.Load(r,(int)StatSource.ALL);
 
 			pom = r.ReadInt32();
 			for (int i = 0; i < pom; i++)
