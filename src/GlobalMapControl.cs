@@ -484,10 +484,10 @@ namespace RPGView
             w.Write(0);
             w.Write(0);
 
-            w.Write((int)77777);
-            w.Write((bool)false);
-            w.Write((bool)false);
-            w.Write((bool)false);
+            w.Write(77777);
+            w.Write(false);
+            w.Write(false);
+            w.Write(false);
         }
 
         public void LoadProgress(BinaryReader r)
