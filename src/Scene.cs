@@ -1709,7 +1709,7 @@ namespace RPGView
                 }
                 finally
                 {
-                    if (br != null) ((IDisposable)br).Dispose();
+                    if (br != null) br.Dispose();
                 }
 
                 for (int a = 0; a < ac.Count; a++)
@@ -1726,7 +1726,7 @@ namespace RPGView
             }
             finally
             {
-                if (fs != null) ((IDisposable)fs).Dispose();
+                if (fs != null) fs.Dispose();
             }
         }
 
