@@ -380,7 +380,7 @@ namespace RPGView
         public bool InitMap(int nmr, int bc_pdef, List<ScriptInfo> script, bool new_sch, bool init_cust, int ac_call)
         {
             bool groundup = false;
-            bool dungen = false;
+            bool multi_entry = false;
             bool repath = false;
             int a,b;
             if (nmr > 0 && nmr - 1 < mapi.Count)
@@ -483,15 +483,15 @@ namespace RPGView
             // the last component whose name contains "gate".
             if (!repath)
             {
-                dungen = false;
+                multi_entry = false;
                 b = -1;
                 for (a = 0; a < so.bc.Count; a++)
                     if (bc_pdef != -1 && so.bc[a].pdef1 == bc_pdef)
                     {
-                        if (b != -1) dungen = true;
+                        if (b != -1) multi_entry = true;
                         b = a;
                     }
-                if (dungen && p.last_gate > -1 && ac[p.last_gate].type == 1 && ac[p.last_gate].bc_pdef == bc_pdef)
+                if (multi_entry && p.last_gate > -1 && ac[p.last_gate].type == 1 && ac[p.last_gate].bc_pdef == bc_pdef)
                 {
                     b = ac[p.last_gate].bc_ind_sel;
                 }
