@@ -1465,7 +1465,7 @@ namespace RPGView
         public void LoadScene(int fnmr)
         {
             int cnt; int acnt;
-            bool aacnt;
+            bool unmatched;
             ActorInfo dumby = new ActorInfo(true, ac);
 
             FileStream fs = new FileStream(string.Format(scn.ascen.dir + @"saves\save{0:00}.dat", fnmr), FileMode.Open, FileAccess.Read);
@@ -1669,15 +1669,15 @@ namespace RPGView
                     {
                         if (p.job.cit[a].ac_ind > -1)
                         {
-                            aacnt = true;
+                            unmatched = true;
                             for (int b = 0; b < acls.Count; b++)
                                 if (acls[b].old_index == p.job.cit[a].ac_ind)
                                 {
                                     p.job.cit[a].ac_ind = acls[b].new_index;
-                                    aacnt = false;
+                                    unmatched = false;
                                 }
                             // A citizen whose actor was not restored loses its link.
-                            if (aacnt) p.job.cit[a].ac_ind = -1;
+                            if (unmatched) p.job.cit[a].ac_ind = -1;
                         }
                         if (p.job.cit[a].mast_ac > -1)
                         {
