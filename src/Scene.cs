@@ -162,7 +162,7 @@ namespace RPGView
             // file number.
             for (int a3 = 0; a3 <= 200; a3++) if (File.Exists(string.Format(scn.ascen.dir + @"actors\act{0:000}.dat", a3)))
                 {
-                    ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"actors\act{0:000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, 0, 0, true));
+                    ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"actors\act{0:000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, (int)SystemPartType.NPC, 0, true));
                     a++;
                     loading = 10 + (int)(((double)(a) / mcnt) * 70);
                 }
@@ -177,7 +177,7 @@ namespace RPGView
                 {
                     for (int a5 = 1; a5 < ac[a4].va.Count; a5++)
                     {
-                        ac.Add(new ActorInfo(device, ac[a4].fname, scn, so.bp_sampling, ra1.Next(10000), a, 0, a5 , true));
+                        ac.Add(new ActorInfo(device, ac[a4].fname, scn, so.bp_sampling, ra1.Next(10000), a, (int)SystemPartType.NPC, a5 , true));
                         ac[ac.Count -1].clone_of = a4;
                         ac[ac.Count - 1].clone_org = a4;
                         a++;
@@ -187,7 +187,7 @@ namespace RPGView
 
             for (int a3 = 0; a3 <= 400; a3++) if (File.Exists(string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3)))
                 {
-                    ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, 1, 0, true));
+                    ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, (int)SystemPartType.SCN_OBJ, 0, true));
                     a++;
                     // A component with clone_nmr above 1 gets extra copies of the same file, each
                     // appended with the next index.
@@ -196,7 +196,7 @@ namespace RPGView
                     {
                         for (int a2 = 1; a2 < nn2; a2++)
                         {
-                            ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, 1, 0, true));
+                            ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, (int)SystemPartType.SCN_OBJ, 0, true));
                             a++;
                         }
                     }
@@ -208,7 +208,7 @@ namespace RPGView
 
             for (int a3 = 0; a3 <= 100; a3++) if (File.Exists(string.Format(scn.ascen.dir + @"components\dgcomp{0:000}.dat", a3)))
                 {
-                    ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"components\dgcomp{0:000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, 2, 0, true));
+                    ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"components\dgcomp{0:000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, (int)SystemPartType.PLCMT_OBJ, 0, true));
                     a++;
                 }
 
@@ -265,7 +265,7 @@ namespace RPGView
             // new clones are not expanded again.
             nnn = ac.Count;
             for (int a3 = 0; a3 < nnn; a3++)
-                if (ac[a3].type == 0 && (ac[a3].clone_of == ac[a3].index || ac[a3].variant > 0))
+                if (ac[a3].type == (int)SystemPartType.NPC && (ac[a3].clone_of == ac[a3].index || ac[a3].variant > 0))
                 {
                     for (int a4 = 0; a4 < ac[a3].clone_nmr - 1; a4++)
                     {
@@ -362,7 +362,7 @@ namespace RPGView
                 for (int b = 0; b < so.auc[a3].script.Count; b++) ac2.aai.con[0].script.Add(new ScriptInfo(so.auc[a3].script[b]));
                 ac2.aai.con[0].name = "auto_def";
                 ac2.aai.con[0].noshow = true;
-                ac2.type = 1;
+                ac2.type = (int)SystemPartType.SCN_OBJ;
                 ac2.bc_pdef = so.auc[a3].pdef1;
                 ac2.pers.name = "AutoComp " + a3;
                 ncnt++;
@@ -491,7 +491,7 @@ namespace RPGView
                         if (b != -1) multi_entry = true;
                         b = a;
                     }
-                if (multi_entry && p.last_gate > -1 && ac[p.last_gate].type == 1 && ac[p.last_gate].bc_pdef == bc_pdef)
+                if (multi_entry && p.last_gate > -1 && ac[p.last_gate].type == (int)SystemPartType.SCN_OBJ && ac[p.last_gate].bc_pdef == bc_pdef)
                 {
                     b = ac[p.last_gate].bc_ind_sel;
                 }
@@ -608,7 +608,7 @@ namespace RPGView
             cac.Clear();
             // Dungeon-component actors (type 2) become active only if the generated map contains a
             // component with their pdef2. Each one present is collected into bc_ind.
-            for (int nn = 0; nn < ac.Count; nn++) if (ac[nn].type == 2)
+            for (int nn = 0; nn < ac.Count; nn++) if (ac[nn].type == (int)SystemPartType.PLCMT_OBJ)
             {
                 ac[nn].bc_ind.Clear();
                 ac[nn].bc_ind_sel = -1;
@@ -744,7 +744,7 @@ namespace RPGView
                 Vector3 p1, p2, p3;
                 int s_ind;
 
-                for (int a = 0; a < ac.Count; a++) if (ac[a].type == 0 &&  (ac[a].amc.Trans - p.amc.Trans).Length() < 10f)
+                for (int a = 0; a < ac.Count; a++) if (ac[a].type == (int)SystemPartType.NPC &&  (ac[a].amc.Trans - p.amc.Trans).Length() < 10f)
                 {
                     s_ind = -1;
                     if (p.mod.pg.pf.Count > 0)
@@ -988,7 +988,7 @@ namespace RPGView
                     // min restarts for each actor, so the last actor in the list within range
                     // wins, not the nearest.
                     min = 2000d;
-                    if (ac[a].type == 0 && ac[a].sync_to == -1 && ((p.in_combat == true) || (ac[a].asch!= -1 && ac[a].Act_Sch.conv_ind.Count > 0)))
+                    if (ac[a].type == (int)SystemPartType.NPC && ac[a].sync_to == -1 && ((p.in_combat == true) || (ac[a].asch!= -1 && ac[a].Act_Sch.conv_ind.Count > 0)))
                     {
                         for (b = 0; b < ac[a].mod.jo.Count; b++)
                         {
@@ -1012,7 +1012,7 @@ namespace RPGView
                     // Components are tested only while no character has been picked. Their pick
                     // radius is the dat value with id 0, or 5 by default, measured from a point
                     // half that radius below the component.
-                    if ((ac[a].type == 1 || ac[a].type == 2) && n_ind == -1)
+                    if ((ac[a].type == (int)SystemPartType.SCN_OBJ || ac[a].type == (int)SystemPartType.PLCMT_OBJ) && n_ind == -1)
                     {
                         for (int gd = 0; gd < ac[a].bc_ind.Count; gd++)
                         {
@@ -1028,8 +1028,8 @@ namespace RPGView
                                 if (dist < min && dist < siz)
                                 {
                                     min = dist;
-                                    if (ac[a].type == 1 && (ac[a].clone_nmr == 0 || ac[a].bc_ind_sel == ac[a].bc_ind[gd]) && ac[a].asch != -1 && ac[a].Act_Sch.conv_ind.Count > 0) { n_ind = a; ac[a].bc_ind_sel = ac[a].bc_ind[gd]; }
-                                    if (ac[a].type == 2)
+                                    if (ac[a].type == (int)SystemPartType.SCN_OBJ && (ac[a].clone_nmr == 0 || ac[a].bc_ind_sel == ac[a].bc_ind[gd]) && ac[a].asch != -1 && ac[a].Act_Sch.conv_ind.Count > 0) { n_ind = a; ac[a].bc_ind_sel = ac[a].bc_ind[gd]; }
+                                    if (ac[a].type == (int)SystemPartType.PLCMT_OBJ)
                                     {
                                         n_ind = a;
                                         ac[a].bc_ind_sel = ac[a].bc_ind[gd];
@@ -1058,7 +1058,7 @@ namespace RPGView
                 if (n_ind != -1)
                 {
                     p.ac_sel = n_ind;
-                    if ((ac[n_ind].type == 1 || ac[n_ind].type == 2) && p.in_act == false) so.bc_highlight = ac[n_ind].bc_ind_sel;
+                    if ((ac[n_ind].type == (int)SystemPartType.SCN_OBJ || ac[n_ind].type == (int)SystemPartType.PLCMT_OBJ) && p.in_act == false) so.bc_highlight = ac[n_ind].bc_ind_sel;
                     if (p.in_act == false)
                     {
                         ac[n_ind].highlight = true;
@@ -1385,7 +1385,7 @@ namespace RPGView
         {
             so.DrawShadows(device, p.amc.Trans);
             if (fade_timer <= 0) p.Draw();
-            for (int a = 0; a<ac.Count; a++) if (ac[a].draw_last == false && ac[a].type == 0 && fade_timer <= 0) ac[a].Draw(-1);
+            for (int a = 0; a<ac.Count; a++) if (ac[a].draw_last == false && ac[a].type == (int)SystemPartType.NPC && fade_timer <= 0) ac[a].Draw(-1);
 
             so.DrawBuild(device, p.amc.Trans);
             for (int a = 0; a < ac.Count; a++) if (ac[a].draw_last == true && fade_timer <= 0) ac[a].Draw(-1);
@@ -1505,7 +1505,7 @@ namespace RPGView
                         ac[a].loaded = -1;
                         // Clone links are reset to their original before matching, so clone
                         // records can find their source.
-                        if (ac[a].type == 0) ac[a].clone_of = ac[a].clone_org;
+                        if (ac[a].type == (int)SystemPartType.NPC) ac[a].clone_of = ac[a].clone_org;
                     }
                     acnt = br.ReadInt32();
                     for (int a = 0; a < acnt; a++)
@@ -1525,56 +1525,56 @@ namespace RPGView
                         // Matching rules: original characters by index, components and dungeon
                         // components by bc_pdef, and clones by the first unmatched actor with the
                         // same source and variant. The break keeps clone matching one to one.
-                        if (acls[a].type == 0 && acls[a].clone_of == -1 && acls[a].clone_org == -1)
+                        if (acls[a].type == (int)SystemPartType.NPC && acls[a].clone_of == -1 && acls[a].clone_org == -1)
                         {
                             for (int a2 = 0; a2 < ac.Count; a2++)
-                                if (ac[a2].type == 0 && ac[a2].index == acls[a].old_index && ac[a2].clone_org == -1)
+                                if (ac[a2].type == (int)SystemPartType.NPC && ac[a2].index == acls[a].old_index && ac[a2].clone_org == -1)
                                 {
                                     acls[a].new_index = a2;
                                     ac[a2].loaded = a;
                                 }
                         }
-                        if (acls[a].type == 1 && acls[a].clone_of == -1)
+                        if (acls[a].type == (int)SystemPartType.SCN_OBJ && acls[a].clone_of == -1)
                         {
                             for (int a2 = 0; a2 < ac.Count; a2++)
-                                if (ac[a2].type == 1 && ac[a2].bc_pdef == acls[a].bc_pdef)
+                                if (ac[a2].type == (int)SystemPartType.SCN_OBJ && ac[a2].bc_pdef == acls[a].bc_pdef)
                                 {
                                     acls[a].new_index = a2;
                                     ac[a2].loaded = a;
                                 }
                         }
-                        if (acls[a].type == 2)
+                        if (acls[a].type == (int)SystemPartType.PLCMT_OBJ)
                         {
                             for (int a2 = 0; a2 < ac.Count; a2++)
-                                if (ac[a2].type == 2 && ac[a2].bc_pdef == acls[a].bc_pdef)
+                                if (ac[a2].type == (int)SystemPartType.PLCMT_OBJ && ac[a2].bc_pdef == acls[a].bc_pdef)
                                 {
                                     acls[a].new_index = a2;
                                     ac[a2].loaded = a;
                                 }
                         }
-                        if (acls[a].type == 0 && acls[a].clone_of > -1)
+                        if (acls[a].type == (int)SystemPartType.NPC && acls[a].clone_of > -1)
                         {
                             for (int a2 = 0; a2 < ac.Count; a2++)
-                                if (ac[a2].type == 0 && ac[a2].clone_of == acls[a].clone_of && ac[a2].variant == acls[a].variant && ac[a2].loaded == -1)
+                                if (ac[a2].type == (int)SystemPartType.NPC && ac[a2].clone_of == acls[a].clone_of && ac[a2].variant == acls[a].variant && ac[a2].loaded == -1)
                                 {
                                     acls[a].new_index = a2;
                                     ac[a2].loaded = a; break;
                                 }
                         }
-                        if (acls[a].type == 0 && acls[a].clone_of == -1 && acls[a].clone_org != -1)
+                        if (acls[a].type == (int)SystemPartType.NPC && acls[a].clone_of == -1 && acls[a].clone_org != -1)
                         {
                             for (int a2 = 0; a2 < ac.Count; a2++)
-                                if (ac[a2].type == 0 && ac[a2].clone_org == acls[a].clone_org && ac[a2].variant == acls[a].variant && ac[a2].loaded == -1)
+                                if (ac[a2].type == (int)SystemPartType.NPC && ac[a2].clone_org == acls[a].clone_org && ac[a2].variant == acls[a].variant && ac[a2].loaded == -1)
                                 {
                                     acls[a].new_index = a2;
                                     ac[a2].loaded = a; break;
                                 }
                         }
 
-                        if (acls[a].type == 1 && acls[a].clone_of > -1)
+                        if (acls[a].type == (int)SystemPartType.SCN_OBJ && acls[a].clone_of > -1)
                         {
                             for (int a2 = 0; a2 < ac.Count; a2++)
-                                if (ac[a2].type == 1 && ac[a2].clone_of == acls[a].clone_of && ac[a2].loaded == -1)
+                                if (ac[a2].type == (int)SystemPartType.SCN_OBJ && ac[a2].clone_of == acls[a].clone_of && ac[a2].loaded == -1)
                                 {
                                     acls[a].new_index = a2;
                                     ac[a2].loaded = a; break;
@@ -1591,7 +1591,7 @@ namespace RPGView
                         }
                         else
                         {
-                            if ( acls[a].clone_of != -1 && acls[a].type == 0) 
+                            if ( acls[a].clone_of != -1 && acls[a].type == (int)SystemPartType.NPC) 
                             {
                                 CloneActor(acls[a].clone_of, 1, acls[a].variant);
                                 ac[ac.Count - 1].LoadProgress(br);
@@ -1599,7 +1599,7 @@ namespace RPGView
                                 ac[ac.Count - 1].loaded = a;
                                 ac[ac.Count - 1].clone_of = acls[a].clone_of;
                             }
-                            if (acls[a].clone_of == -1 && acls[a].clone_org != -1 && acls[a].type == 0)
+                            if (acls[a].clone_of == -1 && acls[a].clone_org != -1 && acls[a].type == (int)SystemPartType.NPC)
                             {
                                 CloneActor(acls[a].clone_org, 1, acls[a].variant);
                                 ac[ac.Count - 1].LoadProgress(br);
@@ -1617,7 +1617,7 @@ namespace RPGView
 
                     // Stored actor indices (animation partner and spot members) are translated
                     // through acls from old to new positions.
-                    for (int a = 0; a < ac.Count; a++) if (ac[a].type == 0)
+                    for (int a = 0; a < ac.Count; a++) if (ac[a].type == (int)SystemPartType.NPC)
                         {
                             for (int a2 = 0; a2 < acls.Count; a2++)
                                 if (ac[a].anim_ac == acls[a2].old_index) ac[a].anim_ac = acls[a2].new_index;
@@ -1635,7 +1635,7 @@ namespace RPGView
                     // When a spot's first member is not the actor itself, that stale index is
                     // replaced by the actor's own position.
                     for (int a = 0; a < ac.Count; a++)
-                        if (ac[a].type == 0 && ac[a].spot2.Count > 0 && ac[a].spot2[0].actor[0].ac_ind != a)
+                        if (ac[a].type == (int)SystemPartType.NPC && ac[a].spot2.Count > 0 && ac[a].spot2[0].actor[0].ac_ind != a)
                         {
                             cnt = ac[a].spot2[0].actor[0].ac_ind;
                             for (int b = 0; b < ac[a].spot2.Count; b++)
@@ -1716,7 +1716,7 @@ namespace RPGView
 
                 {
                     if (ac[a].cit_ind >= 0) ac[a].pers = p.job.cit[ac[a].cit_ind].pers;
-                    if (ac[a].type == 1) ac[a].PlayerInitBuilding();
+                    if (ac[a].type == (int)SystemPartType.SCN_OBJ) ac[a].PlayerInitBuilding();
                     for (int a2 = 0; a2 < ac[a].amc.pbc.Count; a2++)
                         if (ac[a].amc.pbc[a2].map_ind == act_map && ac[a].amc.pbc[a2].bc_ind < so.bc.Count) so.bc[ac[a].amc.pbc[a2].bc_ind].ac_pers = a;
                 }
@@ -1843,7 +1843,7 @@ namespace RPGView
         public void CloneActor(int i, int src, int variant)
         {
             int nind = ac.Count;
-            ac.Add(new ActorInfo(device, ac[i].fname, scn, so.bp_sampling, ra1.Next(10000), nind, 0, variant, true)); 
+            ac.Add(new ActorInfo(device, ac[i].fname, scn, so.bp_sampling, ra1.Next(10000), nind, (int)SystemPartType.NPC, variant, true)); 
             ac[nind].p = p;
             ac[nind].cai.p = p;
             ac[nind].cai.ac = ac;
