@@ -290,14 +290,14 @@ namespace RPGView
             for (int i = 0; i < scn.ac.Count; i++)
             {
                 int anind = -1;
-                if (scn.ac[i].type == 0) anind = scn.ac[i].index;
+                if (scn.ac[i].type == (int)SystemPartType.NPC) anind = scn.ac[i].index;
                 // This overrides the assignment above, so a clone of actor 5 looks up entry 5
                 // rather than its own index.
-                if ((scn.ac[i].type == 0) && (scn.ac[i].clone_org != -1)) anind = scn.ac[i].clone_org;
+                if ((scn.ac[i].type == (int)SystemPartType.NPC) && (scn.ac[i].clone_org != -1)) anind = scn.ac[i].clone_org;
                 // Typed actors share one translation entry per bc_pdef, keyed as 10000 plus that
                 // value, e.g. bc_pdef 3 gives id 10003; untyped actors use their own index, or the
                 // clone's original so clones reuse its texts.
-                if (scn.ac[i].type >= 1) anind = 10000 + scn.ac[i].bc_pdef;
+                if (scn.ac[i].type >= (int)SystemPartType.SCN_OBJ) anind = 10000 + scn.ac[i].bc_pdef;
                 ind = -1;
                 // The loop does not stop at the first match, so if two entries share an id the
                 // last one wins; an actor with no entry keeps its own texts.
@@ -360,9 +360,9 @@ namespace RPGView
         {
             int ind;
             int anind = -1;
-            if (act.type == 0) anind = act.index;
-            if ((act.type == 0) && (act.clone_org != -1)) anind = act.clone_org;
-            if (act.type >= 1) anind = 10000 + act.bc_pdef;
+            if (act.type == (int)SystemPartType.NPC) anind = act.index;
+            if ((act.type == (int)SystemPartType.NPC) && (act.clone_org != -1)) anind = act.clone_org;
+            if (act.type >= (int)SystemPartType.SCN_OBJ) anind = 10000 + act.bc_pdef;
             ind = -1;
             for (int j = 0; j < tac.Count; j++) if (tac[j].id == anind) ind = j;
             if (ind == -1) return;
