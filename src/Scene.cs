@@ -1593,7 +1593,7 @@ namespace RPGView
                         {
                             if ( acls[a].clone_of != -1 && acls[a].type == (int)SystemPartType.NPC) 
                             {
-                                CloneActor(acls[a].clone_of, 1, acls[a].variant);
+                                CloneActor(acls[a].clone_of, (int)ActorInfo.ActorType.TYPE_GLOBAL_BOT, acls[a].variant);
                                 ac[ac.Count - 1].LoadProgress(br);
                                 acls[a].new_index = ac.Count - 1;
                                 ac[ac.Count - 1].loaded = a;
@@ -1601,7 +1601,7 @@ namespace RPGView
                             }
                             if (acls[a].clone_of == -1 && acls[a].clone_org != -1 && acls[a].type == (int)SystemPartType.NPC)
                             {
-                                CloneActor(acls[a].clone_org, 1, acls[a].variant);
+                                CloneActor(acls[a].clone_org, (int)ActorInfo.ActorType.TYPE_GLOBAL_BOT, acls[a].variant);
                                 ac[ac.Count - 1].LoadProgress(br);
                                 acls[a].new_index = ac.Count - 1;
                                 ac[ac.Count - 1].loaded = a;
