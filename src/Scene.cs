@@ -1635,9 +1635,9 @@ namespace RPGView
                     // When a spot's first member is not the actor itself, that stale index is
                     // replaced by the actor's own position.
                     for (int a = 0; a < ac.Count; a++)
-                        if (ac[a].type == (int)SystemPartType.NPC && ac[a].spot2.Count > 0 && ac[a].spot2[0].actor[0].ac_ind != a)
+                        if (ac[a].type == (int)SystemPartType.NPC && ac[a].spot2.Count > 0 && ac[a].spot2[0].actor[(int)ActorType.DOER].ac_ind != a)
                         {
-                            cnt = ac[a].spot2[0].actor[0].ac_ind;
+                            cnt = ac[a].spot2[0].actor[(int)ActorType.DOER].ac_ind;
                             for (int b = 0; b < ac[a].spot2.Count; b++)
                             {
                                 for (int a3 = 0; a3 < ac[a].spot2[b].actor.Count; a3++) if(ac[a].spot2[b].actor[a3].ac_ind == cnt) ac[a].spot2[b].actor[a3].ac_ind = a;
