@@ -972,14 +972,11 @@ namespace RPGView
         /// </summary>
         public void FindSelection(Vector3 pick_source, Vector3 pick_direction)
         {
-            Vector3 ray_source, ray_direction, test_p;
+            Vector3 test_p;
             double dist;
             double min = 2000;
             int n_ind = -1;
             int a, b;
-
-            ray_source = pick_source;
-            ray_direction = pick_direction;
 
             if (p != null && p.occupied == -1)
             {
@@ -994,7 +991,7 @@ namespace RPGView
                         {
                             test_p = new Vector3(0, 0, 0);
                             test_p.TransformCoordinate(ac[a].mod.JointPos(b) * Matrix.Translation(ac[a].Act_Anim.off_pos) * Matrix.RotationZ(ac[a].amc.Rot.Z) * Matrix.Translation(ac[a].amc.Trans));
-                            dist = sc.CrossProduct(ray_direction - ray_source, ray_source - test_p).Length() / (ray_direction - ray_source).Length();
+                            dist = sc.CrossProduct(pick_direction - pick_source, pick_source - test_p).Length() / (pick_direction - pick_source).Length();
 
                             // Combat mode 0 makes an actor easier to hit, since its distance is
                             // scaled by 0.3. Combat states 3, 7 and 9 scale it by 10, so such an
@@ -1023,7 +1020,7 @@ namespace RPGView
 
                                 test_p = new Vector3(0, 0, 0);
                                 test_p.TransformCoordinate(Matrix.Translation(so.bc[ac[a].bc_ind[gd]].trans + new Vector3(0, 0, -(siz / 2f))));
-                                dist = sc.CrossProduct(ray_direction - ray_source, ray_source - test_p).Length() / (ray_direction - ray_source).Length();
+                                dist = sc.CrossProduct(pick_direction - pick_source, pick_source - test_p).Length() / (pick_direction - pick_source).Length();
 
                                 if (dist < min && dist < siz)
                                 {
