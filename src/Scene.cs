@@ -162,7 +162,7 @@ namespace RPGView
             // file number.
             for (int a3 = 0; a3 <= 200; a3++) if (File.Exists(string.Format(scn.ascen.dir + @"actors\act{0:000}.dat", a3)))
                 {
-                    ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"actors\act{0:000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, 0, 0, true));
+                    ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"actors\act{0:000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, (int)SystemPartType.NPC, 0, true));
                     a++;
                     loading = 10 + (int)(((double)(a) / mcnt) * 70);
                 }
@@ -177,7 +177,7 @@ namespace RPGView
                 {
                     for (int a5 = 1; a5 < ac[a4].va.Count; a5++)
                     {
-                        ac.Add(new ActorInfo(device, ac[a4].fname, scn, so.bp_sampling, ra1.Next(10000), a, 0, a5 , true));
+                        ac.Add(new ActorInfo(device, ac[a4].fname, scn, so.bp_sampling, ra1.Next(10000), a, (int)SystemPartType.NPC, a5 , true));
                         ac[ac.Count -1].clone_of = a4;
                         ac[ac.Count - 1].clone_org = a4;
                         a++;
@@ -187,7 +187,7 @@ namespace RPGView
 
             for (int a3 = 0; a3 <= 400; a3++) if (File.Exists(string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3)))
                 {
-                    ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, 1, 0, true));
+                    ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, (int)SystemPartType.SCN_OBJ, 0, true));
                     a++;
                     // A component with clone_nmr above 1 gets extra copies of the same file, each
                     // appended with the next index.
@@ -196,7 +196,7 @@ namespace RPGView
                     {
                         for (int a2 = 1; a2 < nn2; a2++)
                         {
-                            ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, 1, 0, true));
+                            ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"components\icomp{0:0000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, (int)SystemPartType.SCN_OBJ, 0, true));
                             a++;
                         }
                     }
@@ -208,7 +208,7 @@ namespace RPGView
 
             for (int a3 = 0; a3 <= 100; a3++) if (File.Exists(string.Format(scn.ascen.dir + @"components\dgcomp{0:000}.dat", a3)))
                 {
-                    ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"components\dgcomp{0:000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, 2, 0, true));
+                    ac.Add(new ActorInfo(device, string.Format(scn.ascen.dir + @"components\dgcomp{0:000}.dat", a3), scn, so.bp_sampling, ra1.Next(10000), a, (int)SystemPartType.PLCMT_OBJ, 0, true));
                     a++;
                 }
 
@@ -265,7 +265,7 @@ namespace RPGView
             // new clones are not expanded again.
             nnn = ac.Count;
             for (int a3 = 0; a3 < nnn; a3++)
-                if (ac[a3].type == 0 && (ac[a3].clone_of == ac[a3].index || ac[a3].variant > 0))
+                if (ac[a3].type == (int)SystemPartType.NPC && (ac[a3].clone_of == ac[a3].index || ac[a3].variant > 0))
                 {
                     for (int a4 = 0; a4 < ac[a3].clone_nmr - 1; a4++)
                     {
@@ -362,7 +362,7 @@ namespace RPGView
                 for (int b = 0; b < so.auc[a3].script.Count; b++) ac2.aai.con[0].script.Add(new ScriptInfo(so.auc[a3].script[b]));
                 ac2.aai.con[0].name = "auto_def";
                 ac2.aai.con[0].noshow = true;
-                ac2.type = 1;
+                ac2.type = (int)SystemPartType.SCN_OBJ;
                 ac2.bc_pdef = so.auc[a3].pdef1;
                 ac2.pers.name = "AutoComp " + a3;
                 ncnt++;
@@ -380,7 +380,7 @@ namespace RPGView
         public bool InitMap(int nmr, int bc_pdef, List<ScriptInfo> script, bool new_sch, bool init_cust, int ac_call)
         {
             bool groundup = false;
-            bool dungen = false;
+            bool multi_entry = false;
             bool repath = false;
             int a,b;
             if (nmr > 0 && nmr - 1 < mapi.Count)
@@ -483,15 +483,15 @@ namespace RPGView
             // the last component whose name contains "gate".
             if (!repath)
             {
-                dungen = false;
+                multi_entry = false;
                 b = -1;
                 for (a = 0; a < so.bc.Count; a++)
                     if (bc_pdef != -1 && so.bc[a].pdef1 == bc_pdef)
                     {
-                        if (b != -1) dungen = true;
+                        if (b != -1) multi_entry = true;
                         b = a;
                     }
-                if (dungen && p.last_gate > -1 && ac[p.last_gate].type == 1 && ac[p.last_gate].bc_pdef == bc_pdef)
+                if (multi_entry && p.last_gate > -1 && ac[p.last_gate].type == (int)SystemPartType.SCN_OBJ && ac[p.last_gate].bc_pdef == bc_pdef)
                 {
                     b = ac[p.last_gate].bc_ind_sel;
                 }
@@ -608,7 +608,7 @@ namespace RPGView
             cac.Clear();
             // Dungeon-component actors (type 2) become active only if the generated map contains a
             // component with their pdef2. Each one present is collected into bc_ind.
-            for (int nn = 0; nn < ac.Count; nn++) if (ac[nn].type == 2)
+            for (int nn = 0; nn < ac.Count; nn++) if (ac[nn].type == (int)SystemPartType.PLCMT_OBJ)
             {
                 ac[nn].bc_ind.Clear();
                 ac[nn].bc_ind_sel = -1;
@@ -744,7 +744,7 @@ namespace RPGView
                 Vector3 p1, p2, p3;
                 int s_ind;
 
-                for (int a = 0; a < ac.Count; a++) if (ac[a].type == 0 &&  (ac[a].amc.Trans - p.amc.Trans).Length() < 10f)
+                for (int a = 0; a < ac.Count; a++) if (ac[a].type == (int)SystemPartType.NPC &&  (ac[a].amc.Trans - p.amc.Trans).Length() < 10f)
                 {
                     s_ind = -1;
                     if (p.mod.pg.pf.Count > 0)
@@ -972,14 +972,11 @@ namespace RPGView
         /// </summary>
         public void FindSelection(Vector3 pick_source, Vector3 pick_direction)
         {
-            Vector3 ray_source, ray_direction, test_p;
+            Vector3 test_p;
             double dist;
             double min = 2000;
             int n_ind = -1;
             int a, b;
-
-            ray_source = pick_source;
-            ray_direction = pick_direction;
 
             if (p != null && p.occupied == -1)
             {
@@ -988,13 +985,13 @@ namespace RPGView
                     // min restarts for each actor, so the last actor in the list within range
                     // wins, not the nearest.
                     min = 2000d;
-                    if (ac[a].type == 0 && ac[a].sync_to == -1 && ((p.in_combat == true) || (ac[a].asch!= -1 && ac[a].Act_Sch.conv_ind.Count > 0)))
+                    if (ac[a].type == (int)SystemPartType.NPC && ac[a].sync_to == -1 && ((p.in_combat == true) || (ac[a].asch!= -1 && ac[a].Act_Sch.conv_ind.Count > 0)))
                     {
                         for (b = 0; b < ac[a].mod.jo.Count; b++)
                         {
                             test_p = new Vector3(0, 0, 0);
                             test_p.TransformCoordinate(ac[a].mod.JointPos(b) * Matrix.Translation(ac[a].Act_Anim.off_pos) * Matrix.RotationZ(ac[a].amc.Rot.Z) * Matrix.Translation(ac[a].amc.Trans));
-                            dist = sc.CrossProduct(ray_direction - ray_source, ray_source - test_p).Length() / (ray_direction - ray_source).Length();
+                            dist = sc.CrossProduct(pick_direction - pick_source, pick_source - test_p).Length() / (pick_direction - pick_source).Length();
 
                             // Combat mode 0 makes an actor easier to hit, since its distance is
                             // scaled by 0.3. Combat states 3, 7 and 9 scale it by 10, so such an
@@ -1012,7 +1009,7 @@ namespace RPGView
                     // Components are tested only while no character has been picked. Their pick
                     // radius is the dat value with id 0, or 5 by default, measured from a point
                     // half that radius below the component.
-                    if ((ac[a].type == 1 || ac[a].type == 2) && n_ind == -1)
+                    if ((ac[a].type == (int)SystemPartType.SCN_OBJ || ac[a].type == (int)SystemPartType.PLCMT_OBJ) && n_ind == -1)
                     {
                         for (int gd = 0; gd < ac[a].bc_ind.Count; gd++)
                         {
@@ -1023,13 +1020,13 @@ namespace RPGView
 
                                 test_p = new Vector3(0, 0, 0);
                                 test_p.TransformCoordinate(Matrix.Translation(so.bc[ac[a].bc_ind[gd]].trans + new Vector3(0, 0, -(siz / 2f))));
-                                dist = sc.CrossProduct(ray_direction - ray_source, ray_source - test_p).Length() / (ray_direction - ray_source).Length();
+                                dist = sc.CrossProduct(pick_direction - pick_source, pick_source - test_p).Length() / (pick_direction - pick_source).Length();
 
                                 if (dist < min && dist < siz)
                                 {
                                     min = dist;
-                                    if (ac[a].type == 1 && (ac[a].clone_nmr == 0 || ac[a].bc_ind_sel == ac[a].bc_ind[gd]) && ac[a].asch != -1 && ac[a].Act_Sch.conv_ind.Count > 0) { n_ind = a; ac[a].bc_ind_sel = ac[a].bc_ind[gd]; }
-                                    if (ac[a].type == 2)
+                                    if (ac[a].type == (int)SystemPartType.SCN_OBJ && (ac[a].clone_nmr == 0 || ac[a].bc_ind_sel == ac[a].bc_ind[gd]) && ac[a].asch != -1 && ac[a].Act_Sch.conv_ind.Count > 0) { n_ind = a; ac[a].bc_ind_sel = ac[a].bc_ind[gd]; }
+                                    if (ac[a].type == (int)SystemPartType.PLCMT_OBJ)
                                     {
                                         n_ind = a;
                                         ac[a].bc_ind_sel = ac[a].bc_ind[gd];
@@ -1058,7 +1055,7 @@ namespace RPGView
                 if (n_ind != -1)
                 {
                     p.ac_sel = n_ind;
-                    if ((ac[n_ind].type == 1 || ac[n_ind].type == 2) && p.in_act == false) so.bc_highlight = ac[n_ind].bc_ind_sel;
+                    if ((ac[n_ind].type == (int)SystemPartType.SCN_OBJ || ac[n_ind].type == (int)SystemPartType.PLCMT_OBJ) && p.in_act == false) so.bc_highlight = ac[n_ind].bc_ind_sel;
                     if (p.in_act == false)
                     {
                         ac[n_ind].highlight = true;
@@ -1385,7 +1382,7 @@ namespace RPGView
         {
             so.DrawShadows(device, p.amc.Trans);
             if (fade_timer <= 0) p.Draw();
-            for (int a = 0; a<ac.Count; a++) if (ac[a].draw_last == false && ac[a].type == 0 && fade_timer <= 0) ac[a].Draw(-1);
+            for (int a = 0; a<ac.Count; a++) if (ac[a].draw_last == false && ac[a].type == (int)SystemPartType.NPC && fade_timer <= 0) ac[a].Draw(-1);
 
             so.DrawBuild(device, p.amc.Trans);
             for (int a = 0; a < ac.Count; a++) if (ac[a].draw_last == true && fade_timer <= 0) ac[a].Draw(-1);
@@ -1465,7 +1462,7 @@ namespace RPGView
         public void LoadScene(int fnmr)
         {
             int cnt; int acnt;
-            bool aacnt;
+            bool unmatched;
             ActorInfo dumby = new ActorInfo(true, ac);
 
             FileStream fs = new FileStream(string.Format(scn.ascen.dir + @"saves\save{0:00}.dat", fnmr), FileMode.Open, FileAccess.Read);
@@ -1505,7 +1502,7 @@ namespace RPGView
                         ac[a].loaded = -1;
                         // Clone links are reset to their original before matching, so clone
                         // records can find their source.
-                        if (ac[a].type == 0) ac[a].clone_of = ac[a].clone_org;
+                        if (ac[a].type == (int)SystemPartType.NPC) ac[a].clone_of = ac[a].clone_org;
                     }
                     acnt = br.ReadInt32();
                     for (int a = 0; a < acnt; a++)
@@ -1525,56 +1522,56 @@ namespace RPGView
                         // Matching rules: original characters by index, components and dungeon
                         // components by bc_pdef, and clones by the first unmatched actor with the
                         // same source and variant. The break keeps clone matching one to one.
-                        if (acls[a].type == 0 && acls[a].clone_of == -1 && acls[a].clone_org == -1)
+                        if (acls[a].type == (int)SystemPartType.NPC && acls[a].clone_of == -1 && acls[a].clone_org == -1)
                         {
                             for (int a2 = 0; a2 < ac.Count; a2++)
-                                if (ac[a2].type == 0 && ac[a2].index == acls[a].old_index && ac[a2].clone_org == -1)
+                                if (ac[a2].type == (int)SystemPartType.NPC && ac[a2].index == acls[a].old_index && ac[a2].clone_org == -1)
                                 {
                                     acls[a].new_index = a2;
                                     ac[a2].loaded = a;
                                 }
                         }
-                        if (acls[a].type == 1 && acls[a].clone_of == -1)
+                        if (acls[a].type == (int)SystemPartType.SCN_OBJ && acls[a].clone_of == -1)
                         {
                             for (int a2 = 0; a2 < ac.Count; a2++)
-                                if (ac[a2].type == 1 && ac[a2].bc_pdef == acls[a].bc_pdef)
+                                if (ac[a2].type == (int)SystemPartType.SCN_OBJ && ac[a2].bc_pdef == acls[a].bc_pdef)
                                 {
                                     acls[a].new_index = a2;
                                     ac[a2].loaded = a;
                                 }
                         }
-                        if (acls[a].type == 2)
+                        if (acls[a].type == (int)SystemPartType.PLCMT_OBJ)
                         {
                             for (int a2 = 0; a2 < ac.Count; a2++)
-                                if (ac[a2].type == 2 && ac[a2].bc_pdef == acls[a].bc_pdef)
+                                if (ac[a2].type == (int)SystemPartType.PLCMT_OBJ && ac[a2].bc_pdef == acls[a].bc_pdef)
                                 {
                                     acls[a].new_index = a2;
                                     ac[a2].loaded = a;
                                 }
                         }
-                        if (acls[a].type == 0 && acls[a].clone_of > -1)
+                        if (acls[a].type == (int)SystemPartType.NPC && acls[a].clone_of > -1)
                         {
                             for (int a2 = 0; a2 < ac.Count; a2++)
-                                if (ac[a2].type == 0 && ac[a2].clone_of == acls[a].clone_of && ac[a2].variant == acls[a].variant && ac[a2].loaded == -1)
+                                if (ac[a2].type == (int)SystemPartType.NPC && ac[a2].clone_of == acls[a].clone_of && ac[a2].variant == acls[a].variant && ac[a2].loaded == -1)
                                 {
                                     acls[a].new_index = a2;
                                     ac[a2].loaded = a; break;
                                 }
                         }
-                        if (acls[a].type == 0 && acls[a].clone_of == -1 && acls[a].clone_org != -1)
+                        if (acls[a].type == (int)SystemPartType.NPC && acls[a].clone_of == -1 && acls[a].clone_org != -1)
                         {
                             for (int a2 = 0; a2 < ac.Count; a2++)
-                                if (ac[a2].type == 0 && ac[a2].clone_org == acls[a].clone_org && ac[a2].variant == acls[a].variant && ac[a2].loaded == -1)
+                                if (ac[a2].type == (int)SystemPartType.NPC && ac[a2].clone_org == acls[a].clone_org && ac[a2].variant == acls[a].variant && ac[a2].loaded == -1)
                                 {
                                     acls[a].new_index = a2;
                                     ac[a2].loaded = a; break;
                                 }
                         }
 
-                        if (acls[a].type == 1 && acls[a].clone_of > -1)
+                        if (acls[a].type == (int)SystemPartType.SCN_OBJ && acls[a].clone_of > -1)
                         {
                             for (int a2 = 0; a2 < ac.Count; a2++)
-                                if (ac[a2].type == 1 && ac[a2].clone_of == acls[a].clone_of && ac[a2].loaded == -1)
+                                if (ac[a2].type == (int)SystemPartType.SCN_OBJ && ac[a2].clone_of == acls[a].clone_of && ac[a2].loaded == -1)
                                 {
                                     acls[a].new_index = a2;
                                     ac[a2].loaded = a; break;
@@ -1591,17 +1588,17 @@ namespace RPGView
                         }
                         else
                         {
-                            if ( acls[a].clone_of != -1 && acls[a].type == 0) 
+                            if ( acls[a].clone_of != -1 && acls[a].type == (int)SystemPartType.NPC) 
                             {
-                                CloneActor(acls[a].clone_of, 1, acls[a].variant);
+                                CloneActor(acls[a].clone_of, (int)ActorInfo.ActorType.TYPE_GLOBAL_BOT, acls[a].variant);
                                 ac[ac.Count - 1].LoadProgress(br);
                                 acls[a].new_index = ac.Count - 1;
                                 ac[ac.Count - 1].loaded = a;
                                 ac[ac.Count - 1].clone_of = acls[a].clone_of;
                             }
-                            if (acls[a].clone_of == -1 && acls[a].clone_org != -1 && acls[a].type == 0)
+                            if (acls[a].clone_of == -1 && acls[a].clone_org != -1 && acls[a].type == (int)SystemPartType.NPC)
                             {
-                                CloneActor(acls[a].clone_org, 1, acls[a].variant);
+                                CloneActor(acls[a].clone_org, (int)ActorInfo.ActorType.TYPE_GLOBAL_BOT, acls[a].variant);
                                 ac[ac.Count - 1].LoadProgress(br);
                                 acls[a].new_index = ac.Count - 1;
                                 ac[ac.Count - 1].loaded = a;
@@ -1617,7 +1614,7 @@ namespace RPGView
 
                     // Stored actor indices (animation partner and spot members) are translated
                     // through acls from old to new positions.
-                    for (int a = 0; a < ac.Count; a++) if (ac[a].type == 0)
+                    for (int a = 0; a < ac.Count; a++) if (ac[a].type == (int)SystemPartType.NPC)
                         {
                             for (int a2 = 0; a2 < acls.Count; a2++)
                                 if (ac[a].anim_ac == acls[a2].old_index) ac[a].anim_ac = acls[a2].new_index;
@@ -1635,9 +1632,9 @@ namespace RPGView
                     // When a spot's first member is not the actor itself, that stale index is
                     // replaced by the actor's own position.
                     for (int a = 0; a < ac.Count; a++)
-                        if (ac[a].type == 0 && ac[a].spot2.Count > 0 && ac[a].spot2[0].actor[0].ac_ind != a)
+                        if (ac[a].type == (int)SystemPartType.NPC && ac[a].spot2.Count > 0 && ac[a].spot2[0].actor[(int)ActorType.DOER].ac_ind != a)
                         {
-                            cnt = ac[a].spot2[0].actor[0].ac_ind;
+                            cnt = ac[a].spot2[0].actor[(int)ActorType.DOER].ac_ind;
                             for (int b = 0; b < ac[a].spot2.Count; b++)
                             {
                                 for (int a3 = 0; a3 < ac[a].spot2[b].actor.Count; a3++) if(ac[a].spot2[b].actor[a3].ac_ind == cnt) ac[a].spot2[b].actor[a3].ac_ind = a;
@@ -1669,15 +1666,15 @@ namespace RPGView
                     {
                         if (p.job.cit[a].ac_ind > -1)
                         {
-                            aacnt = true;
+                            unmatched = true;
                             for (int b = 0; b < acls.Count; b++)
                                 if (acls[b].old_index == p.job.cit[a].ac_ind)
                                 {
                                     p.job.cit[a].ac_ind = acls[b].new_index;
-                                    aacnt = false;
+                                    unmatched = false;
                                 }
                             // A citizen whose actor was not restored loses its link.
-                            if (aacnt) p.job.cit[a].ac_ind = -1;
+                            if (unmatched) p.job.cit[a].ac_ind = -1;
                         }
                         if (p.job.cit[a].mast_ac > -1)
                         {
@@ -1709,14 +1706,14 @@ namespace RPGView
                 }
                 finally
                 {
-                    if (br != null) ((IDisposable)br).Dispose();
+                    if (br != null) br.Dispose();
                 }
 
                 for (int a = 0; a < ac.Count; a++)
 
                 {
                     if (ac[a].cit_ind >= 0) ac[a].pers = p.job.cit[ac[a].cit_ind].pers;
-                    if (ac[a].type == 1) ac[a].PlayerInitBuilding();
+                    if (ac[a].type == (int)SystemPartType.SCN_OBJ) ac[a].PlayerInitBuilding();
                     for (int a2 = 0; a2 < ac[a].amc.pbc.Count; a2++)
                         if (ac[a].amc.pbc[a2].map_ind == act_map && ac[a].amc.pbc[a2].bc_ind < so.bc.Count) so.bc[ac[a].amc.pbc[a2].bc_ind].ac_pers = a;
                 }
@@ -1726,7 +1723,7 @@ namespace RPGView
             }
             finally
             {
-                if (fs != null) ((IDisposable)fs).Dispose();
+                if (fs != null) fs.Dispose();
             }
         }
 
@@ -1843,7 +1840,7 @@ namespace RPGView
         public void CloneActor(int i, int src, int variant)
         {
             int nind = ac.Count;
-            ac.Add(new ActorInfo(device, ac[i].fname, scn, so.bp_sampling, ra1.Next(10000), nind, 0, variant, true)); 
+            ac.Add(new ActorInfo(device, ac[i].fname, scn, so.bp_sampling, ra1.Next(10000), nind, (int)SystemPartType.NPC, variant, true)); 
             ac[nind].p = p;
             ac[nind].cai.p = p;
             ac[nind].cai.ac = ac;
