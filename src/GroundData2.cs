@@ -145,9 +145,9 @@ namespace RPGView {
 			for (int i = 0; i < 4; i++) {
 				w.Write(x[i]);
 				w.Write(y[i]);
-				w.Write((int)0);
-				w.Write((int)0);
-				w.Write((int)0);
+				w.Write(0);
+				w.Write(0);
+				w.Write(0);
 			}
 			w.Write(tile_size_x);
 			w.Write(tile_size_y);
@@ -161,9 +161,9 @@ namespace RPGView {
 				w.Write(tex_file[i]);
 				w.Write(tex_sx[i]);
 				w.Write(tex_sy[i]);
-				w.Write((int)0);
-				w.Write((int)0);
-				w.Write((int)0);
+				w.Write(0);
+				w.Write(0);
+				w.Write(0);
 			}
 			w.Write(improv);
 			w.Write(roughness);
@@ -179,9 +179,9 @@ namespace RPGView {
 					w.Write(nmap[i][j].X);
 					w.Write(nmap[i][j].Y);
 					w.Write(nmap[i][j].Z);
-					w.Write((int)0);
-					w.Write((int)0);
-					w.Write((int)0);
+					w.Write(0);
+					w.Write(0);
+					w.Write(0);
 				}
 			}
 			w.Write(tmap.Count);
@@ -191,9 +191,9 @@ namespace RPGView {
 					// The patch's own texture slot of the shared index, -1 for an untextured cell.
 					w.Write(tex_ind.IndexOf(tmap[i][j]));
 					w.Write(toffs[i][j]);
-					w.Write((int)0);
-					w.Write((int)0);
-					w.Write((int)0);
+					w.Write(0);
+					w.Write(0);
+					w.Write(0);
 				}
 			}
 			// Colours are written as single bytes; ambient keeps its alpha, diffuse and specular
@@ -210,12 +210,12 @@ namespace RPGView {
 			w.Write(mat.Specular.B);
 			w.Write(mat.SpecularSharpness);
 
-			w.Write((Int32)0); // Free int
-			w.Write((Int32)0); // Free int
-			w.Write((Int32)0); // Free int
-			w.Write((Int32)0); // Free int
-			w.Write((Int32)0); // Free int
-			w.Write((Int32)0); // Free int
+			w.Write(0); // Free int
+			w.Write(0); // Free int
+			w.Write(0); // Free int
+			w.Write(0); // Free int
+			w.Write(0); // Free int
+			w.Write(0); // Free int
 		}
 		#endregion
 		#region Load
