@@ -132,8 +132,8 @@ namespace RPGView
             int[] y = new int[6];
             // Ceiling makes a partial last tile count as a whole one. That tile gets clamped
             // below. If sx or sy is zero, tile_cnt is zero.
-            xcnt = (int)Math.Ceiling((float)(sx / tile_size_x));
-            ycnt = (int)Math.Ceiling((float)(sy / tile_size_y));
+            xcnt = (int)Math.Ceiling(sx / tile_size_x);
+            ycnt = (int)Math.Ceiling(sy / tile_size_y);
             tile_cnt = xcnt * ycnt;
 
             if (vtile != null)
