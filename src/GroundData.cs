@@ -718,7 +718,7 @@ namespace RPGView
         public void Draw(Device device, List<Texture> gtex, Vector3 ppos, int lighting, int per)
         {
             int ind;
-            bool it = device.RenderState.FogEnable;
+            bool fog_on = device.RenderState.FogEnable;
             if (sbox_vis)
                 if (surround != null)
                 {
@@ -728,7 +728,7 @@ namespace RPGView
                     // Fog is switched off for the sky and restored afterwards, so the distant
                     // walls are not fogged out. Lighting mode 4 switches lighting off in the same
                     // way.
-                    if (it)
+                    if (fog_on)
                         device.RenderState.FogEnable = false;
                     if (lighting == 4)
                         device.RenderState.Lighting = false;
@@ -749,7 +749,7 @@ namespace RPGView
                     device.SetStreamSource(0, surround, 0);
                     device.VertexFormat = CustomVertex.PositionColoredTextured.Format;
                     device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, sky_cnt * 2);
-                    if (it)
+                    if (fog_on)
                         device.RenderState.FogEnable = true;
                     if (lighting == 4)
                         device.RenderState.Lighting = true;
