@@ -51,10 +51,10 @@ namespace RPGView {
 			
 			mname = r.ReadString();
 			
-			int num = r.ReadInt32();
+			int cnt = r.ReadInt32();
 			// music is not cleared first, so loading into a used object appends to its existing
 			// tracks.
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < cnt; i++)
 				music.Add(new MapMusic(r));
 			r.ReadInt32();
 			r.ReadInt32();
