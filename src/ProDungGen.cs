@@ -45,7 +45,7 @@ namespace RPGView
   /// </summary>
   public void Generate(int depth, int branching, int seed)
   {
-   bool loop = true, b1;
+   bool loop = true, searching;
    int dgci, bui_ind, ad_ind, depth_gcd, corr_level, sai, dgc_sel;
    float far;
    List<int> cand = new List<int>();
@@ -191,10 +191,10 @@ namespace RPGView
     if(dgc_sel != (-1)) cand.Add(dgc_sel);
    }
   
-   b1 = true;
+   searching = true;
    sai = 0;
    if(dgci != (-1))
-   while((b1)&&(sai < cand.Count)&&(mb[cand[sai]].dgc_ind.Count > 0))
+   while((searching)&&(sai < cand.Count)&&(mb[cand[sai]].dgc_ind.Count > 0))
    {
     cand2.Clear();
     dgc_sel = mb[cand[sai]].dgc_ind[0];
@@ -213,7 +213,7 @@ namespace RPGView
      // The room entry is overwritten rather than added, so its list of connections stays as it
      // was.
      mb[cand[sai]].ind = dgci;
-     b1 = false;     
+     searching = false;     
     }
     else sai++;
    }
