@@ -818,7 +818,7 @@ namespace RPGView
         /// </summary>
         public void LoadBuild(Device device, int bind)
         {
-            int pom, pom2, pom3, flag, entry_c, gdc, ind, bcc;
+            int pom, pom2, pom3, has_info, entry_c, gdc, ind, bcc;
             float ppx, ppy, ppz, rx, ry, rrx, rry, rrz;
             double t, u;
             float offx, offy, offrz; // pro vypocet umisteni zacatku struktury ve svete
@@ -853,8 +853,8 @@ namespace RPGView
                         if (entry_c != -1)
                             def_entry = entry_c + pom;
 
-                        flag = r.ReadInt32();
-                        if (flag == 1)
+                        has_info = r.ReadInt32();
+                        if (has_info == 1)
                         {
                             build[bind].name = r.ReadString();
                             build[bind].set_nmr = r.ReadInt32();
