@@ -524,7 +524,7 @@ namespace RPGView {
 
 			// Get clutter pack and pack count
 			float rx, ry, rz, mrz;
-			int cl_cnt, i1i, i1;
+			int cl_cnt, k, roll;
 			List<int> cset = new List<int>();
 			List<int> cprob = new List<int>();
 			clut_pos.Clear();
@@ -557,16 +557,16 @@ namespace RPGView {
 				// Spawn if not too deep under water, or high above ground
 				if (grh > -20f && grh < 20f) {
 
-					i1 = ra1.Next(csum);
-					int rf = 0, ci1 = 0;
+					roll = ra1.Next(csum);
+					int prob = 0, pick = 0;
 
-					for (i1i = 0; i1i < cprob.Count; i1i++) {
+					for (k = 0; k < cprob.Count; k++) {
 						// Weighted pick. Example: weights {2, 5} give ranges 0-1 and 2-6, so a
 						// roll of 4 picks entry 1.
-						if (i1 >= rf && i1 < rf + cprob[i1i]) {
-							ci1 = i1i;
+						if (roll >= prob && roll < prob + cprob[k]) {
+							pick = k;
 						}
-						rf += cprob[i1i];
+						prob += cprob[k];
 					}
 
 					rz = grh;
@@ -575,7 +575,7 @@ namespace RPGView {
 						ry,
 						rz,
 						mrz));
-					clut_ci.Add(cset[ci1]);
+					clut_ci.Add(cset[pick]);
 				}
 			}
 
