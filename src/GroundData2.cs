@@ -523,7 +523,7 @@ namespace RPGView {
 		public void CreateClutter(List<ComponentInfo> ci) {
 
 			// Get clutter pack and pack count
-			float rx, ry, rz, mrz;
+			float rx, ry, mrz;
 			int cl_cnt, k, roll;
 			List<int> cset = new List<int>();
 			List<int> cprob = new List<int>();
@@ -569,11 +569,10 @@ namespace RPGView {
 						prob += cprob[k];
 					}
 
-					rz = grh;
 					clut_pos.Add(new Vector4(
 						rx,
 						ry,
-						rz,
+						grh,
 						mrz));
 					clut_ci.Add(cset[pick]);
 				}
