@@ -145,9 +145,9 @@ namespace RPGView {
 			for (int i = 0; i < 4; i++) {
 				w.Write(x[i]);
 				w.Write(y[i]);
-				w.Write((int)0);
-				w.Write((int)0);
-				w.Write((int)0);
+				w.Write(0);
+				w.Write(0);
+				w.Write(0);
 			}
 			w.Write(tile_size_x);
 			w.Write(tile_size_y);
@@ -161,9 +161,9 @@ namespace RPGView {
 				w.Write(tex_file[i]);
 				w.Write(tex_sx[i]);
 				w.Write(tex_sy[i]);
-				w.Write((int)0);
-				w.Write((int)0);
-				w.Write((int)0);
+				w.Write(0);
+				w.Write(0);
+				w.Write(0);
 			}
 			w.Write(improv);
 			w.Write(roughness);
@@ -179,9 +179,9 @@ namespace RPGView {
 					w.Write(nmap[i][j].X);
 					w.Write(nmap[i][j].Y);
 					w.Write(nmap[i][j].Z);
-					w.Write((int)0);
-					w.Write((int)0);
-					w.Write((int)0);
+					w.Write(0);
+					w.Write(0);
+					w.Write(0);
 				}
 			}
 			w.Write(tmap.Count);
@@ -191,9 +191,9 @@ namespace RPGView {
 					// The patch's own texture slot of the shared index, -1 for an untextured cell.
 					w.Write(tex_ind.IndexOf(tmap[i][j]));
 					w.Write(toffs[i][j]);
-					w.Write((int)0);
-					w.Write((int)0);
-					w.Write((int)0);
+					w.Write(0);
+					w.Write(0);
+					w.Write(0);
 				}
 			}
 			// Colours are written as single bytes; ambient keeps its alpha, diffuse and specular
@@ -210,12 +210,12 @@ namespace RPGView {
 			w.Write(mat.Specular.B);
 			w.Write(mat.SpecularSharpness);
 
-			w.Write((Int32)0); // Free int
-			w.Write((Int32)0); // Free int
-			w.Write((Int32)0); // Free int
-			w.Write((Int32)0); // Free int
-			w.Write((Int32)0); // Free int
-			w.Write((Int32)0); // Free int
+			w.Write(0); // Free int
+			w.Write(0); // Free int
+			w.Write(0); // Free int
+			w.Write(0); // Free int
+			w.Write(0); // Free int
+			w.Write(0); // Free int
 		}
 		#endregion
 		#region Load
@@ -523,8 +523,8 @@ namespace RPGView {
 		public void CreateClutter(List<ComponentInfo> ci) {
 
 			// Get clutter pack and pack count
-			float rx, ry, rz, mrz;
-			int cl_cnt, i1i, i1;
+			float rx, ry, mrz;
+			int cl_cnt, k, roll;
 			List<int> cset = new List<int>();
 			List<int> cprob = new List<int>();
 			clut_pos.Clear();
@@ -557,25 +557,24 @@ namespace RPGView {
 				// Spawn if not too deep under water, or high above ground
 				if (grh > -20f && grh < 20f) {
 
-					i1 = ra1.Next(csum);
-					int rf = 0, ci1 = 0;
+					roll = ra1.Next(csum);
+					int prob = 0, pick = 0;
 
-					for (i1i = 0; i1i < cprob.Count; i1i++) {
+					for (k = 0; k < cprob.Count; k++) {
 						// Weighted pick. Example: weights {2, 5} give ranges 0-1 and 2-6, so a
 						// roll of 4 picks entry 1.
-						if (i1 >= rf && i1 < rf + cprob[i1i]) {
-							ci1 = i1i;
+						if (roll >= prob && roll < prob + cprob[k]) {
+							pick = k;
 						}
-						rf += cprob[i1i];
+						prob += cprob[k];
 					}
 
-					rz = grh;
 					clut_pos.Add(new Vector4(
 						rx,
 						ry,
-						rz,
+						grh,
 						mrz));
-					clut_ci.Add(cset[ci1]);
+					clut_ci.Add(cset[pick]);
 				}
 			}
 
