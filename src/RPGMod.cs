@@ -58,8 +58,8 @@ namespace RPGView {
                 // 1000 to 1999 and 2000 to 2999 are handed to SetBGenChange with the id offset
                 // removed (id 1450 becomes 450) instead of being reactivated here.
                 if (te[ind].next != -1) { // next automatic level
-                    if (te[ind].id >= 1000 & te[ind].id < 2000) p.SetBGenChange(0, te[ind].id - 1000, te[ind].next);
-                    else if (te[ind].id >= 2000 & te[ind].id < 3000) p.SetBGenChange(1, te[ind].id - 2000, te[ind].next);
+                    if (te[ind].id >= (int)TEffectClass.MODIFIER & te[ind].id < (int)TEffectClass.MOD_DISABLE) p.SetBGenChange(0, te[ind].id - (int)TEffectClass.MODIFIER, te[ind].next);
+                    else if (te[ind].id >= (int)TEffectClass.MOD_DISABLE & te[ind].id < 3000) p.SetBGenChange(1, te[ind].id - (int)TEffectClass.MOD_DISABLE, te[ind].next);
                     else Activate(te[ind].id, te[ind].next, -1);
                 }
             }
