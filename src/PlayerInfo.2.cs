@@ -334,7 +334,7 @@ namespace RPGView
                         StartAnim(-2, def_walk, def_clothes, 0, 1);
 
                     // Target actor (NPC) exists - continue moving towards him
-                    if (amc.ac_targ != -1 && ac[amc.ac_targ].type == 0 && !amc.NearTarget(min_act_dist))
+                    if (amc.ac_targ != -1 && ac[amc.ac_targ].type == (int)SystemPartType.NPC && !amc.NearTarget(min_act_dist))
                     {
                         if (ac[amc.ac_targ].amc.comp_act == -1)
                             amc.SetTarget(ac[amc.ac_targ].amc.Trans);
@@ -343,9 +343,9 @@ namespace RPGView
                     }
 
                     // Set minimum action distance to objects
-                    if (amc.ac_targ != -1 && ac[amc.ac_targ].type == 1)
+                    if (amc.ac_targ != -1 && ac[amc.ac_targ].type == (int)SystemPartType.SCN_OBJ)
                         min_act_dist = 1;
-                    if (amc.ac_targ != -1 && ac[amc.ac_targ].type == 2)
+                    if (amc.ac_targ != -1 && ac[amc.ac_targ].type == (int)SystemPartType.PLCMT_OBJ)
                         min_act_dist = 1;
 
                     // If PC is too close to actor -> Say "Hello" OR if the actor moves accidentally
@@ -419,7 +419,7 @@ namespace RPGView
                         for (int cnt = 0; cnt < amc.so.bc.Count; cnt++)
                             if (amc.so.bc[cnt].pdef1 > 0) // !!! (static) amc.so.bc.pdef1 Keps the INDEX in BLOCKS configuration file
                                 for (int cnt2 = 0; cnt2 < ac.Count; cnt2++)
-                                    if (ac[cnt2].type == 1 && ac[cnt2].bc_pdef == amc.so.bc[cnt].pdef1)
+                                    if (ac[cnt2].type == (int)SystemPartType.SCN_OBJ && ac[cnt2].bc_pdef == amc.so.bc[cnt].pdef1)
                                         for (int cnt3 = 0; cnt3 < ac[cnt2].aai.con.Count; cnt3++)
                                             // So, the action.ind and ac[cnt2] define the ACTION we want to take place
                                             if (ac[cnt2].aai.con[cnt3].IsFreeScript("map", "change") && (map_ind == -1 || amc.so.def_entry == cnt))
@@ -457,8 +457,8 @@ namespace RPGView
                 // datafields: amc.comp_act and ac.Act_Sch (both sync'ed during activity play
 
                 // (type != 0) - act.sch's
-                if (occupied != -1 && amc.moving && !in_act && ((ac[asel].type == 0 && amc.comp_act == ac[asel].Act_Sch.comp) ||
-                    ((ac[asel].type == 1 || ac[asel].type == 2) && amc.comp_act == ac[asel].bc_ind_sel)))
+                if (occupied != -1 && amc.moving && !in_act && ((ac[asel].type == (int)SystemPartType.NPC && amc.comp_act == ac[asel].Act_Sch.comp) ||
+                    ((ac[asel].type == (int)SystemPartType.SCN_OBJ || ac[asel].type == (int)SystemPartType.PLCMT_OBJ) && amc.comp_act == ac[asel].bc_ind_sel)))
                     StopMove(1);
 
                 //Set walkings...
@@ -489,14 +489,14 @@ namespace RPGView
 
                 // Reimplement syncronization after new-scanning - Needs to be done in Tick(), to maintain the synchronization while actor changes anims...
                 // As well the Anim() parameters are handled only within the Tick method.
-                if (in_act && ac[asel].type == 0)
+                if (in_act && ac[asel].type == (int)SystemPartType.NPC)
                 {
                     // Player animation takes its step from the synced actor's animation so both
                     // stay at the same phase.
                     int nstep = Act_Anim.SyncAnim(ac[asel].Act_Anim, -1); // A5 keeping up with synchronization
                     ModTick(nstep);
                 }
-                if (in_act && (ac[asel].type == 1 || ac[asel].type == 2))
+                if (in_act && (ac[asel].type == (int)SystemPartType.SCN_OBJ || ac[asel].type == (int)SystemPartType.PLCMT_OBJ))
                 {
                     if ((anim_ind != ac[asel].Act_Sch.sel_anim || anim_ac != -2) && ac[asel].Act_Sch.sel_anim != -1)
                         StartAnim(-2, ac[asel].Act_Sch.sel_anim, def_clothes, 0, 3); // A1 - Keep up with synch. with anim
@@ -1327,7 +1327,7 @@ namespace RPGView
                 // Find nearby NPC's (also check reservations etc. (CheckParty())
                 for (int cnt = 0; cnt < ac.Count; cnt++)
                 {
-                    if (ac[cnt].type == 0 && ac[cnt].active && !IsInParty(ind, per, cnt, "") && (ac[cnt].amc.InRoom() == amc.InRoom() || (ac[cnt].amc.Trans - amc.Trans).Length() < 40) && ac[cnt].asch != -1)
+                    if (ac[cnt].type == (int)SystemPartType.NPC && ac[cnt].active && !IsInParty(ind, per, cnt, "") && (ac[cnt].amc.InRoom() == amc.InRoom() || (ac[cnt].amc.Trans - amc.Trans).Length() < 40) && ac[cnt].asch != -1)
                         ac_dummy.plist.Add(cnt);
                 }
 
