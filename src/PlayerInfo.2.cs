@@ -1494,8 +1494,8 @@ namespace RPGView
                     * Matrix.Translation(new Vector3(0, -4.17f, 10));
                 // Rotates the HP and MP light parts by up to 0.1 as the value drops; division by
                 // zero if a maximum is 0.
-                hud.RotateJoint((int)HudPartType.HP_LIGHT, new Vector3(-0.1f * (1.0f - (float)cai.HP / cai.hp_max), 0.0f, 0.0f), true);
-                hud.RotateJoint((int)HudPartType.MP_LIGHT, new Vector3(0.1f * (1.0f - (float)cai.MP / cai.mp_max), 0.0f, 0.0f), true);
+                hud.RotateJoint((int)HudPartType.HP_LIGHT, new Vector3(-0.1f * (1.0f - cai.HP / cai.hp_max), 0.0f, 0.0f), true);
+                hud.RotateJoint((int)HudPartType.MP_LIGHT, new Vector3(0.1f * (1.0f - cai.MP / cai.mp_max), 0.0f, 0.0f), true);
                 hud.Draw(-1);
                 hud_disp.Draw(device);
             }
@@ -1545,7 +1545,7 @@ namespace RPGView
                     skill.sp[cnt].EXP -= skill.sp[cnt].exp_next;
                     skill.sp[cnt].level++;
                     skill.sp[cnt].skillp += skill.sp[cnt].sp_lvl;
-                    skill.sp[cnt].exp_next = skill.sp[cnt].exp_base + (int)skill.sp[cnt].level * skill.sp[cnt].exp_lvl;
+                    skill.sp[cnt].exp_next = skill.sp[cnt].exp_base + skill.sp[cnt].level * skill.sp[cnt].exp_lvl;
                     skillp_avail = true;
                 }
         }
