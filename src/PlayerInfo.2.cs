@@ -686,7 +686,6 @@ namespace RPGView
         // - Player controlled
         {
             int dmg, ti;
-            int speedmod = 150;
 
             // Set combat begin thanks to aggressive AI - camera automatically moves towards NPC when its hostile
             for (int cnt = 0; cnt < ac.Count; cnt++)
@@ -730,7 +729,7 @@ namespace RPGView
 
             // One attack every 150 ticks; the projectile is launched half an interval later, at
             // tick 75 of each cycle.
-            int attack_interval = speedmod;
+            int attack_interval = 150;
 
             // ATTACK MODE
             if (cai.state == 2 && cai.casting == -1)
