@@ -575,9 +575,9 @@ namespace RPGView
                 {
                     // Maps the 0.38–0.62 band onto ten selection slots: 0.24 * 41.66 ≈ 10; e.g.
                     // xperc 0.5 gives slot 4.
-                    int the_same = (int)((xperc - 0.38) * 41.66);
-                    if (the_same < sum.avail.Length && sum.avail[the_same] != -1)
-                        sum.sel = the_same;
+                    int summon_slot = (int)((xperc - 0.38) * 41.66);
+                    if (summon_slot < sum.avail.Length && sum.avail[summon_slot] != -1)
+                        sum.sel = summon_slot;
                     sum.SummonMode(true);
                 }
 
