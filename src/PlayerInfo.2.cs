@@ -406,7 +406,7 @@ namespace RPGView
             idea.Control();
             
             // Open/Close shops
-            int map_ind = -1;
+            int ac_ind = -1;
             int action_ind = -1;
             if(occupied == -1)
             {
@@ -422,19 +422,19 @@ namespace RPGView
                                     if (ac[cnt2].type == (int)SystemPartType.SCN_OBJ && ac[cnt2].bc_pdef == amc.so.bc[cnt].pdef1)
                                         for (int cnt3 = 0; cnt3 < ac[cnt2].aai.con.Count; cnt3++)
                                             // So, the action.ind and ac[cnt2] define the ACTION we want to take place
-                                            if (ac[cnt2].aai.con[cnt3].IsFreeScript("map", "change") && (map_ind == -1 || amc.so.def_entry == cnt))
+                                            if (ac[cnt2].aai.con[cnt3].IsFreeScript("map", "change") && (ac_ind == -1 || amc.so.def_entry == cnt))
                                             {
-                                                map_ind = cnt2;
+                                                ac_ind = cnt2;
                                                 action_ind = cnt3;
                                             }
                     }
             }
-            if (map_ind != -1)
+            if (ac_ind != -1)
             {
                 fm.Add(new FloatingMsg(amc.so.map_name + " closed", -1, 0));
                 // Applies the chosen map change script, which moves the player out of the closed
                 // map.
-                ac[map_ind].ApplyScripts(ac[map_ind].aai.con[action_ind].script, -1); // MAP, CHANGE byId = -1
+                ac[ac_ind].ApplyScripts(ac[ac_ind].aai.con[action_ind].script, -1); // MAP, CHANGE byId = -1
             }
             
             
