@@ -1993,13 +1993,13 @@ namespace RPGView
 
             }
             // Slots
-            int sli = -1, ci = -1, ai = -1, lk = -1;
+            int ic_ind = -1, slot_ind = -1, eq_it = -1, lk = -1;
             l1 = r.ReadInt32();
             for (int cnt = 0; cnt < l1; cnt++)
             {
-                sli = r.ReadInt32();
-                ci = r.ReadInt32();
-                ai = r.ReadInt32();
+                ic_ind = r.ReadInt32();
+                slot_ind = r.ReadInt32();
+                eq_it = r.ReadInt32();
                 lk = r.ReadInt32();
                 // Each slot record has two reserved integers after the lock flag; slots are
                 // matched by item-category and slot index, not by position, and unmatched records
@@ -2007,9 +2007,9 @@ namespace RPGView
                 r.ReadInt32();
                 r.ReadInt32();
                 for (int cnt2 = 0; cnt2 < slot.Count; cnt2++)
-                    if (slot[cnt2].ic_ind == sli && slot[cnt2].slot_ind == ci)
+                    if (slot[cnt2].ic_ind == ic_ind && slot[cnt2].slot_ind == slot_ind)
                     {
-                        slot[cnt2].eq_it = ai;
+                        slot[cnt2].eq_it = eq_it;
                         // Any non-zero lock value counts as locked.
                         if (lk == 0)
                             slot[cnt2].locked = false;
