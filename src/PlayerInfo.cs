@@ -800,14 +800,14 @@ namespace RPGView
 			// Damage minus the armor for the hit location. For damage 30 and armor 10 the result
 			// is 20. If blocked with blocking_eff 75, that becomes (20 / 100) * 25 = 5. The floor
 			// of 1 means every hit that connects costs health.
-			int dial = you.dval.damage;
-			dial -= enemy.dval.armor [location];
+			int damage = you.dval.damage;
+			damage -= enemy.dval.armor [location];
 
-			if (blocked) dial = (int)(((float)dial / 100.0f) * (100 - enemy.dval.blocking_eff));
+			if (blocked) damage = (int)(((float)damage / 100.0f) * (100 - enemy.dval.blocking_eff));
 
-			if (dial < 1) dial = 1;
+			if (damage < 1) damage = 1;
 
-			enemy.dval.health -= dial;
+			enemy.dval.health -= damage;
 
 			// A lethal hit ends free play. It freezes both fighters at -3 and 3, starts a
 			// 1000-tick finishing phase on p[0].timer, and sets the winner to phase 15 and the
