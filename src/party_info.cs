@@ -51,10 +51,10 @@ namespace RPGView {
 		}
 		public void LoadProgress(BinaryReader r)
 		{
-			string name2 = r.ReadString();
+			string stored_name = r.ReadString();
 			// Progress is applied only when the stored name matches; otherwise the record is read
 			// and discarded so the stream stays aligned.
-			if (name2 == name)
+			if (stored_name == name)
 			{		
 				sch_active = r.ReadBoolean();
 				int fill_num;
