@@ -126,8 +126,8 @@ namespace RPGView {
 			r.ReadInt32();
 			
 			ticket.Clear();
-			int num = r.ReadInt32();
-			for (int i = 0; i < num; i++)
+			int ticket_num = r.ReadInt32();
+			for (int i = 0; i < ticket_num; i++)
 			{
 				ticket.Add(new PartyTicketInfo());
 				ticket[i].ticket_name = r.ReadString();
