@@ -334,7 +334,7 @@ namespace RPGView
                         StartAnim(-2, def_walk, def_clothes, 0, 1);
 
                     // Target actor (NPC) exists - continue moving towards him
-                    if (amc.ac_targ != -1 && ac[amc.ac_targ].type == 0 && !amc.NearTarget(min_act_dist))
+                    if (amc.ac_targ != -1 && ac[amc.ac_targ].type == (int)SystemPartType.NPC && !amc.NearTarget(min_act_dist))
                     {
                         if (ac[amc.ac_targ].amc.comp_act == -1)
                             amc.SetTarget(ac[amc.ac_targ].amc.Trans);
@@ -343,9 +343,9 @@ namespace RPGView
                     }
 
                     // Set minimum action distance to objects
-                    if (amc.ac_targ != -1 && ac[amc.ac_targ].type == 1)
+                    if (amc.ac_targ != -1 && ac[amc.ac_targ].type == (int)SystemPartType.SCN_OBJ)
                         min_act_dist = 1;
-                    if (amc.ac_targ != -1 && ac[amc.ac_targ].type == 2)
+                    if (amc.ac_targ != -1 && ac[amc.ac_targ].type == (int)SystemPartType.PLCMT_OBJ)
                         min_act_dist = 1;
 
                     // If PC is too close to actor -> Say "Hello" OR if the actor moves accidentally
@@ -406,7 +406,7 @@ namespace RPGView
             idea.Control();
             
             // Open/Close shops
-            int map_ind = -1;
+            int ac_ind = -1;
             int action_ind = -1;
             if(occupied == -1)
             {
@@ -419,22 +419,22 @@ namespace RPGView
                         for (int cnt = 0; cnt < amc.so.bc.Count; cnt++)
                             if (amc.so.bc[cnt].pdef1 > 0) // !!! (static) amc.so.bc.pdef1 Keps the INDEX in BLOCKS configuration file
                                 for (int cnt2 = 0; cnt2 < ac.Count; cnt2++)
-                                    if (ac[cnt2].type == 1 && ac[cnt2].bc_pdef == amc.so.bc[cnt].pdef1)
+                                    if (ac[cnt2].type == (int)SystemPartType.SCN_OBJ && ac[cnt2].bc_pdef == amc.so.bc[cnt].pdef1)
                                         for (int cnt3 = 0; cnt3 < ac[cnt2].aai.con.Count; cnt3++)
                                             // So, the action.ind and ac[cnt2] define the ACTION we want to take place
-                                            if (ac[cnt2].aai.con[cnt3].IsFreeScript("map", "change") && (map_ind == -1 || amc.so.def_entry == cnt))
+                                            if (ac[cnt2].aai.con[cnt3].IsFreeScript("map", "change") && (ac_ind == -1 || amc.so.def_entry == cnt))
                                             {
-                                                map_ind = cnt2;
+                                                ac_ind = cnt2;
                                                 action_ind = cnt3;
                                             }
                     }
             }
-            if (map_ind != -1)
+            if (ac_ind != -1)
             {
                 fm.Add(new FloatingMsg(amc.so.map_name + " closed", -1, 0));
                 // Applies the chosen map change script, which moves the player out of the closed
                 // map.
-                ac[map_ind].ApplyScripts(ac[map_ind].aai.con[action_ind].script, -1); // MAP, CHANGE byId = -1
+                ac[ac_ind].ApplyScripts(ac[ac_ind].aai.con[action_ind].script, -1); // MAP, CHANGE byId = -1
             }
             
             
@@ -457,8 +457,8 @@ namespace RPGView
                 // datafields: amc.comp_act and ac.Act_Sch (both sync'ed during activity play
 
                 // (type != 0) - act.sch's
-                if (occupied != -1 && amc.moving && !in_act && ((ac[asel].type == 0 && amc.comp_act == ac[asel].Act_Sch.comp) ||
-                    ((ac[asel].type == 1 || ac[asel].type == 2) && amc.comp_act == ac[asel].bc_ind_sel)))
+                if (occupied != -1 && amc.moving && !in_act && ((ac[asel].type == (int)SystemPartType.NPC && amc.comp_act == ac[asel].Act_Sch.comp) ||
+                    ((ac[asel].type == (int)SystemPartType.SCN_OBJ || ac[asel].type == (int)SystemPartType.PLCMT_OBJ) && amc.comp_act == ac[asel].bc_ind_sel)))
                     StopMove(1);
 
                 //Set walkings...
@@ -489,14 +489,14 @@ namespace RPGView
 
                 // Reimplement syncronization after new-scanning - Needs to be done in Tick(), to maintain the synchronization while actor changes anims...
                 // As well the Anim() parameters are handled only within the Tick method.
-                if (in_act && ac[asel].type == 0)
+                if (in_act && ac[asel].type == (int)SystemPartType.NPC)
                 {
                     // Player animation takes its step from the synced actor's animation so both
                     // stay at the same phase.
                     int nstep = Act_Anim.SyncAnim(ac[asel].Act_Anim, -1); // A5 keeping up with synchronization
                     ModTick(nstep);
                 }
-                if (in_act && (ac[asel].type == 1 || ac[asel].type == 2))
+                if (in_act && (ac[asel].type == (int)SystemPartType.SCN_OBJ || ac[asel].type == (int)SystemPartType.PLCMT_OBJ))
                 {
                     if ((anim_ind != ac[asel].Act_Sch.sel_anim || anim_ac != -2) && ac[asel].Act_Sch.sel_anim != -1)
                         StartAnim(-2, ac[asel].Act_Sch.sel_anim, def_clothes, 0, 3); // A1 - Keep up with synch. with anim
@@ -575,9 +575,9 @@ namespace RPGView
                 {
                     // Maps the 0.38–0.62 band onto ten selection slots: 0.24 * 41.66 ≈ 10; e.g.
                     // xperc 0.5 gives slot 4.
-                    int the_same = (int)((xperc - 0.38) * 41.66);
-                    if (the_same < sum.avail.Length && sum.avail[the_same] != -1)
-                        sum.sel = the_same;
+                    int summon_slot = (int)((xperc - 0.38) * 41.66);
+                    if (summon_slot < sum.avail.Length && sum.avail[summon_slot] != -1)
+                        sum.sel = summon_slot;
                     sum.SummonMode(true);
                 }
 
@@ -686,7 +686,6 @@ namespace RPGView
         // - Player controlled
         {
             int dmg, ti;
-            int speedmod = 150;
 
             // Set combat begin thanks to aggressive AI - camera automatically moves towards NPC when its hostile
             for (int cnt = 0; cnt < ac.Count; cnt++)
@@ -730,7 +729,7 @@ namespace RPGView
 
             // One attack every 150 ticks; the projectile is launched half an interval later, at
             // tick 75 of each cycle.
-            int attack_interval = speedmod;
+            int attack_interval = 150;
 
             // ATTACK MODE
             if (cai.state == 2 && cai.casting == -1)
@@ -1327,7 +1326,7 @@ namespace RPGView
                 // Find nearby NPC's (also check reservations etc. (CheckParty())
                 for (int cnt = 0; cnt < ac.Count; cnt++)
                 {
-                    if (ac[cnt].type == 0 && ac[cnt].active && !IsInParty(ind, per, cnt, "") && (ac[cnt].amc.InRoom() == amc.InRoom() || (ac[cnt].amc.Trans - amc.Trans).Length() < 40) && ac[cnt].asch != -1)
+                    if (ac[cnt].type == (int)SystemPartType.NPC && ac[cnt].active && !IsInParty(ind, per, cnt, "") && (ac[cnt].amc.InRoom() == amc.InRoom() || (ac[cnt].amc.Trans - amc.Trans).Length() < 40) && ac[cnt].asch != -1)
                         ac_dummy.plist.Add(cnt);
                 }
 
@@ -1494,8 +1493,8 @@ namespace RPGView
                     * Matrix.Translation(new Vector3(0, -4.17f, 10));
                 // Rotates the HP and MP light parts by up to 0.1 as the value drops; division by
                 // zero if a maximum is 0.
-                hud.RotateJoint((int)HudPartType.HP_LIGHT, new Vector3(-0.1f * (1.0f - (float)cai.HP / cai.hp_max), 0.0f, 0.0f), true);
-                hud.RotateJoint((int)HudPartType.MP_LIGHT, new Vector3(0.1f * (1.0f - (float)cai.MP / cai.mp_max), 0.0f, 0.0f), true);
+                hud.RotateJoint((int)HudPartType.HP_LIGHT, new Vector3(-0.1f * (1.0f - cai.HP / cai.hp_max), 0.0f, 0.0f), true);
+                hud.RotateJoint((int)HudPartType.MP_LIGHT, new Vector3(0.1f * (1.0f - cai.MP / cai.mp_max), 0.0f, 0.0f), true);
                 hud.Draw(-1);
                 hud_disp.Draw(device);
             }
@@ -1545,7 +1544,7 @@ namespace RPGView
                     skill.sp[cnt].EXP -= skill.sp[cnt].exp_next;
                     skill.sp[cnt].level++;
                     skill.sp[cnt].skillp += skill.sp[cnt].sp_lvl;
-                    skill.sp[cnt].exp_next = skill.sp[cnt].exp_base + (int)skill.sp[cnt].level * skill.sp[cnt].exp_lvl;
+                    skill.sp[cnt].exp_next = skill.sp[cnt].exp_base + skill.sp[cnt].level * skill.sp[cnt].exp_lvl;
                     skillp_avail = true;
                 }
         }
@@ -1994,13 +1993,13 @@ namespace RPGView
 
             }
             // Slots
-            int sli = -1, ci = -1, ai = -1, lk = -1;
+            int ic_ind = -1, slot_ind = -1, eq_it = -1, lk = -1;
             l1 = r.ReadInt32();
             for (int cnt = 0; cnt < l1; cnt++)
             {
-                sli = r.ReadInt32();
-                ci = r.ReadInt32();
-                ai = r.ReadInt32();
+                ic_ind = r.ReadInt32();
+                slot_ind = r.ReadInt32();
+                eq_it = r.ReadInt32();
                 lk = r.ReadInt32();
                 // Each slot record has two reserved integers after the lock flag; slots are
                 // matched by item-category and slot index, not by position, and unmatched records
@@ -2008,9 +2007,9 @@ namespace RPGView
                 r.ReadInt32();
                 r.ReadInt32();
                 for (int cnt2 = 0; cnt2 < slot.Count; cnt2++)
-                    if (slot[cnt2].ic_ind == sli && slot[cnt2].slot_ind == ci)
+                    if (slot[cnt2].ic_ind == ic_ind && slot[cnt2].slot_ind == slot_ind)
                     {
-                        slot[cnt2].eq_it = ai;
+                        slot[cnt2].eq_it = eq_it;
                         // Any non-zero lock value counts as locked.
                         if (lk == 0)
                             slot[cnt2].locked = false;

@@ -51,10 +51,10 @@ namespace RPGView {
 		}
 		public void LoadProgress(BinaryReader r)
 		{
-			string name2 = r.ReadString();
+			string stored_name = r.ReadString();
 			// Progress is applied only when the stored name matches; otherwise the record is read
 			// and discarded so the stream stays aligned.
-			if (name2 == name)
+			if (stored_name == name)
 			{		
 				sch_active = r.ReadBoolean();
 				int fill_num;
@@ -126,8 +126,8 @@ namespace RPGView {
 			r.ReadInt32();
 			
 			ticket.Clear();
-			int num = r.ReadInt32();
-			for (int i = 0; i < num; i++)
+			int ticket_num = r.ReadInt32();
+			for (int i = 0; i < ticket_num; i++)
 			{
 				ticket.Add(new PartyTicketInfo());
 				ticket[i].ticket_name = r.ReadString();
