@@ -116,7 +116,7 @@ namespace RPGView
                 w.Write(bonus_gain);
                 // cat is stored plus one so zero can mean no category on load.
                 w.Write(cat+1);
-                w.Write((int)0);
+                w.Write(0);
         }
         public void Load(BinaryReader r, int type)
         {
