@@ -246,7 +246,7 @@ namespace RPGView
                     {
                         // occupied 2 appears to mark actors active in the scene; only those are
                         // considered as targets.
-                        if (ac[i].occupied == 2 && ac[i].cai.cmode == 0 && ac[i].cai.state < 3)
+                        if (ac[i].occupied == (int)ChannelLocks.COMBAT && ac[i].cai.cmode == 0 && ac[i].cai.state < 3)
                         {
                             if (InRange(ac[i].amc.Trans, 1, 0.7f))
                             {
@@ -263,7 +263,7 @@ namespace RPGView
                 {
                     for (i = 0; i < ac.Count; i++)
                     {
-                        if (ac[i].occupied == 2 && ac[i].cai.cmode == 0 && ac[i].cai.state < 3)
+                        if (ac[i].occupied == (int)ChannelLocks.COMBAT && ac[i].cai.cmode == 0 && ac[i].cai.state < 3)
                         {
                             if (InRange(ac[i].amc.Trans, 0, 1.0f))
                             {
@@ -692,7 +692,7 @@ namespace RPGView
             if (script.op == "area_heal") t = 1;
             for (int i = 0; i < ac.Count; i++)
             {
-                if (ac[i].occupied == 2 && ac[i].cai.state < 3)
+                if (ac[i].occupied == (int)ChannelLocks.COMBAT && ac[i].cai.state < 3)
                 {
                     if (t == 0 && ac[i].cai.cmode != cmode && (ac[i].amc.Trans - spell_targ).Length() <= script.ind && ac[i].cai.state < 3)
                         ac[i].cai.hp -= dmg;
@@ -807,7 +807,7 @@ namespace RPGView
             {
                 for (int i = 0; i < ac.Count; i++)
                 {
-                    if (ac[i].occupied == 2 && (ac[i].cai.cmode == 1 || ac[i].cai.cmode == 2) && InRange(ac[i].amc.Trans, 1, engage_mod))
+                    if (ac[i].occupied == (int)ChannelLocks.COMBAT && (ac[i].cai.cmode == 1 || ac[i].cai.cmode == 2) && InRange(ac[i].amc.Trans, 1, engage_mod))
                         ret = true;
                 }
             }
@@ -903,7 +903,7 @@ namespace RPGView
                             ind = -1;
                             for (int k = 0; k < ac.Count; k++)
                             {
-                                if (ac[k].clone_of == ac[aac.spot2[i].actor[j].ac_org].clone_of && ac[k].occupied == 2 && ac[k].cai.cmode == 1 && ac[k].cai.state < 3
+                                if (ac[k].clone_of == ac[aac.spot2[i].actor[j].ac_org].clone_of && ac[k].occupied == (int)ChannelLocks.COMBAT && ac[k].cai.cmode == 1 && ac[k].cai.state < 3
                                     && ac[k].cai.InRange(aac.amc.Trans, 1, 1.0f))
                                     ind = k;
                             }
@@ -960,7 +960,7 @@ namespace RPGView
                         ind = -1;
                         for (int k = 0; k < ac.Count; k++)
                         {
-                            if (ac[k].clone_of == ac[aac.spot2[i].actor[j].ac_ind].clone_of && ac[k].occupied == 2 && ac[k].cai.cmode == 1
+                            if (ac[k].clone_of == ac[aac.spot2[i].actor[j].ac_ind].clone_of && ac[k].occupied == (int)ChannelLocks.COMBAT && ac[k].cai.cmode == 1
                                 && ac[k].cai.state < 3 && ac[k].cai.InRange(aac.amc.Trans, 1, 1.0f))
                                 ind = k;
                         }
