@@ -130,7 +130,7 @@ namespace RPGView
             bonus_gain = r.ReadInt32();
             int t = r.ReadInt32();
             // The category is only restored for type 0 and a stored value above zero.
-            if (t > 0 && type==0) cat = t-1;
+            if (t > 0 && type==(int)StatSource.ALL) cat = t-1;
             r.ReadInt32();
         }
         /// <summary>
