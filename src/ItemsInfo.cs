@@ -59,9 +59,9 @@ namespace RPGView {
             else body_bmp = new Bitmap(196, 418);
         }
 
-        public void SetImage(PictureBox p) {
+        public void SetImage(PictureBox simg) {
             if (g != null) g.Dispose();
-            img = p;
+            img = simg;
             g = Graphics.FromImage(img.Image);
         }
 
