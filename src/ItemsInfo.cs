@@ -632,16 +632,16 @@ namespace RPGView {
         /// money; a negative iprice pays the player (selling). Entries whose amount drops to zero
         /// or below are removed.
         /// </summary>
-        public void AddToInventory(int ic_sel, int it_sel, List<InventoryItem> tinv, int iprice, int amount, bool player) {
+        public void AddToInventory(int ic_ind, int it_ind, List<InventoryItem> tinv, int iprice, int amount, bool player) {
             int ind = -1;
             for (int i = 0; i < tinv.Count; i++) {
-                if (tinv[i].ic_nmr == ic_sel && tinv[i].it_nmr == it_sel) ind = i;
+                if (tinv[i].ic_nmr == ic_ind && tinv[i].it_nmr == it_ind) ind = i;
             }
 
             // A new stack is created only when the item is absent, when its type is below 2
             // (stackable), or when removing. Adding a type 2 or 3 item that is already present
             // changes nothing at all, and no money is charged.
-            if (ind == -1 || ic[ic_sel].it[it_sel].type<2 || amount<0) {
+            if (ind == -1 || ic[ic_ind].it[it_ind].type<2 || amount<0) {
 
                 p.si[money_si].Val -= iprice;
                 // Skill effect 3 is a percent chance to get half of a paid iprice back; a sale
@@ -651,7 +651,7 @@ namespace RPGView {
                 if (ind == -1) { 
                     // A new entry is added only for a positive amount, so removing an item that is
                     // absent does nothing.
-                    if (amount>0) tinv.Add(new InventoryItem(ic_sel, it_sel, amount));
+                    if (amount>0) tinv.Add(new InventoryItem(ic_ind, it_ind, amount));
                    
                 }
                 else {
@@ -662,23 +662,23 @@ namespace RPGView {
                 }
                 // Type 2 items apply their escript as soon as they are gained. The player branch
                 // goes to p.ac_dummy, and the other branch goes to aact.
-                if ((ic[ic_sel].it[it_sel].type == 2) && amount>0) {
-                    if (player) p.ac_dummy.ApplyScripts(ic[ic_sel].it[it_sel].escript, -1);
-                    if (!player) aact.ApplyScripts(ic[ic_sel].it[it_sel].escript, -1);
+                if ((ic[ic_ind].it[it_ind].type == 2) && amount>0) {
+                    if (player) p.ac_dummy.ApplyScripts(ic[ic_ind].it[it_ind].escript, -1);
+                    if (!player) aact.ApplyScripts(ic[ic_ind].it[it_ind].escript, -1);
                 }
                 // For type 3, every other catalogue item with the same name is also added if it is
                 // not already held or equipped. Only the item itself is skipped.
-                if ((ic[ic_sel].it[it_sel].type == 3) && amount > 0 && player) { // add in all existing variants
+                if ((ic[ic_ind].it[it_ind].type == 3) && amount > 0 && player) { // add in all existing variants
                     for(int i=0;i<ic.Count;i++)
                     for (int j = 0; j < ic[i].it.Count; j++) {
-                        if ((i!=ic_sel || j!=it_sel) && ic[i].it[j].name == ic[ic_sel].it[it_sel].name && !ItemCheck(i,j,1,true,true)) tinv.Add(new InventoryItem(i,j,amount));
+                        if ((i!=ic_ind || j!=it_ind) && ic[i].it[j].name == ic[ic_ind].it[it_ind].name && !ItemCheck(i,j,1,true,true)) tinv.Add(new InventoryItem(i,j,amount));
                     }
                 }
                 // Removing a type 3 item also lowers every same-named variant in tinv. i-- keeps
                 // the index in step after RemoveAt.
-                if ((ic[ic_sel].it[it_sel].type == 3) && amount < 0 && player) { // remove in all existing variants
+                if ((ic[ic_ind].it[it_ind].type == 3) && amount < 0 && player) { // remove in all existing variants
                     for (int i = 0; i < tinv.Count; i++) {
-                        if (ic[tinv[i].ic_nmr].it[tinv[i].it_nmr].name == ic[ic_sel].it[it_sel].name && (tinv[i].ic_nmr != ic_sel || tinv[i].it_nmr!=it_sel)) { 
+                        if (ic[tinv[i].ic_nmr].it[tinv[i].it_nmr].name == ic[ic_ind].it[it_ind].name && (tinv[i].ic_nmr != ic_ind || tinv[i].it_nmr!=it_ind)) { 
                              tinv[i].amount +=amount;
                              if (tinv[i].amount <= 0) {  tinv.RemoveAt(i); i--; }
                         }
