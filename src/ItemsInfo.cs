@@ -762,12 +762,12 @@ namespace RPGView {
         /// its models.
         /// </summary>
         public void UnequipSlot(int ic_ind, int slot_ind) {
-            int unequip_it = -1;
-            for (int j = 0; j < slot.Count; j++) if (slot[j].ic_ind == ic_ind && slot[j].slot_ind == slot_ind) unequip_it = j;
+            int unequip_slot = -1;
+            for (int j = 0; j < slot.Count; j++) if (slot[j].ic_ind == ic_ind && slot[j].slot_ind == slot_ind) unequip_slot = j;
 
-            if (unequip_it != -1 && slot[unequip_it].eq_it != -1 && ic_ind!=-1) {
-               int eind=slot[unequip_it].eq_it;
-               for (int j = 0; j < slot.Count; j++) { if (slot[j].ic_ind == slot[unequip_it].ic_ind && slot[j].eq_it == eind) slot[j].eq_it = -1;  }
+            if (unequip_slot != -1 && slot[unequip_slot].eq_it != -1 && ic_ind!=-1) {
+               int eind=slot[unequip_slot].eq_it;
+               for (int j = 0; j < slot.Count; j++) { if (slot[j].ic_ind == slot[unequip_slot].ic_ind && slot[j].eq_it == eind) slot[j].eq_it = -1;  }
 
                 ItemData _it = ic[ic_ind].it[eind];
                 if (mode == 0) {
@@ -793,12 +793,12 @@ namespace RPGView {
         /// Same as UnequipSlot, but it finds the slot by equipped item instead of by slot position.
         /// </summary>
         public void UnequipItem(int ic_ind, int it_ind) {
-            int unequip_it = -1;
-            for (int j = 0; j < slot.Count; j++) if (slot[j].ic_ind == ic_ind && slot[j].eq_it == it_ind) unequip_it = j;
+            int unequip_slot = -1;
+            for (int j = 0; j < slot.Count; j++) if (slot[j].ic_ind == ic_ind && slot[j].eq_it == it_ind) unequip_slot = j;
 
-            if (unequip_it != -1 && slot[unequip_it].eq_it != -1 && ic_ind != -1) {
-                int eind = slot[unequip_it].eq_it;
-                for (int j = 0; j < slot.Count; j++) { if (slot[j].ic_ind == slot[unequip_it].ic_ind && slot[j].eq_it == eind) slot[j].eq_it = -1; }
+            if (unequip_slot != -1 && slot[unequip_slot].eq_it != -1 && ic_ind != -1) {
+                int eind = slot[unequip_slot].eq_it;
+                for (int j = 0; j < slot.Count; j++) { if (slot[j].ic_ind == slot[unequip_slot].ic_ind && slot[j].eq_it == eind) slot[j].eq_it = -1; }
 
                 ItemData _it = ic[ic_ind].it[eind];
                 if (mode == 0) {
