@@ -1075,7 +1075,7 @@ namespace RPGView {
       /// </summary>
       public void LoadProgress(BinaryReader r) {
                 int cnt = r.ReadInt32();
-                int cnt1, cnt2;
+                int cnt1;
                 for (int i = 0; i < cnt; i++) {
                     if (i < ic.Count) {
                         ic[i].set_ok = r.ReadBoolean();
@@ -1097,10 +1097,10 @@ namespace RPGView {
                         cnt1 = r.ReadInt32();
                         for (int j = 0; j < cnt1; j++) r.ReadInt32();
                     }
-                    cnt2 = r.ReadInt32();
-                    cnt2 = r.ReadInt32(); cnt2 = r.ReadInt32();
+                    r.ReadInt32();
+                    r.ReadInt32(); r.ReadInt32();
                 }
-                cnt2 = r.ReadInt32(); cnt2 = r.ReadInt32(); cnt2 = r.ReadInt32();
+                r.ReadInt32(); r.ReadInt32(); r.ReadInt32();
 
        }
 
