@@ -59,9 +59,9 @@ namespace RPGView {
             else body_bmp = new Bitmap(196, 418);
         }
 
-        public void SetImage(PictureBox p) {
+        public void SetImage(PictureBox simg) {
             if (g != null) g.Dispose();
-            img = p;
+            img = simg;
             g = Graphics.FromImage(img.Image);
         }
 
@@ -632,16 +632,16 @@ namespace RPGView {
         /// money; a negative iprice pays the player (selling). Entries whose amount drops to zero
         /// or below are removed.
         /// </summary>
-        public void AddToInventory(int ic_sel, int it_sel, List<InventoryItem> tinv, int iprice, int amount, bool player) {
+        public void AddToInventory(int ic_ind, int it_ind, List<InventoryItem> tinv, int iprice, int amount, bool player) {
             int ind = -1;
             for (int i = 0; i < tinv.Count; i++) {
-                if (tinv[i].ic_nmr == ic_sel && tinv[i].it_nmr == it_sel) ind = i;
+                if (tinv[i].ic_nmr == ic_ind && tinv[i].it_nmr == it_ind) ind = i;
             }
 
             // A new stack is created only when the item is absent, when its type is below 2
             // (stackable), or when removing. Adding a type 2 or 3 item that is already present
             // changes nothing at all, and no money is charged.
-            if (ind == -1 || ic[ic_sel].it[it_sel].type<2 || amount<0) {
+            if (ind == -1 || ic[ic_ind].it[it_ind].type<2 || amount<0) {
 
                 p.si[money_si].Val -= iprice;
                 // Skill effect 3 is a percent chance to get half of a paid iprice back; a sale
@@ -651,7 +651,7 @@ namespace RPGView {
                 if (ind == -1) { 
                     // A new entry is added only for a positive amount, so removing an item that is
                     // absent does nothing.
-                    if (amount>0) tinv.Add(new InventoryItem(ic_sel, it_sel, amount));
+                    if (amount>0) tinv.Add(new InventoryItem(ic_ind, it_ind, amount));
                    
                 }
                 else {
@@ -662,23 +662,23 @@ namespace RPGView {
                 }
                 // Type 2 items apply their escript as soon as they are gained. The player branch
                 // goes to p.ac_dummy, and the other branch goes to aact.
-                if ((ic[ic_sel].it[it_sel].type == 2) && amount>0) {
-                    if (player) p.ac_dummy.ApplyScripts(ic[ic_sel].it[it_sel].escript, -1);
-                    if (!player) aact.ApplyScripts(ic[ic_sel].it[it_sel].escript, -1);
+                if ((ic[ic_ind].it[it_ind].type == 2) && amount>0) {
+                    if (player) p.ac_dummy.ApplyScripts(ic[ic_ind].it[it_ind].escript, -1);
+                    if (!player) aact.ApplyScripts(ic[ic_ind].it[it_ind].escript, -1);
                 }
                 // For type 3, every other catalogue item with the same name is also added if it is
                 // not already held or equipped. Only the item itself is skipped.
-                if ((ic[ic_sel].it[it_sel].type == 3) && amount > 0 && player) { // add in all existing variants
+                if ((ic[ic_ind].it[it_ind].type == 3) && amount > 0 && player) { // add in all existing variants
                     for(int i=0;i<ic.Count;i++)
                     for (int j = 0; j < ic[i].it.Count; j++) {
-                        if ((i!=ic_sel || j!=it_sel) && ic[i].it[j].name == ic[ic_sel].it[it_sel].name && !ItemCheck(i,j,1,true,true)) tinv.Add(new InventoryItem(i,j,amount));
+                        if ((i!=ic_ind || j!=it_ind) && ic[i].it[j].name == ic[ic_ind].it[it_ind].name && !ItemCheck(i,j,1,true,true)) tinv.Add(new InventoryItem(i,j,amount));
                     }
                 }
                 // Removing a type 3 item also lowers every same-named variant in tinv. i-- keeps
                 // the index in step after RemoveAt.
-                if ((ic[ic_sel].it[it_sel].type == 3) && amount < 0 && player) { // remove in all existing variants
+                if ((ic[ic_ind].it[it_ind].type == 3) && amount < 0 && player) { // remove in all existing variants
                     for (int i = 0; i < tinv.Count; i++) {
-                        if (ic[tinv[i].ic_nmr].it[tinv[i].it_nmr].name == ic[ic_sel].it[it_sel].name && (tinv[i].ic_nmr != ic_sel || tinv[i].it_nmr!=it_sel)) { 
+                        if (ic[tinv[i].ic_nmr].it[tinv[i].it_nmr].name == ic[ic_ind].it[it_ind].name && (tinv[i].ic_nmr != ic_ind || tinv[i].it_nmr!=it_ind)) { 
                              tinv[i].amount +=amount;
                              if (tinv[i].amount <= 0) {  tinv.RemoveAt(i); i--; }
                         }
@@ -762,12 +762,12 @@ namespace RPGView {
         /// its models.
         /// </summary>
         public void UnequipSlot(int ic_ind, int slot_ind) {
-            int unequip_it = -1;
-            for (int j = 0; j < slot.Count; j++) if (slot[j].ic_ind == ic_ind && slot[j].slot_ind == slot_ind) unequip_it = j;
+            int unequip_slot = -1;
+            for (int j = 0; j < slot.Count; j++) if (slot[j].ic_ind == ic_ind && slot[j].slot_ind == slot_ind) unequip_slot = j;
 
-            if (unequip_it != -1 && slot[unequip_it].eq_it != -1 && ic_ind!=-1) {
-               int eind=slot[unequip_it].eq_it;
-               for (int j = 0; j < slot.Count; j++) { if (slot[j].ic_ind == slot[unequip_it].ic_ind && slot[j].eq_it == eind) slot[j].eq_it = -1;  }
+            if (unequip_slot != -1 && slot[unequip_slot].eq_it != -1 && ic_ind!=-1) {
+               int eind=slot[unequip_slot].eq_it;
+               for (int j = 0; j < slot.Count; j++) { if (slot[j].ic_ind == slot[unequip_slot].ic_ind && slot[j].eq_it == eind) slot[j].eq_it = -1;  }
 
                 ItemData _it = ic[ic_ind].it[eind];
                 if (mode == 0) {
@@ -793,12 +793,12 @@ namespace RPGView {
         /// Same as UnequipSlot, but it finds the slot by equipped item instead of by slot position.
         /// </summary>
         public void UnequipItem(int ic_ind, int it_ind) {
-            int unequip_it = -1;
-            for (int j = 0; j < slot.Count; j++) if (slot[j].ic_ind == ic_ind && slot[j].eq_it == it_ind) unequip_it = j;
+            int unequip_slot = -1;
+            for (int j = 0; j < slot.Count; j++) if (slot[j].ic_ind == ic_ind && slot[j].eq_it == it_ind) unequip_slot = j;
 
-            if (unequip_it != -1 && slot[unequip_it].eq_it != -1 && ic_ind != -1) {
-                int eind = slot[unequip_it].eq_it;
-                for (int j = 0; j < slot.Count; j++) { if (slot[j].ic_ind == slot[unequip_it].ic_ind && slot[j].eq_it == eind) slot[j].eq_it = -1; }
+            if (unequip_slot != -1 && slot[unequip_slot].eq_it != -1 && ic_ind != -1) {
+                int eind = slot[unequip_slot].eq_it;
+                for (int j = 0; j < slot.Count; j++) { if (slot[j].ic_ind == slot[unequip_slot].ic_ind && slot[j].eq_it == eind) slot[j].eq_it = -1; }
 
                 ItemData _it = ic[ic_ind].it[eind];
                 if (mode == 0) {
@@ -1075,7 +1075,7 @@ namespace RPGView {
       /// </summary>
       public void LoadProgress(BinaryReader r) {
                 int cnt = r.ReadInt32();
-                int cnt1, cnt2;
+                int cnt1;
                 for (int i = 0; i < cnt; i++) {
                     if (i < ic.Count) {
                         ic[i].set_ok = r.ReadBoolean();
@@ -1097,10 +1097,10 @@ namespace RPGView {
                         cnt1 = r.ReadInt32();
                         for (int j = 0; j < cnt1; j++) r.ReadInt32();
                     }
-                    cnt2 = r.ReadInt32();
-                    cnt2 = r.ReadInt32(); cnt2 = r.ReadInt32();
+                    r.ReadInt32();
+                    r.ReadInt32(); r.ReadInt32();
                 }
-                cnt2 = r.ReadInt32(); cnt2 = r.ReadInt32(); cnt2 = r.ReadInt32();
+                r.ReadInt32(); r.ReadInt32(); r.ReadInt32();
 
        }
 
