@@ -41,9 +41,9 @@ namespace RPGView
                 script[i].Save(w);
             // Stored shifted by one so the default -1 is written as 0; Load subtracts one again.
             w.Write(fmsg + 1);
-            w.Write((int)0);
-			w.Write((int)0);
-			w.Write((int)0);
+            w.Write(0);
+			w.Write(0);
+			w.Write(0);
 			// Three reserved ints and an empty string pad the record and are skipped on Load.
 			w.Write("");
         }

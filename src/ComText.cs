@@ -24,9 +24,9 @@ namespace RPGView
             w.Write(sound);
             w.Write(script.Count);
                 for (int a = 0; a < script.Count; a++) script[a].Save(w);
-                w.Write((int)0);
-                w.Write((int)0);
-                w.Write((int)0);
+                w.Write(0);
+                w.Write(0);
+                w.Write(0);
         }
         public void Load(BinaryReader r)
         {

@@ -34,15 +34,15 @@ namespace RPGView
                 for (int a = 0; a < script.Count; a++) script[a].Save(w);
                 w.Write(sound.Count);
                 for (int a = 0; a < sound.Count; a++) sound[a].Save(w);
-                w.Write((int)0);
-                w.Write((int)0);
-                w.Write((int)0);
-                w.Write((int)0);
-                w.Write((int)0);
-                w.Write((int)0);
-                w.Write((bool)false);
-                w.Write((bool)false);
-                w.Write((bool)false);                
+                w.Write(0);
+                w.Write(0);
+                w.Write(0);
+                w.Write(0);
+                w.Write(0);
+                w.Write(0);
+                w.Write(false);
+                w.Write(false);
+                w.Write(false);                
             }
             public void Load(BinaryReader r)
             {

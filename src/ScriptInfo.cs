@@ -101,10 +101,10 @@ namespace RPGView
                 w.Write(1);
             else
                 w.Write(0);
-            w.Write((int)0);
-			w.Write((int)0);
-			w.Write((int)0);
-			w.Write((int)0);
+            w.Write(0);
+			w.Write(0);
+			w.Write(0);
+			w.Write(0);
         }
 
         public void LoadProgress(System.IO.BinaryReader r)
