@@ -41,8 +41,7 @@ namespace RPGView
 
         public string GetString()
         {
-            string s = str + " [" + ind + "] " + op + " " + val + ";";
-            return s;
+            return str + " [" + ind + "] " + op + " " + val + ";";
         }
 
         /// <summary>
