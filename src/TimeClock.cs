@@ -48,7 +48,7 @@ namespace RPGView {
 			period = r.ReadInt32();
 			r.ReadInt32();
 			r.ReadInt32();
-			int pos = r.ReadInt32();
+			r.ReadInt32();
 		}
 		
 		public TimeClock()
@@ -108,9 +108,6 @@ namespace RPGView {
 			else
 			{
 				int res = day*24*60+hour*60+minute;
-				int h = hour;
-				int m = minute;
-				int s = second;
 				if (period == 0 && hour < 6)
 					{}
 				else
@@ -146,9 +143,6 @@ namespace RPGView {
 			else
 			{
 				int res = hour*60+minute;
-				int h = hour;
-				int m = minute;
-				int s = second;
 				if (period == 0 && hour < 6)
 					{}
 				else
