@@ -157,7 +157,7 @@ namespace RPGView
             r.ReadInt32();
             r.ReadInt32();
             r.ReadInt32();
-            int lll = r.ReadInt32();
+            r.ReadInt32();
             r.ReadBoolean();
             r.ReadBoolean();
             r.ReadBoolean();
