@@ -399,12 +399,10 @@ namespace RPGView
     public void InitCustomers(int map_ind)
     {
       int ind_nmr = -1;
-      int sch_nmr = -1;
       int ind_customer = -1;
       int sch_customer = -1;
       int sch_cid;
       int cor_id = -1;
-      int min = 0;
       int var_sel;
       int co_ac;
       int org_ac;
@@ -415,7 +413,6 @@ namespace RPGView
       List<PomAC> pom_ac = new List<PomAC>();
 
       ClearCustomers();
-      min = time.GetDateStamp();
 
       // Localize customers from older days
 
