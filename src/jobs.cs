@@ -408,7 +408,7 @@ namespace RPGView
       int org_ac;
 
       int cust_acnmr = 0;
-      int xnmr;
+      int uj_ind;
       List<int> lpi = new List<int>();
       List<PomAC> pom_ac = new List<PomAC>();
 
@@ -453,17 +453,17 @@ namespace RPGView
               ind_nmr = j;
             }
 
-          xnmr = -1;
+          uj_ind = -1;
           // The last public job matching this spot's job id whose hour window contains the current
           // time wins. Hours are converted to minutes, so hstart 8 and hend 17 cover stamps 480
           // through 1020 inclusive.
           for (int j = 0; j < uj.Count; j++)
             if (uj[j].pdef == so.bc[i].pdef3 && this.time.GetTimeStamp() >= uj[j].hstart * 60 && !(this.time.GetTimeStamp() > uj[j].hend * 60))
-              xnmr = j;
+              uj_ind = j;
 
           // A citizen already holding this spot is released to the free pool when no job is
           // active now.
-          if (xnmr == -1 && ind_nmr > -1)
+          if (uj_ind == -1 && ind_nmr > -1)
           {
             cit[ind_nmr].map_id = -2;
             cit[ind_nmr].bc_pdef1 = -1;
@@ -475,7 +475,7 @@ namespace RPGView
           {
             // Find new extant customer for this job by all types
             lpi.Clear();
-            if (xnmr > -1)
+            if (uj_ind > -1)
             {
               // Only free citizens (map_id -2) whose public type lists the active job are
               // candidates.
@@ -483,7 +483,7 @@ namespace RPGView
                 if (cit[j].map_id == -2)
                 {
                   for (int k = 0; k < ut[cit[j].ut_ind].js.Count; k++)
-                    if (ut[cit[j].ut_ind].js[k].job == xnmr)
+                    if (ut[cit[j].ut_ind].js[k].job == uj_ind)
                       lpi.Add(j);
                 }
             }
@@ -513,37 +513,37 @@ namespace RPGView
               // The change mode sets how long the assignment lasts before the older-days check
               // releases it: 1440 minutes from the day stamp, 240 or 60 from the date stamp,
               // effectively forever with int.MaxValue, or released on the next call with 0.
-              if (uj[xnmr].change == 0)
+              if (uj[uj_ind].change == 0)
               {
                 cit[ind_nmr].time_last = 1440;
                 cit[ind_nmr].time_stamp = this.time.GetDayTimeStamp();
               }
 
-              if (uj[xnmr].change == 1)
+              if (uj[uj_ind].change == 1)
               {
                 cit[ind_nmr].time_last = 240;
                 cit[ind_nmr].time_stamp = this.time.GetDateStamp();
               }
 
-              if (uj[xnmr].change == 2)
+              if (uj[uj_ind].change == 2)
               {
                 cit[ind_nmr].time_last = 60;
                 cit[ind_nmr].time_stamp = this.time.GetDateStamp();
               }
 
-              if (uj[xnmr].change == 3)
+              if (uj[uj_ind].change == 3)
               {
                 cit[ind_nmr].time_last = int.MaxValue;
                 cit[ind_nmr].time_stamp = 0;
               }
 
-              if (uj[xnmr].change == 4)
+              if (uj[uj_ind].change == 4)
               {
                 cit[ind_nmr].time_last = 0;
                 cit[ind_nmr].time_stamp = 0;
               }
 
-              cit[ind_nmr].uj_ind = xnmr;
+              cit[ind_nmr].uj_ind = uj_ind;
             }
           }
 
@@ -567,13 +567,13 @@ namespace RPGView
             cit[ind_nmr].map_id = map_ind;
             cit[ind_nmr].bc_pdef1 = so.bc[i].pdef1;
             cit[ind_nmr].ac_ind = ind_customer;
-            cit[ind_nmr].pers.uj_ind = xnmr;
+            cit[ind_nmr].pers.uj_ind = uj_ind;
 
             // Select common active schedule according to citizen (main)
 
             lpom.Clear();
             for (int j = 0; j < ut[cit[ind_nmr].ut_ind].js.Count; j++)
-              if (ut[cit[ind_nmr].ut_ind].js[j].job == xnmr)
+              if (ut[cit[ind_nmr].ut_ind].js[j].job == uj_ind)
               {
                 lpom.Add(ut[cit[ind_nmr].ut_ind].js[j].sch);
               }
@@ -618,7 +618,7 @@ namespace RPGView
 
             ac[ind_customer].cust_free = false;
 
-            pom_ac.Add(new PomAC(ind_customer, ind_nmr, i, xnmr, (int)PomAC.ACType.AC_CUSTOMER, cit[ind_nmr].pers.com_title, cit[ind_nmr].pers.relation));
+            pom_ac.Add(new PomAC(ind_customer, ind_nmr, i, uj_ind, (int)PomAC.ACType.AC_CUSTOMER, cit[ind_nmr].pers.com_title, cit[ind_nmr].pers.relation));
           }
 
           // Public type employee
@@ -632,7 +632,7 @@ namespace RPGView
             for (int j = 0; j < ut.Count; j++)
             {
               for (int k = 0; k < ut[j].js.Count; k++)
-                if (ut[j].js[k].job == xnmr) lpi.Add(j);
+                if (ut[j].js[k].job == uj_ind) lpi.Add(j);
             }
 
             if (lpi.Count > 0) sch_cid = lpi[ra1.Next(lpi.Count)];
@@ -657,15 +657,15 @@ namespace RPGView
 
               // Find correct schedule
               for (int j = 0; j < ut[sch_cid].js.Count; j++)
-                if (ut[sch_cid].js[j].job == xnmr) sch_customer = ut[sch_cid].js[j].sch;
+                if (ut[sch_cid].js[j].job == uj_ind) sch_customer = ut[sch_cid].js[j].sch;
 
               ac[ind_customer].aai.sch[sch_customer].comp = so.bc[i].pdef1;
-              ac[ind_customer].pers.uj_ind = xnmr;
+              ac[ind_customer].pers.uj_ind = uj_ind;
               ac[ind_customer].InsertIntoSchedule(time.h, time.m, sch_customer, (int)ActorInfo.ScheduleStart.SCH_START_ALWAYS);
               ac[ind_customer].cust_free = false;
               ac[ind_customer].cit_ind = -2;
 
-              pom_ac.Add(new PomAC(ind_customer, ind_nmr, i, xnmr, (int)PomAC.ACType.AC_TEAM, ac[ind_customer].pers.com_title, ac[ind_customer].pers.relation));
+              pom_ac.Add(new PomAC(ind_customer, ind_nmr, i, uj_ind, (int)PomAC.ACType.AC_TEAM, ac[ind_customer].pers.com_title, ac[ind_customer].pers.relation));
             }
           }
           
@@ -749,7 +749,7 @@ namespace RPGView
                     // A time_last of 1 makes this companion expire on almost the next check.
                     cit[ind_nmr].time_last = 1;
 
-                    pom_ac.Add(new PomAC(cor_id, ind_nmr, i, xnmr, (int)PomAC.ACType.AC_BGEN, cit[ind_nmr].pers.com_title, cit[ind_nmr].pers.relation));
+                    pom_ac.Add(new PomAC(cor_id, ind_nmr, i, uj_ind, (int)PomAC.ACType.AC_BGEN, cit[ind_nmr].pers.com_title, cit[ind_nmr].pers.relation));
                   }
                 }
               }
