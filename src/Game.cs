@@ -313,8 +313,8 @@ namespace RPGView
                 // An empty translation leaves the original text in place, so partial translation
                 // files fall back per field.
                 if (tquest[i].title.trans != "") scn.p.quest[i].title = tquest[i].title.trans;
-                if (tquest[i].text.trans != "") scn.p.quest[i].text1 =  tquest[i].text.trans;
-                if (tquest[i].end_text.trans != "") scn.p.quest[i].text2 = tquest[i].end_text.trans;
+                if (tquest[i].text.trans != "") scn.p.quest[i].start_text =  tquest[i].text.trans;
+                if (tquest[i].end_text.trans != "") scn.p.quest[i].end_text = tquest[i].end_text.trans;
             }
             for (int i = 0; i < ttip.Count; i++)
             {

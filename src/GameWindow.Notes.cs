@@ -42,12 +42,12 @@ namespace RPGView
                 quest_form.Dispose();
                 quest_form = null;
             }
-            // CheckQuests keeps show_quest until it is shown: text1 when the quest starts, text2 when it ends.
+            // CheckQuests keeps show_quest until it is shown: start_text when the quest starts, end_text when it ends.
             if (scene.show_quest != -1 && quest_form == null)
             {
                 QuestInfo q = scene.p.quest[scene.show_quest];
                 quest_form = new QuestionForm(gi.ascen.dir);
-                quest_form.q_txt = q.title + "\n" + (q.phase == 3 ? q.text2 : q.text1);
+                quest_form.q_txt = q.title + "\n" + (q.phase == 3 ? q.end_text : q.start_text);
                 quest_form.b1_txt = "OK";
                 scene.show_quest = -1;
                 quest_form.Show(this);

@@ -27,7 +27,7 @@ namespace RPGView {
 		public int start_with;
 		public int end_with;
 		
-		public string text1 = "";		public string text2 = "";	
+		public string start_text = "";		public string end_text = "";	
 		
 		public int phase_change;		
 		public int phase;
@@ -80,8 +80,8 @@ namespace RPGView {
 				sscript[i].Load(r);
 			}
 			
-			text1 = r.ReadString();
-			text2 = r.ReadString();
+			start_text = r.ReadString();
+			end_text = r.ReadString();
 			
 			sscr_num = r.ReadInt32();
 			escript.Clear();

@@ -1358,13 +1358,13 @@ namespace RPGView
                 {
                     if (p.quest[a2].phase == 1 && p.quest[a2].phase_change == 2 && show_quest == -1)
                     {
-                        p.quest[a2].phase = 2; if (p.quest[a2].text1 != "") show_quest = a2;
+                        p.quest[a2].phase = 2; if (p.quest[a2].start_text != "") show_quest = a2;
                         p.quest[a2].phase_change = -1;
                     }
 
                     if (p.quest[a2].phase > 0 && p.quest[a2].phase_change == 3 && show_quest == -1)
                     {
-                        p.quest[a2].phase = 3; if (p.quest[a2].text2 != "") show_quest = a2;
+                        p.quest[a2].phase = 3; if (p.quest[a2].end_text != "") show_quest = a2;
                         if (p.ac_dummy.CheckScripts(p.quest[a2].escript, false, 36)) p.ac_dummy.ApplyScripts(p.quest[a2].escript, -1);
                         p.quest[a2].phase_change = -1;
                     }

@@ -105,7 +105,7 @@ namespace RPGView.Tests
             Start();
             Talk("I will look into it.");
             QuestionForm f = QuestText();
-            Assert.Equal("The howling\n" + w.scene.p.quest[0].text1, f.q_txt);
+            Assert.Equal("The howling\n" + w.scene.p.quest[0].start_text, f.q_txt);
             Assert.NotNull(f.pimg);                 // the <elder.png> of the text, from quests\img\
             Assert.Equal(-1, w.scene.show_quest);
             int t = Clock();
@@ -117,7 +117,7 @@ namespace RPGView.Tests
             Frames(20);
             Talk("The forest is quiet now.");
             f = QuestText();
-            Assert.Equal("The howling\n" + w.scene.p.quest[0].text2, f.q_txt);
+            Assert.Equal("The howling\n" + w.scene.p.quest[0].end_text, f.q_txt);
             Assert.Equal(3, w.scene.p.quest[0].phase);
             Frames(1);
             Assert.Equal("The elder gives you his blessing.", w.last_message);
