@@ -35,16 +35,16 @@ namespace RPGView {
 			name = r.ReadString();
 			priority = r.ReadInt32();
 			
-			int num = r.ReadInt32();
+			int size = r.ReadInt32();
 			text.Clear();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < size; i++)
 				text.Add(r.ReadString());
 			
-			num = r.ReadInt32();
+			size = r.ReadInt32();
 			// The lists are cleared before filling, so reloading replaces the contents rather than
 			// appending.
 			script.Clear();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < size; i++)
 			{
 				script.Add(new ScriptInfo());
 				script[i].Load(r);

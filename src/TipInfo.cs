@@ -40,9 +40,9 @@ namespace RPGView {
 			next = r.ReadInt32();
 			run_when = r.ReadInt32();
 			pause_game = r.ReadBoolean();
-			int num = r.ReadInt32();
+			int size = r.ReadInt32();
 			line.Clear();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < size; i++)
 			 	line.Add(r.ReadString());
 		}		
 	}
