@@ -70,11 +70,11 @@ namespace RPGView {
 			// A string is read and dropped so the stream stays aligned for what follows.
 			r.ReadString();
 			
-			int sscr_num = r.ReadInt32();
+			int script_num = r.ReadInt32();
 			// Clearing first lets the same object be reloaded without mixing in scripts from an
 			// earlier load.
 			sscript.Clear();
-			for (int i = 0; i < sscr_num; i++)
+			for (int i = 0; i < script_num; i++)
 			{
 				sscript.Add(new ScriptInfo());
 				sscript[i].Load(r);
@@ -83,9 +83,9 @@ namespace RPGView {
 			start_text = r.ReadString();
 			end_text = r.ReadString();
 			
-			sscr_num = r.ReadInt32();
+			script_num = r.ReadInt32();
 			escript.Clear();
-			for (int i = 0; i < sscr_num; i++)
+			for (int i = 0; i < script_num; i++)
 			{
 				escript.Add(new ScriptInfo());
 				escript[i].Load(r);

@@ -51,17 +51,17 @@ namespace RPGView {
 			r.ReadBoolean();
 			r.ReadBoolean();
 			
-			int on_script_num = r.ReadInt32();
+			int script_num = r.ReadInt32();
 			on_script.Clear();
-			for (int i = 0; i < on_script_num; i++)
+			for (int i = 0; i < script_num; i++)
 			{
 				on_script.Add(new ScriptInfo());
 				on_script[i].Load(r);
 			}
 
-			on_script_num = r.ReadInt32();
+			script_num = r.ReadInt32();
 			off_script.Clear();
-			for (int i = 0; i < on_script_num; i++)
+			for (int i = 0; i < script_num; i++)
 			{
 				off_script.Add(new ScriptInfo());
 				off_script[i].Load(r);
