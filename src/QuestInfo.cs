@@ -27,7 +27,7 @@ namespace RPGView {
 		public int start_with;
 		public int end_with;
 		
-		public string text1 = "";		public string text2 = "";	
+		public string start_text = "";		public string end_text = "";	
 		
 		public int phase_change;		
 		public int phase;
@@ -70,22 +70,22 @@ namespace RPGView {
 			// A string is read and dropped so the stream stays aligned for what follows.
 			r.ReadString();
 			
-			int sscr_num = r.ReadInt32();
+			int script_num = r.ReadInt32();
 			// Clearing first lets the same object be reloaded without mixing in scripts from an
 			// earlier load.
 			sscript.Clear();
-			for (int i = 0; i < sscr_num; i++)
+			for (int i = 0; i < script_num; i++)
 			{
 				sscript.Add(new ScriptInfo());
 				sscript[i].Load(r);
 			}
 			
-			text1 = r.ReadString();
-			text2 = r.ReadString();
+			start_text = r.ReadString();
+			end_text = r.ReadString();
 			
-			sscr_num = r.ReadInt32();
+			script_num = r.ReadInt32();
 			escript.Clear();
-			for (int i = 0; i < sscr_num; i++)
+			for (int i = 0; i < script_num; i++)
 			{
 				escript.Add(new ScriptInfo());
 				escript[i].Load(r);

@@ -41,8 +41,7 @@ namespace RPGView
 
         public string GetString()
         {
-            string s = str + " [" + ind + "] " + op + " " + val + ";";
-            return s;
+            return str + " [" + ind + "] " + op + " " + val + ";";
         }
 
         /// <summary>
@@ -101,10 +100,10 @@ namespace RPGView
                 w.Write(1);
             else
                 w.Write(0);
-            w.Write((int)0);
-			w.Write((int)0);
-			w.Write((int)0);
-			w.Write((int)0);
+            w.Write(0);
+			w.Write(0);
+			w.Write(0);
+			w.Write(0);
         }
 
         public void LoadProgress(System.IO.BinaryReader r)
