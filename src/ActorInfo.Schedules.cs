@@ -24,7 +24,7 @@ namespace RPGView
 			}
 			dsch.Clear();
 
-			if (clone_of == -1 || type==1)
+			if (clone_of == -1 || type==(int)SystemPartType.SCN_OBJ)
 			{
 				for (int j = 0; j <= 5; j++)			//Insert order
 				{
@@ -318,7 +318,7 @@ namespace RPGView
 					if (Act_Con.clear_cd) com_disp.ClearAllText();
 					// The speaker sources are checked in order. Each later match overrides the
 					// earlier ones, and an explicit sspeaker string always wins.
-					if (Act_Con.speaker == -1 && (Act_Con.ct.Count > 0 || type == 1)) sspeaker = pers.com_title;		//Actor or building speaking
+					if (Act_Con.speaker == -1 && (Act_Con.ct.Count > 0 || type == (int)SystemPartType.SCN_OBJ)) sspeaker = pers.com_title;		//Actor or building speaking
 					if (Act_Con.speaker == -2) sspeaker = p.name;						//Player is speaking
 					if (Act_Con.speaker >= 0) sspeaker = ac[Act_Con.speaker].pers.com_title;		//Another random individual speaking 
 					if (Act_Con.sspeaker!="") sspeaker = Act_Con.sspeaker;		//String replace system	for speaker
@@ -374,7 +374,7 @@ namespace RPGView
 					//Set immediately the status of waiting for conversation
 					if (Act_Con.spot <= -1) { p.StopMove(4); p.LockPlayer(1, index, last, false, 3); }
                     //Actor speaks
-					if (Act_Con.spot > -1 && type == 0)
+					if (Act_Con.spot > -1 && type == (int)SystemPartType.NPC)
                     {
 						int prev_anim_ind=anim_ind;
 						int prev_set=Act_Anim.act_set;
@@ -385,7 +385,7 @@ namespace RPGView
 						if (anim_ind == prev_anim_ind) Act_Anim.old_set = prev_set;
                     }
 					//Object speaks
-					if (Act_Con.spot > -1 && type == 1)
+					if (Act_Con.spot > -1 && type == (int)SystemPartType.SCN_OBJ)
 					{
 						p.StopMove(4);
 						p.LockPlayer(1, index, last, false, 3);
@@ -449,7 +449,7 @@ namespace RPGView
                 }
                 else
                 {
-					if (p.impersonate != -1 && !aai.con[pblist[i].ind].IsFreeScript("imperson", "is") && type==0)
+					if (p.impersonate != -1 && !aai.con[pblist[i].ind].IsFreeScript("imperson", "is") && type==(int)SystemPartType.NPC)
                     {
 						pblist.RemoveAt(i);i--;
                     }
@@ -693,7 +693,7 @@ namespace RPGView
         //Activate person in his area of activity
 		public void CheckActive()
 		{
-			if (type == 0)
+			if (type == (int)SystemPartType.NPC)
 			{
 				active = true;
 				if (amc.comp_target == -1)
@@ -716,7 +716,7 @@ namespace RPGView
 				if (following_p) active = true;
 				if (p.impersonate == index) active = false;
 			}
-			if (type == 1)
+			if (type == (int)SystemPartType.SCN_OBJ)
 			{
 				if (asch!=-1 && Act_Sch.is_hidden) active = false;
 			}
@@ -734,7 +734,7 @@ namespace RPGView
 		{
 			// An active actor is deactivated while another inactive original actor's running
 			// animation lists it as a participant.
-			if (type == 0 && active && clone_of == -1)
+			if (type == (int)SystemPartType.NPC && active && clone_of == -1)
 			{
 				bool afound = false;
 				for (int i = 0; i < ac.Count; i++)
@@ -773,14 +773,14 @@ namespace RPGView
 		//Initialisation function for fixed objects in map
 		public void PlayerInitBuilding()
 		{
-			if (type == 0)
+			if (type == (int)SystemPartType.NPC)
 			{
 				amc.comp_act = -1; amc.EnterComponent(index); 
 				if (active && Act_Sch.rtype==0) StartAnim(index, Act_Sch.sel_anim, pers.def_clothes, Act_Sch.sel_phase, 4);
 			}
 
 			//Type=building
-			if (type == 1)
+			if (type == (int)SystemPartType.SCN_OBJ)
 			{
 				bc_ind.Clear(); bc_ind_sel = -1;
 				active = false;
@@ -796,7 +796,7 @@ namespace RPGView
 					pdef_rank = 0;
 					// pdef_rank counts earlier building actors with the same bc_pdef. The nth such
 					// actor takes the nth matching building instance.
-					for (int i = 0; i < index; i++) if (ac[i].type == 1 && ac[i].bc_pdef == bc_pdef) pdef_rank++;
+					for (int i = 0; i < index; i++) if (ac[i].type == (int)SystemPartType.SCN_OBJ && ac[i].bc_pdef == bc_pdef) pdef_rank++;
 					if (pdef_rank < bc_ind.Count)
 					{
 						bc_ind_sel = bc_ind[pdef_rank];

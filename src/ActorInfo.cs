@@ -207,7 +207,7 @@ namespace RPGView
 			aai = new ActorAI(ra1.Next(10000000));			//random number generators
 
 
-			if(type==0) mod = new DirXModel(device,ra1.Next(seed));	//model
+			if(type==(int)SystemPartType.NPC) mod = new DirXModel(device,ra1.Next(seed));	//model
 			this.device = device;
 			
 			amc = new ActorMoveControl(bp_sampling,"actor: "+index+" "+pers.name,index);		//movement control
@@ -370,7 +370,7 @@ namespace RPGView
 				}
 				
 
-				if (active && type == 0 && occupied == -1)
+				if (active && type == (int)SystemPartType.NPC && occupied == -1)
 				{
 
 					// Movement and animation checks repeat once per step, so a large step does not
@@ -399,7 +399,7 @@ namespace RPGView
 
 				// The model animates only for visible, unsynced actors that the player is not
 				// impersonating.
-				if (type == 0 && sync_to == -1 && active && pdist < vis_distance && !(p.impersonate == index)) mod.Tick(step * aspeed_mod);					//tick actor model
+				if (type == (int)SystemPartType.NPC && sync_to == -1 && active && pdist < vis_distance && !(p.impersonate == index)) mod.Tick(step * aspeed_mod);					//tick actor model
 
 				// A following companion that takes damage joins the player's combat; it drops out
 				// again when the player leaves combat.
@@ -821,7 +821,7 @@ namespace RPGView
 
 					
 
-					if (asch != -1 && type == 0)
+					if (asch != -1 && type == (int)SystemPartType.NPC)
 					{
 						aspot.timer = -1;		//reset spot2 pdef control timer				
 						if (Act_Sch.comp != -2)
@@ -882,7 +882,7 @@ namespace RPGView
 						//follow player logic
 
 						if (ForcingPlayer() && p.occupied != -1)
-							if (ac[p.sync_to].type == 1) p.FreePlayer(1);
+							if (ac[p.sync_to].type == (int)SystemPartType.SCN_OBJ) p.FreePlayer(1);
 
 						if (ForcingPlayer() && p.occupied == -1)
 						{
@@ -978,12 +978,12 @@ namespace RPGView
 			if (Act_Sch.rtype == 2 || Act_Sch.rtype == 3) ret = true;
 
 			// Civilians whose first animation is not 0 take control of the player.
-			if (type == 1 && active && Act_Sch.anim.Count > 0)
+			if (type == (int)SystemPartType.SCN_OBJ && active && Act_Sch.anim.Count > 0)
 				if (Act_Sch.anim[0].index != 0) ret = true;
 
 			// While the player impersonates another actor, any spot whose roles include that actor
 			// makes this one force the player.
-			if (p.impersonate != -1 && index != p.impersonate && type == 0 && spot2.Count > 0 && aai.sch.Count > 0 && Act_Sch.anim.Count > 0)
+			if (p.impersonate != -1 && index != p.impersonate && type == (int)SystemPartType.NPC && spot2.Count > 0 && aai.sch.Count > 0 && Act_Sch.anim.Count > 0)
 				for(int a=0;a<spot2[Act_Sch.anim[0].index].actor.Count;a++)
 					if(spot2[Act_Sch.anim[0].index].actor[a].ac_ind == p.impersonate) ret=true;
 
