@@ -229,7 +229,7 @@ namespace RPGView
                     if (pom)
                     {
                         lpom.Clear();
-                        for (int b = 0; b < ac.Count; b++) if (ac[b].type == 0 && ac[b].clone_of == ac[s.actor[a].ac_ind].clone_of &&
+                        for (int b = 0; b < ac.Count; b++) if (ac[b].type == (int)SystemPartType.NPC && ac[b].clone_of == ac[s.actor[a].ac_ind].clone_of &&
                             b != s.actor[a].ac_ind && ac[b].occupied == -1) // basically looking for clone objects of this actor
                                 lpom.Add(b);
                         for (int b = 0; b < a; b++)
