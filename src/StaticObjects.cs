@@ -515,7 +515,7 @@ namespace RPGView
             sbox.ground_vis = false;
             if (sbox.ground != null)
                 sbox.ground.Dispose();
-            // No scenery clutter is kept from an old-format map.
+            // A generated map has no scenery clutter; none is kept from the map before.
             sbox.tile_prefix = "";
             sbox.clutter_set.Clear();
 
