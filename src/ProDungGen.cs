@@ -442,9 +442,6 @@ namespace RPGView
     mx = x2/2;
     my = y2/2;
     
-    mx = x2/2;
-    my = y2/2;
-    
    }
   }
  }
